@@ -18,7 +18,7 @@ using Android.Net;
 using Android.Webkit;
 
 using Apjava;
-using dradavex.shared_base;
+using shared_base;
 
 namespace dradavex.android
 {
@@ -209,7 +209,7 @@ namespace dradavex.android
                     actionHint = " (" + actionHint + ")";
                 }
                 // the newline is needed to separate the header from the text that follows
-                headerText = new SpannableString(header + (actionHint == null ? string.Empty : actionHint) + (spannableString.Length() > 0 ? Environment.NewLine : string.Empty));
+                headerText = new SpannableString(header + (actionHint == null ? string.Empty : actionHint) + (spannableString.Length() > 0 ? System.Environment.NewLine : string.Empty));
 
                 // set header style
                 using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.headerFont()))

@@ -11,6 +11,7 @@ using ZXing;
 using Android.Graphics;
 using Java.Lang;
 using Android.Graphics.Drawables;
+using Android.Content.Res;
 using Android.Util;
 using Android.Telephony;
 using System.Linq;
@@ -31,7 +32,7 @@ namespace dradavex.android
 {
     public class ApListView : GuiView, SearchView.IOnQueryTextListener
     {
-        private String previousQueryText = string.Empty;
+        private string previousQueryText = string.Empty;
         private ListViewModel model;
         private ApListAdapter adapter;
         private ListView listView;
@@ -413,7 +414,7 @@ namespace dradavex.android
                                 catch (System.Exception e)
                                 {
                                     AppModel.log("failed to launch addressbook intent. " + e.Message);
-                                    Toast.toast(e.Message, true);
+                                    shared_base.Toast.toast(e.Message, true);
                                 }
                             }
                         });

@@ -9,7 +9,6 @@ using Android.Content;
 using System.Threading.Tasks;
 using shared_base;
 using Java.Lang;
-using MapDemo;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.Net;

@@ -239,6 +239,9 @@ namespace dradavex.android
 			// aapt resource value: 0x7f040020
 			public const int text_color_selector = 2130968608;
 			
+			// aapt resource value: 0x7f040021
+			public const int dark_gray = 2130968609;
+			
 			/// <summary>
 			/// Runs the shared id update on first use of any static member of Color.
 			/// </summary>
@@ -492,6 +495,24 @@ namespace dradavex.android
 			// aapt resource value: 0x7f02003c
 			public const int powered_by_google_light = 2130837564;
 			
+			// aapt resource value: 0x7f02003d
+			public const int splash = 2130837565;
+			
+			// aapt resource value: 0x7f02003e
+			public const int arrow = 2130837566;
+			
+			// aapt resource value: 0x7f02003f
+			public const int black_left_long = 2130837567;
+			
+			// aapt resource value: 0x7f020040
+			public const int black_right_long = 2130837568;
+			
+			// aapt resource value: 0x7f020041
+			public const int black_refresh = 2130837569;
+			
+			// aapt resource value: 0x7f020042
+			public const int black_web = 2130837570;
+			
 			/// <summary>
 			/// Runs the shared id update on first use of any static member of Drawable.
 			/// </summary>
@@ -632,6 +653,36 @@ namespace dradavex.android
 			// aapt resource value: 0x7f080007
 			public const int wide = 2131230727;
 			
+			// aapt resource value: 0x7f080028
+			public const int ViewListItemTitle = 2131230760;
+			
+			// aapt resource value: 0x7f080029
+			public const int ViewListItemSubText = 2131230761;
+			
+			// aapt resource value: 0x7f08002a
+			public const int ViewListItemBadgeText = 2131230762;
+			
+			// aapt resource value: 0x7f08002b
+			public const int ViewListItemIcon = 2131230763;
+			
+			// aapt resource value: 0x7f08002c
+			public const int list_item_action_button = 2131230764;
+			
+			// aapt resource value: 0x7f08002d
+			public const int back = 2131230765;
+			
+			// aapt resource value: 0x7f08002e
+			public const int forward = 2131230766;
+			
+			// aapt resource value: 0x7f08002f
+			public const int reload = 2131230767;
+			
+			// aapt resource value: 0x7f080030
+			public const int web = 2131230768;
+			
+			// aapt resource value: 0x7f080031
+			public const int detailsView = 2131230769;
+			
 			/// <summary>
 			/// Runs the shared id update on first use of any static member of Id.
 			/// </summary>
@@ -710,6 +761,21 @@ namespace dradavex.android
 			
 			// aapt resource value: 0x7f03000b
 			public const int zxingscannerfragmentlayout = 2130903051;
+			
+			// aapt resource value: 0x7f03000c
+			public const int listitemview = 2130903052;
+			
+			// aapt resource value: 0x7f03000d
+			public const int apentry = 2130903053;
+			
+			// aapt resource value: 0x7f03000e
+			public const int button_bar = 2130903054;
+			
+			// aapt resource value: 0x7f03000f
+			public const int activity_maps = 2130903055;
+			
+			// aapt resource value: 0x7f030010
+			public const int DefaultProgressBar = 2130903056;
 			
 			/// <summary>
 			/// Runs the shared id update on first use of any static member of Layout.

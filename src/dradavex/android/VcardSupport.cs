@@ -4,7 +4,6 @@ using Android.Webkit;
 
 using Android.Content;
 using Android.App;
-using Com.Google.Android.Gms.Flags;
 using Android.OS;
 using shared_base;
 using Android.Util;

@@ -261,7 +261,7 @@ namespace dradavex.android
 
     public class MyWebViewClient : WebViewClient
     {
-        private ProgressDialog pd;
+        private Android.App.ProgressDialog pd;
         private WebView myWebView;
 
         public MyWebViewClient(WebView myWebView) : base()
@@ -295,7 +295,7 @@ namespace dradavex.android
             cancelDialog();
             // The dialog cannot be dismissed by touch or back; only Cancel or page finish closes
             // it.
-            pd = new ProgressDialog(MainActivity.CURRENT);
+            pd = new Android.App.ProgressDialog(MainActivity.CURRENT);
             pd.SetTitle(string.Empty);
             pd.SetMessage(Strings.getString("webview.loading"));
             pd.Indeterminate = true;

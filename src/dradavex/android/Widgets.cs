@@ -267,7 +267,7 @@ namespace dradavex.android
                                             // example, a screen 1080 wide and a bitmap 800 wide
                                             // give (1080-800)/2 = 140.
                                             int pad = (MainActivity.CURRENT.Resources.DisplayMetrics.WidthPixels - bitmap.Width) / 2;
-                                            overlayImageView.SetPadding (ThreeDip, ThreeDip, ThreeDip + pad, ThreeDip);
+                                            overlayImageView.SetPadding (GuiView.ThreeDip, GuiView.ThreeDip, GuiView.ThreeDip + pad, GuiView.ThreeDip);
                                             overlayImageView.SetImageBitmap (overlayBitmap);
                                             if (model.hasHeaderAction ())
                                                 overlayImageView.Click += (object sender, EventArgs e) => {
@@ -342,7 +342,7 @@ namespace dradavex.android
                             headerView.SetTextColor (model.getHeaderForegroundColor ());
                         }
 
-                        int margin = ImageUtils.isTablet (Context) ? WIDE_TEXT_MARGIN : TEXT_MARGIN;
+                        int margin = ImageUtils.isTablet (Context) ? GuiView.WIDE_TEXT_MARGIN : GuiView.TEXT_MARGIN;
                         headerView.SetPadding (margin, 0, margin, 0);
                         if (model.isHeaderCenterAlignment ()) {
                             headerView.Gravity = GravityFlags.Center;
@@ -380,7 +380,7 @@ namespace dradavex.android
                             subheaderView.SetTextColor (model.getSubHeaderForegroundColor ());
                         }
 
-                        int margin = ImageUtils.isTablet (Context) ? WIDE_TEXT_MARGIN : TEXT_MARGIN;
+                        int margin = ImageUtils.isTablet (Context) ? GuiView.WIDE_TEXT_MARGIN : GuiView.TEXT_MARGIN;
                         subheaderView.SetPadding (margin, 0, margin, 0);
                         if (model.isSubHeaderCenterAlignment ()) {
                             subheaderView.Gravity = GravityFlags.Center;

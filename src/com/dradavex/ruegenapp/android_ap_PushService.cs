@@ -12,7 +12,6 @@ using Android.Widget;
 using Android.Support.V4.Content;
 using System.IO;
 using Android.Locations;
-using shared_android;
 using shared_base;
 using System.Threading;
 using Java.Net;
@@ -124,7 +123,7 @@ namespace com.dradavex.ruegenapp
 			{
 				using (Android.App.Notification.BigTextStyle bigStyle = new Android.App.Notification.BigTextStyle())
 				using (Android.App.Notification.Builder builder = new Android.App.Notification.Builder(context)
-										.SetSmallIcon(Resource.Drawable.Icon)
+										.SetSmallIcon(global::dradavex.android.Resource.Drawable.icon)
 										.SetStyle(bigStyle.BigText(message ?? string.Empty))
 										.SetContentTitle(string.Empty)
 										.SetAutoCancel(true)
