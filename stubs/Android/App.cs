@@ -146,6 +146,7 @@ namespace Android.App
 				content.Attach ();
 			}
 		}
+		public void SetResult (Result resultCode) { SetResult (resultCode, null); }
 		public void SetResult (Result resultCode, Intent data) { this.resultCode = resultCode; resultData = data; }
 		public void StartActivityForResult (Intent intent, int requestCode) { World.StartActivity (this, intent, requestCode); }
 

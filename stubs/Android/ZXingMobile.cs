@@ -15,7 +15,13 @@ namespace ZXing.Mobile
 	}
 	public class MobileBarcodeScanner
 	{
+		public static void Initialize (Android.App.Application app) { }
 		public MobileBarcodeScanner () { }
+		public string TopText { get; set; }
+		public string BottomText { get; set; }
+		public string FlashButtonText { get; set; }
+		public string CancelButtonText { get; set; }
+		// Completes with the text the device scans, or null when the device backs out.
 		public Task<ZXing.Result> Scan () { return World.Scan (); }
 	}
 }

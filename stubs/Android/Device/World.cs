@@ -342,6 +342,12 @@ namespace Device
 			if (scan != null) { var s = scan; scan = null; s.SetResult (Result (text)); }
 			else scanText = text;
 		}
+		public static bool CancelScan ()
+		{
+			if (scan == null) return false;
+			var s = scan; scan = null; s.SetResult (null);
+			return true;
+		}
 		static ZXing.Result Result (string text) { return new ZXing.Result (text, null, null, ZXing.BarcodeFormat.QR_CODE); }
 
 		// The app's own resources, found by reflection on its generated Resource class.
