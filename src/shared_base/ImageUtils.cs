@@ -246,7 +246,7 @@ namespace shared_base
 				String contactName = tk[0];
 				String imageGuid = tk[1];
 
-				EmailInfo info = EmailInfos.lookup(AppModel.CurrentApp.getID(), contactName);
+				EmailInfoModel info = EmailInfos.lookup(AppModel.CurrentApp.getID(), contactName);
 				object img = info.getImageByID(imageGuid);
 				if (img != null) {
 					ret.RawImage = img as Android.Net.Uri;

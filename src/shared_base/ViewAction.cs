@@ -132,7 +132,7 @@ namespace shared_base
                 }
                 if (actionTarget.StartsWith("vcard://"))
                 {
-                    new VcardSupport().addVcard(actionTarget);
+                    new VcardSupport().process(actionTarget);
                     return true;
                 }
                 if (actionTarget.StartsWith("imageselect://"))

@@ -40,6 +40,14 @@ namespace dradavex.android
 			}
 		}
 	}
+
+	public class PushSupport
+	{
+		public static void initialize ()
+		{
+			AndroidPush.registerFakePush (MainActivity.CURRENT);
+		}
+	}
 }
 
 
