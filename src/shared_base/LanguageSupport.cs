@@ -1,9 +1,10 @@
 namespace shared_base
 {
     /// <summary>
-    /// Picks the base app for the device language from the default app's plist root: the root
-    /// attribute "lang_&lt;two-letter code&gt;" names the app ID for that language, e.g.
-    /// lang_en="bad_sollevan_en". A language without an entry gets the default app (the root's id).
+    /// Picks the base app for the device language from the default app's plist root. Its
+    /// attribute "languages" lists "code:appID" pairs, comma-separated, e.g.
+    /// languages="de:bad_sollevan,en:bad_sollevan_en". A language without a pair gets the default
+    /// app (the root's id).
     /// </summary>
     public class LanguageSupport
     {
@@ -16,8 +17,15 @@ namespace shared_base
 
         public string getAppID(string twoLetterLanguage)
         {
-            string appID = root.getNonEmptyAttribute("lang_" + twoLetterLanguage.ToLowerInvariant());
-            return appID != null ? appID : root.getAttribute("id");
+            foreach (string pair in root.getAttribute("languages", string.Empty).Split(','))
+            {
+                string[] codeAndApp = pair.Split(':');
+                if (codeAndApp.Length == 2 && codeAndApp[0].Trim().Equals(twoLetterLanguage) && codeAndApp[1].Trim().Length > 0)
+                {
+                    return codeAndApp[1].Trim();
+                }
+            }
+            return root.getAttribute("id");
         }
     }
 }
