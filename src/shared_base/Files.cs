@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Android.Content;
+using Android.Content.Res;
 using dradavex.android;
 
 namespace shared_base
@@ -124,7 +125,7 @@ namespace shared_base
 			{
 				Directory.CreateDirectory(internalDir());
 				string tmp = path + ".tmp";
-				using (Stream asset = context.Assets.Open(name))
+				using (Stream asset = context.Assets.Open(name, Access.Buffer))
 				using (FileStream copy = new FileStream(tmp, FileMode.Create, FileAccess.Write))
 				{
 					asset.CopyTo(copy);
