@@ -244,11 +244,9 @@ namespace Android.App
 			public Builder SetTitle (string title) { d.SetTitle (title); return this; }
 			public Builder SetMessage (string message) { d.message = message; return this; }
 			public Builder SetView (View view) { d.view = view; return this; }
-			public Builder SetCancelable (bool cancelable) { d.SetCancelable (cancelable); return this; }
 			public Builder SetItems (string[] items, EventHandler<DialogClickEventArgs> handler) { d.items = items; d.itemHandler = handler; return this; }
 			public Builder SetPositiveButton (string text, EventHandler<DialogClickEventArgs> handler) { d.SetButton ((int)DialogButtonType.Positive, text, handler); return this; }
 			public Builder SetNegativeButton (string text, EventHandler<DialogClickEventArgs> handler) { d.SetButton ((int)DialogButtonType.Negative, text, handler); return this; }
-			public AlertDialog Create () { return d; }
 			public AlertDialog Show () { d.Show (); return d; }
 		}
 	}

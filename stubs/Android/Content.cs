@@ -17,14 +17,14 @@ namespace Android.Content
 	public interface IDialogInterface : Android.Runtime.IJavaObject { void Cancel (); void Dismiss (); }
 	public class DialogClickEventArgs : EventArgs
 	{
-		public DialogClickEventArgs (int which) { Which = which; }
+		internal DialogClickEventArgs (int which) { Which = which; }
 		public int Which { get; private set; }
 	}
 	public class DialogKeyEventArgs : EventArgs
 	{
-		public DialogKeyEventArgs (Android.Views.Keycode keyCode) { KeyCode = keyCode; }
+		internal DialogKeyEventArgs (Android.Views.Keycode keyCode) { KeyCode = keyCode; }
 		public Android.Views.Keycode KeyCode { get; private set; }
-		public bool Handled { get; set; }
+		internal bool Handled { get; set; }
 	}
 	[AttributeUsage (AttributeTargets.Class)]
 	public class BroadcastReceiverAttribute : Attribute { }
@@ -54,7 +54,6 @@ namespace Android.Content
 		public virtual Java.Lang.Object GetSystemService (string name) { return World.SystemService (name); }
 		public virtual void StartActivity (Intent intent) { World.StartActivity (this as Activity, intent, -1); }
 		public virtual ComponentName StartService (Intent service) { return World.StartService (service); }
-		public virtual void SendBroadcast (Intent intent) { World.Broadcast (intent); }
 	}
 	public class ContextWrapper : Context { }
 
@@ -103,13 +102,13 @@ namespace Android.Content
 			foreach (var e in o.Extras) Extras [e.Key] = e.Value;
 		}
 
-		public string Action { get; private set; }
+		internal string Action { get; private set; }
 		public Android.Net.Uri Data { get; private set; }
-		public string Type { get; private set; }
-		public Type Component { get; private set; }
-		public ActivityFlags Flags { get; private set; }
-		public List<string> Categories { get; } = new List<string> ();
-		public Dictionary<string, object> Extras { get; } = new Dictionary<string, object> ();
+		internal string Type { get; private set; }
+		internal Type Component { get; private set; }
+		internal ActivityFlags Flags { get; private set; }
+		internal List<string> Categories { get; } = new List<string> ();
+		internal Dictionary<string, object> Extras { get; } = new Dictionary<string, object> ();
 
 		public Intent AddCategory (string category) { Categories.Add (category); return this; }
 		public Intent AddFlags (ActivityFlags flags) { Flags |= flags; return this; }

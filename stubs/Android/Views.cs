@@ -132,14 +132,13 @@ namespace Android.Views
 		public Drawable Background { get; set; }
 		public float Rotation { get; set; }
 		public OverScrollMode OverScrollMode { get; set; }
-		public Java.Lang.Object Tag { get; set; }
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
 		public int MeasuredHeight { get; private set; }
 
 		public event EventHandler Click;
 		public void SetOnClickListener (IOnClickListener l) { clickListener = l; }
 		internal bool HasClick { get { return Click != null || clickListener != null; } }
-		public bool PerformClick ()
+		internal bool PerformClick ()
 		{
 			if (!HasClick) return false;
 			Click?.Invoke (this, EventArgs.Empty);
@@ -206,8 +205,6 @@ namespace Android.Views
 		internal readonly List<View> children = new List<View> ();
 		public ViewGroup (Context context) : base (context) { }
 
-		public int ChildCount { get { return children.Count; } }
-		public View GetChildAt (int index) { return children [index]; }
 		public void AddView (View child) { AddView (child, child.LayoutParameters ?? new LayoutParams (LayoutParams.WrapContent, LayoutParams.WrapContent)); }
 		public void AddView (View child, LayoutParams @params)
 		{
@@ -236,8 +233,7 @@ namespace Android.Views
 		internal override void Draw (Canvas canvas) { OnDraw (canvas); DispatchDraw (canvas); }
 		internal override void Layout ()
 		{
-			foreach (var c in children.ToList ())
-				if (c.Visibility != ViewStates.Gone) c.Layout ();
+			foreach (var c in children.ToList ()) c.Layout ();
 		}
 		internal override View Find (Func<View, bool> match)
 		{

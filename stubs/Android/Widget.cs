@@ -195,8 +195,7 @@ namespace Android.Widget
 	{
 		public class ProgressChangedEventArgs : EventArgs
 		{
-			public ProgressChangedEventArgs (SeekBar seekBar, int progress, bool fromUser) { SeekBar = seekBar; Progress = progress; FromUser = fromUser; }
-			public SeekBar SeekBar { get; private set; }
+			internal ProgressChangedEventArgs (int progress, bool fromUser) { Progress = progress; FromUser = fromUser; }
 			public int Progress { get; private set; }
 			public bool FromUser { get; private set; }
 		}
@@ -205,7 +204,7 @@ namespace Android.Widget
 		public override int Progress
 		{
 			get { return base.Progress; }
-			set { int old = base.Progress; base.Progress = value; if (old != base.Progress) ProgressChanged?.Invoke (this, new ProgressChangedEventArgs (this, base.Progress, World.FromUser)); }
+			set { int old = base.Progress; base.Progress = value; if (old != base.Progress) ProgressChanged?.Invoke (this, new ProgressChangedEventArgs (base.Progress, World.FromUser)); }
 		}
 	}
 
@@ -268,7 +267,6 @@ namespace Android.Widget
 		public class ItemLongClickEventArgs : ItemClickEventArgs
 		{
 			public ItemLongClickEventArgs (AdapterView parent, View view, int position, long id) : base (parent, view, position, id) { }
-			public bool Handled { get; set; } = true;
 		}
 		public class ItemSelectedEventArgs : ItemClickEventArgs
 		{

@@ -102,7 +102,9 @@ namespace Device
 							return Act (() => { if (longPress) av.RaiseItemLongClick (x, pos, id); else av.RaiseItemClick (x, pos, id); });
 					}
 				}
-				return false;
+				// a container with nothing to tap above it: the first tappable view inside it
+				var inner = Visible (v).Skip (1).FirstOrDefault (x => x.HasClick && x.Enabled);
+				return inner != null && !longPress && Act (() => inner.PerformClick ());
 			}
 			foreach (var tv in Visible (root).OfType<TextView> ().Where (t => t.MovementMethod != null && t.TextFormatted is SpannableString)) {
 				var s = (SpannableString)tv.TextFormatted;
@@ -121,8 +123,7 @@ namespace Device
 		void ChooseFrom (Spinner sp)
 		{
 			var items = sp.ItemTexts ().ToArray ();
-			var d = new AlertDialog.Builder (sp.Context).SetItems (items, (s, e) => sp.Select (e.Which)).Create ();
-			d.Show ();
+			new AlertDialog.Builder (sp.Context).SetItems (items, (s, e) => sp.Select (e.Which)).Show ();
 		}
 
 		static IEnumerable<View> Visible (View v)
