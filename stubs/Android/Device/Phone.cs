@@ -19,7 +19,7 @@ namespace Device
 	public class Phone
 	{
 		static readonly XNamespace A = "http://schemas.android.com/apk/res/android";
-		int toastsShown, externalsShown;
+		int toastsShown, externalsShown, crashesShown;
 
 		public Phone (string dataDir = null)
 		{
@@ -347,8 +347,8 @@ namespace Device
 			foreach (var e in World.Externals.Skip (externalsShown)) sb.AppendLine ("external: " + e.Intent);
 			externalsShown = World.Externals.Count;
 			if (World.Waiting != null) sb.AppendLine ("waiting for a file: " + World.Waiting.Intent.Action);
-			foreach (var c in World.Crashes) sb.AppendLine ("crash: " + c.GetType ().Name + ": " + c.Message);
-			World.Crashes.Clear ();
+			foreach (var c in World.Crashes.Skip (crashesShown)) sb.AppendLine ("crash: " + c.GetType ().Name + ": " + c.Message);
+			crashesShown = World.Crashes.Count;
 			return sb.ToString ();
 		}
 
