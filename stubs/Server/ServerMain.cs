@@ -61,7 +61,7 @@ public partial class ServerMain
 	/// <summary>
 	/// The folder of Server.csproj, searched upwards from the program (or from a test's output).
 	/// </summary>
-	static string ProjectDir ()
+	public static string ProjectDir ()
 	{
 		for (string d = AppContext.BaseDirectory; d != null; d = Path.GetDirectoryName (d)) {
 			if (File.Exists (Path.Combine (d, "Server.csproj")))

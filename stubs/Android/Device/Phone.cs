@@ -79,6 +79,9 @@ namespace Device
 		/// <summary>Runs the UI queue until the device is idle; false on timeout.</summary>
 		public bool Pump () { return World.Pump (QuietMillis, TimeoutMillis); }
 
+		/// <summary>Runs app code on the UI thread as a user action does (what it starts is tracked), then pumps.</summary>
+		public bool Run (Action a) { return Act (a); }
+
 		bool Act (Action a) { World.FromUser = true; try { World.Run (a); } finally { World.FromUser = false; } Pump (); return true; }
 
 		/// <summary>Taps the view showing TEXT (or with that id name, a link in a text, a map marker, a link in the web view).</summary>
