@@ -107,8 +107,9 @@ namespace Device
 				}
 				// a container with nothing to tap above it: the first tappable view inside it
 				var inner = Visible (v).Skip (1).FirstOrDefault (x => x.HasClick && x.Enabled);
-				return inner != null && !longPress && Act (() => inner.PerformClick ());
+				if (inner != null && !longPress) return Act (() => inner.PerformClick ());
 			}
+			// a link inside a text with nothing tappable around it
 			foreach (var tv in Visible (root).OfType<TextView> ().Where (t => t.MovementMethod != null && t.TextFormatted is SpannableString)) {
 				var s = (SpannableString)tv.TextFormatted;
 				var span = s.spans.Where (p => p.Item1 is ClickableSpan && s.text.Substring (p.Item2, p.Item3 - p.Item2) == text).Select (p => (ClickableSpan)p.Item1).FirstOrDefault ();
@@ -370,9 +371,11 @@ namespace Device
 			if (v is ProgressBar pb) line.Append (pb.Indeterminate ? " (busy)" : " " + pb.Progress + "/" + pb.Max);
 			if (v is ImageView iv && iv.Drawable != null && iv.Drawable.ToString () != null && !(iv.Drawable is Android.Graphics.Drawables.ShapeDrawable)) line.Append (" image=" + iv.Drawable);
 			if (v is ImageView iv2 && iv2.Bitmap != null) line.Append (" image " + iv2.Bitmap.Width + "x" + iv2.Bitmap.Height);
+			if (v is ImageView iv3 && iv3.Drawable is Android.Graphics.Drawables.ShapeDrawable dot) line.Append (" dot " + dot.Paint.Color);
 			if (v.Rotation != 0) line.Append (" rotation=" + v.Rotation.ToString ("0.#", CultureInfo.InvariantCulture));
 			if (v is SearchView sv && sv.Query.Length > 0) line.Append (" query=\"" + sv.Query + "\"");
 			if (v is Spinner sp) line.Append (" items: " + string.Join (" | ", sp.ItemTexts ()));
+			if (v.LayoutParameters is GridLayout.LayoutParams gp && gp.ColumnSpec != null && gp.RowSpec != null) line.Append (" cell " + gp.ColumnSpec.start + "," + gp.RowSpec.start + " " + gp.ColumnSpec.size + "x" + gp.RowSpec.size);
 			string described = v.Describe ();
 			if (described != null) line.Append (" " + described);
 			if (!v.Enabled) line.Append (" (disabled)");
