@@ -109,6 +109,13 @@ namespace dradavex.android
                     ListItemModel listItem = adapter.itemAt ((int)listPosition);
                     if (!listItem.hasAction ())
                     {
+                        // A row that is a calendar event offers the calendar insert, as its arrow
+                        // promises.
+                        if (listItem.isExportableKalendarEvent ())
+                        {
+                            ApCellView.exportKalendarEvent (listItem);
+                            return;
+                        }
                         AppModel.log ("no action!");
                         return;
                     }
@@ -391,33 +398,7 @@ namespace dradavex.android
                     }
                     else if (model.isExportableKalendarEvent())
                     {
-                        SimpleDialog.showYesNoDialog(Strings.getString("calendarexport.confirm"), (yes) =>
-                        {
-                            if (yes)
-                            {
-                                // Further actions are blocked for 1000 ms so that a repeated tap
-                                // cannot open the calendar insert twice.
-                                ViewAction.disableActionsFor(1000);
-                                try
-                                {
-                                    // Null event fields become empty strings; when a URL exists it
-                                    // is added after the text, separated by three spaces.
-                                    Intent intent = new Intent(Intent.ActionInsert)
-                                        .SetData(CalendarContract.Events.ContentUri)
-                                        .PutExtra("beginTime", model.getEventBegin())
-                                        .PutExtra("endTime", model.getEventEnd())
-                                        .PutExtra("title", model.getEventTitle() == null ? string.Empty : model.getEventTitle())
-                                        .PutExtra("description", (model.getEventText() == null ? string.Empty : model.getEventText()) + (model.getEventUrl() == null ? string.Empty : "   " + model.getEventUrl()))
-                                        .PutExtra("eventLocation", model.getEventOrt() == null ? string.Empty : model.getEventOrt());
-                                    MainActivity.CURRENT.StartActivity(intent);
-                                }
-                                catch (System.Exception e)
-                                {
-                                    AppModel.log("failed to launch addressbook intent. " + e.Message);
-                                    shared_base.Toast.toast(e.Message, true);
-                                }
-                            }
-                        });
+                        exportKalendarEvent(model);
                     }
                 };
             }
@@ -634,6 +615,41 @@ namespace dradavex.android
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Asks, then inserts the model's event into the calendar; cells and list rows that are
+        /// calendar events use it.
+        /// </summary>
+        public static void exportKalendarEvent(PageItemModel model)
+        {
+            SimpleDialog.showYesNoDialog(Strings.getString("calendarexport.confirm"), (yes) =>
+            {
+                if (yes)
+                {
+                    // Further actions are blocked for 1000 ms so that a repeated tap
+                    // cannot open the calendar insert twice.
+                    ViewAction.disableActionsFor(1000);
+                    try
+                    {
+                        // Null event fields become empty strings; when a URL exists it
+                        // is added after the text, separated by three spaces.
+                        Intent intent = new Intent(Intent.ActionInsert)
+                            .SetData(CalendarContract.Events.ContentUri)
+                            .PutExtra("beginTime", model.getEventBegin())
+                            .PutExtra("endTime", model.getEventEnd())
+                            .PutExtra("title", model.getEventTitle() == null ? string.Empty : model.getEventTitle())
+                            .PutExtra("description", (model.getEventText() == null ? string.Empty : model.getEventText()) + (model.getEventUrl() == null ? string.Empty : "   " + model.getEventUrl()))
+                            .PutExtra("eventLocation", model.getEventOrt() == null ? string.Empty : model.getEventOrt());
+                        MainActivity.CURRENT.StartActivity(intent);
+                    }
+                    catch (System.Exception e)
+                    {
+                        AppModel.log("failed to launch addressbook intent. " + e.Message);
+                        shared_base.Toast.toast(e.Message, true);
+                    }
+                }
+            });
         }
     }
 }
