@@ -57,6 +57,7 @@ namespace Android.Support.V4.View
 		{
 			get { Java.Lang.Object o; return pages.TryGetValue (current, out o) ? children.Where (c => Adapter.IsViewFromObject (c, o)) : Enumerable.Empty<Android.Views.View> (); }
 		}
+		internal override string Describe () { return Adapter == null ? null : "page " + (current + 1) + "/" + Adapter.Count; }
 		internal void Swipe (int page)
 		{
 			if (Adapter == null || page < 0 || page >= Adapter.Count || page == current) return;
