@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using shared_base;
 using Xunit;
 
@@ -41,8 +40,8 @@ namespace tests
             // The MAP button of a page with a point: its near views, the page itself selected.
             Assert.True(phone.Menu("ic_action_map"));
             map = phone.Screen();
-            Assert.Equal(3, Count(map, "marker m"));
-            Assert.Contains("marker m2 54.0918,13.3815 (selected)", map);
+            Assert.Equal(6, Count(map, "marker m"));
+            Assert.Contains("marker m5 54.0918,13.3815 (selected)", map);
         }
 
         [Fact]
@@ -115,8 +114,6 @@ namespace tests
         [Fact]
         public void NearMeWithoutALocationShowsItsHint()
         {
-            // A fresh process knows no location; the phone cannot unset one, so the test does.
-            typeof(State).GetField("currentLocation", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             var phone = App.Start();
             Assert.True(phone.Tap("Umgebung"));
             Assert.True(phone.Tap("In meiner Nähe"));
@@ -131,7 +128,7 @@ namespace tests
             Assert.True(phone.Tap("Umgebung"));
             Assert.True(phone.Tap("Umkreissuche"));
             string form = phone.Screen();
-            Assert.Contains("Spinner items: Jede Kategorie | Sehenswert", form);
+            Assert.Contains("Spinner items: Jede Kategorie | Gastgeber | Sehenswert", form);
             Assert.Contains("SeekBar #123 0/30000 (disabled)", form);
             // Any category and no term: the top categories, each a topcat:// search.
             Assert.True(phone.Tap("Anzeigen"));

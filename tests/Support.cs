@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Device;
 using Xunit;
 
@@ -12,6 +13,8 @@ namespace tests
         {
             var phone = new Phone(dataDir);
             Assert.True(phone.Start(), phone.Problem);
+            // A fresh app process knows no location until the phone gives one; State keeps it in a static field.
+            typeof(shared_base.State).GetField("currentLocation", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             return phone;
         }
 
