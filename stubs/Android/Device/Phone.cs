@@ -281,7 +281,8 @@ namespace Device
 			return n;
 		}
 
-		public void Boot () { World.Broadcast (new Intent (Intent.ActionBootCompleted)); Pump (); }
+		/// <summary>Reboots the device (the app stops; alarms and notifications are gone) and sends BOOT_COMPLETED.</summary>
+		public void Boot () { Pump (); World.Run (World.Reboot); World.Broadcast (new Intent (Intent.ActionBootCompleted)); Pump (); }
 
 		/// <summary>Opens a link: a view intent with that data to the launcher activity (a new intent if it runs, else a fresh start).</summary>
 		public bool Link (string url)

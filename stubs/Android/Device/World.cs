@@ -103,9 +103,15 @@ namespace Device
 			uiThread = Thread.CurrentThread;
 		}
 
-		// Clock: the device time runs on from the time it was set to.
+		// Clock: the device time runs on from the time it was set to. Setting it forward counts as time passing
+		// (uptime moves on with it); setting it back leaves uptime where it was, as on a real device.
 		public static long NowMillis () { return baseMillis + watch.ElapsedMilliseconds; }
-		public static void SetTime (DateTime local) { baseMillis = new DateTimeOffset (local).ToUnixTimeMilliseconds () - watch.ElapsedMilliseconds; }
+		public static void SetTime (DateTime local)
+		{
+			long delta = new DateTimeOffset (local).ToUnixTimeMilliseconds () - NowMillis ();
+			baseMillis += delta;
+			if (delta < 0) bootMillis += delta;
+		}
 		public static long ElapsedRealtime () { return Math.Max (0, NowMillis () - bootMillis); }
 
 		public static int Log (string line) { lock (LogLines) LogLines.Add (line); return 0; }
@@ -250,6 +256,16 @@ namespace Device
 		public static void InvalidateMenu (Activity a)
 		{
 			Post (() => { if (Stack.Contains (a)) a.OnPrepareOptionsMenu (a.menu); }, 0);
+		}
+
+		// A reboot: the app's activities end; alarms, pending intents, services, notifications and queued work are gone; uptime starts at 0.
+		public static void Reboot ()
+		{
+			foreach (var a in Stack.AsEnumerable ().Reverse ().ToList ()) { a.DoPause (); a.DoStop (); a.DoDestroy (); }
+			Stack.Clear (); Dialogs.Clear (); Alarms.Clear (); Pending.Clear (); Services.Clear ();
+			lock (Notifications) Notifications.Clear ();
+			lock (queue) queue.Clear ();
+			bootMillis = NowMillis ();
 		}
 
 		// Broadcasts, services, alarms, pending intents, notifications.
