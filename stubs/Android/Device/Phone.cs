@@ -84,7 +84,7 @@ namespace Device
 
 		bool Act (Action a) { World.FromUser = true; try { World.Run (a); } finally { World.FromUser = false; } Pump (); return true; }
 
-		/// <summary>Taps the view showing TEXT (or with that id name, a link in a text, a map marker, a link in the web view).</summary>
+		/// <summary>Taps the view showing TEXT (or with that id name, "image N" for the Nth picture shown, a link in a text, a map marker, a link in the web view).</summary>
 		public bool Tap (string text) { return Press (text, false); }
 		public bool LongTap (string text) { return Press (text, true); }
 
@@ -144,7 +144,8 @@ namespace Device
 			return all.FirstOrDefault (v => shown (v) == text)
 				?? all.FirstOrDefault (v => v.Id != -1 && (World.ResourceName ("Id", v.Id) == text || "#" + v.Id == text))
 				?? all.FirstOrDefault (v => shown (v)?.Split ('\n') [0] == text)
-				?? all.FirstOrDefault (v => !string.IsNullOrEmpty (text) && shown (v)?.Contains (text) == true);
+				?? all.FirstOrDefault (v => !string.IsNullOrEmpty (text) && shown (v)?.Contains (text) == true)
+				?? (text.StartsWith ("image ") && int.TryParse (text.Substring (6), out int n) ? all.OfType<ImageView> ().Where (i => i.Bitmap != null).ElementAtOrDefault (n - 1) : null);
 		}
 
 		/// <summary>Types into the open dialog's text field, the expanded search view (and submits), or the focused or only text field.</summary>

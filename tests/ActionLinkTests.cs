@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using shared_base;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>Jobs 15 and 16: actions (call, mail, card, scan, image mail), deep links, language, dev build.</summary>
+    public class ActionLinkTests
+    {
+        static readonly string picture = Path.Combine(ServerMain.ProjectDir(), "content", "bad_sollevan", "kurpark.png");
+
+        [Fact]
+        public void ContactActionsDialMailSaveTheCardAndScan()
+        {
+            var phone = App.Start();
+            Assert.True(phone.Tap("Kontakt"));
+            Assert.True(phone.Tap("Anrufen: 0381 123456"));
+            Assert.Contains("0381123456", phone.Screen());
+            Assert.True(phone.Button("Ja"));
+            Assert.Contains("android.intent.action.DIAL tel:0381123456", phone.ExternalIntents.Last());
+            Assert.True(phone.Tap("E-Mail an die Kurverwaltung"));
+            Assert.Contains("EMAIL=info@bad-sollevan.example", phone.ExternalIntents.Last());
+            Assert.True(phone.Menu("ic_action_email"));
+            Assert.Contains("SUBJECT=Anfrage aus der App", phone.ExternalIntents.Last());
+            Assert.True(phone.Tap("Visitenkarte speichern"));
+            string card = phone.ExternalIntents.Last();
+            Assert.Contains("type=text/x-vcard", card);
+            Assert.StartsWith("BEGIN:VCARD", File.ReadAllText(new Uri(card.Split(' ')[1]).LocalPath));
+            Assert.True(phone.Tap("Code am Schild scannen"));
+            phone.Scan("bad_sollevan_KURPARK");
+            Assert.Contains("\"Der Kurpark\"", phone.Screen());
+            phone.Back();
+            Assert.True(phone.Tap("Code am Schild scannen"));
+            phone.Scan("kein_bekannter_code");
+            Assert.Contains("toast: Code nicht erkannt.", phone.Screen());
+        }
+
+        [Fact]
+        public void ImageMailAddsEditsRemovesAndUploads()
+        {
+            var server = App.Server();
+            try
+            {
+                string data = (string)typeof(ServerMain).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+                var phone = App.Start();
+                Assert.True(phone.Tap("Kontakt"));
+                Assert.True(phone.Tap("Schaden melden"));
+                Assert.True(phone.Tap("Ort"));
+                Assert.True(phone.Type("Kurpark, Brunnen"));
+                Assert.True(phone.Button("Ok"));
+                Assert.Contains("\"Ort\\nKurpark, Brunnen\"", phone.Screen());
+                Assert.True(phone.Tap("Bild auswählen"));
+                Assert.True(phone.Pick(picture));
+                Assert.True(phone.Tap("Foto aufnehmen"));
+                Assert.True(phone.Pick(picture));
+                Assert.True(phone.Tap("image 2"));
+                Assert.True(phone.Button("Ja"));
+                Assert.Single(phone.Screen().Split('\n').Where(l => l.Contains("ImageView image 320x180")));
+                Assert.True(phone.Tap("Meldung absenden"));
+                Assert.Contains("toast: Nachricht gesendet", phone.Screen());
+                string upload = Directory.GetDirectories(Path.Combine(data, "uploads")).Single();
+                Assert.Contains("form_ort=Kurpark, Brunnen", File.ReadAllText(Path.Combine(upload, "fields.txt")));
+                Assert.True(File.Exists(Path.Combine(upload, "image0.jpg")));
+            }
+            finally { server.Stop(); }
+        }
+
+        // The form's untouched check: a field edited back to its text and a picture added and removed leave the form untouched.
+        [Fact]
+        public void UntouchedFormSendsNothingButItsHint()
+        {
+            var phone = App.Start();
+            string id = "test" + Guid.NewGuid().ToString("N");
+            EmailInfoModel info = null;
+            phone.Run(() => {
+                var block = new BlockModel(new FakeXmlNode("block", string.Empty, new[] { "email_id", id, "email_empty_message", "Leer." }), null);
+                var field = new ContentModel(new FakeXmlNode("content", "alt", new[] { "form", "f", "multiline", "0", "label", "Feld" }), block);
+                info = EmailInfos.collectAndApply(AppModel.CurrentApp.getID(), block, new System.Collections.Generic.List<ContentModel> { field });
+                ViewAction.fire("imagesend://" + id, 0, true, true);
+            });
+            Assert.Contains("toast: Leer.", phone.Screen());
+            phone.Run(() => ViewAction.fire("formedit://" + id + ":f", 0, true, true));
+            Assert.True(phone.Type("alt"));
+            Assert.True(phone.Button("Ok"));
+            phone.Run(() => ViewAction.fire("imageselect://" + id, 0, true, true));
+            Assert.True(phone.Pick(picture));
+            Assert.Single(info.Images);
+            phone.Run(() => ViewAction.fire("imageremove://" + id + ":0", 0, true, true));
+            Assert.True(phone.Button("Ja"));
+            phone.Run(() => ViewAction.fire("imagesend://" + id, 0, true, true));
+            Assert.Contains("toast: Leer.", phone.Screen());
+            Assert.False(info.Modified);
+            phone.Run(() => ViewAction.fire("formedit://" + id + ":f", 0, true, true));
+            Assert.True(phone.Type("neu"));
+            Assert.True(phone.Button("Ok"));
+            Assert.True(info.Modified);
+        }
+    }
+}
