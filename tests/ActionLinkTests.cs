@@ -98,5 +98,85 @@ namespace tests
             Assert.True(phone.Button("Ok"));
             Assert.True(info.Modified);
         }
+
+        [Fact]
+        public void LinksOpenTheirViewRunningOrAtStartAndOtherAppsFirst()
+        {
+            var phone = App.Start();
+            Assert.True(phone.Link("apbad.sollevan://bad.sollevan_KURPARK"));
+            Assert.Contains("\"Der Kurpark\"", phone.Screen());
+            Assert.True(phone.Menu("Beenden"));
+            Assert.True(phone.Link("apbad.sollevan://bad.sollevan_THERME"));
+            Assert.Contains("\"Solebad\"", phone.Screen());
+            Assert.True(phone.Link("apbad.sollevan://bad.sollevan.en_PARK"));
+            string screen = phone.Screen();
+            Assert.Contains("\"The spa park\"", screen);
+            Assert.Contains("menu: up", screen);
+            Assert.True(phone.Menu("up"));
+            Assert.Contains("\"Willkommen in Bad Sollevan\"", phone.Screen());
+        }
+
+        // State.openCustomUrl: only the app's prefix, an app id before the first "_", web links become web:// targets.
+        [Fact]
+        public void CustomUrlsNeedThePrefixAndAnAppIdAndKeepWebLinks()
+        {
+            var phone = App.Start();
+            phone.Screen();
+            foreach (string ignored in new[] { "apbadsollevan://bad.sollevan_KURPARK", "bad.sollevan_KURPARK", "apbad.sollevan://KURPARK", "apbad.sollevan://_KURPARK" })
+                phone.Run(() => State.openCustomUrl(ignored));
+            string screen = phone.Screen();
+            Assert.Contains("\"Willkommen in Bad Sollevan\"", screen);
+            Assert.DoesNotContain("toast:", screen);
+            phone.Run(() => State.openCustomUrl("apbad.sollevan://bad.sollevan_KURPARK###http://127.0.0.1:8377/web/index.html"));
+            Assert.Contains("MyWebView #124 http://127.0.0.1:8377/web/index.html", phone.Screen());
+        }
+
+        // LanguageSupport: the device language picks its base app; a language without a pair gets the default app.
+        [Fact]
+        public void DeviceLanguagePicksTheBaseAppAndOthersGetTheDefault()
+        {
+            foreach (var (language, welcome) in new[] { ("en", "Welcome to Bad Sollevan"), ("fr", "Willkommen in Bad Sollevan") })
+            {
+                var phone = new Device.Phone();
+                phone.SetLanguage(language);
+                Assert.True(phone.Start(), phone.Problem);
+                Assert.Contains("\"" + welcome + "\"", phone.Screen());
+            }
+            var table = new LanguageSupport(new FakeXmlNode("app", string.Empty, new[] { "id", "a", "languages", "de:a, en:b,fr:" }));
+            Assert.Equal("b", table.getAppID("en"));
+            Assert.Equal("a", table.getAppID("fr"));
+        }
+
+        // Runs only in the dev build: dotnet build tests/tests.csproj -p:DevApp=true (then build normally again).
+        [DevBuildFact]
+        public void DevBuildToastsAndItsMenuListsInstallsAndValidates()
+        {
+            var server = App.Server();
+            var output = Console.Out;
+            var log = new StringWriter();
+            try
+            {
+                var phone = App.Start();
+                Assert.Contains("toast: TestApp: 1.0", phone.Screen());
+                Assert.True(phone.Menu("ic_action_settings"));
+                Console.SetOut(log);
+                Assert.True(phone.Tap("Alle Apps Validieren"));
+                Console.SetOut(output);
+                Assert.Contains("dradavex: success", log.ToString());
+                Assert.True(phone.Tap("App Auswählen"));
+                Assert.True(phone.Tap("bad_sollevan_en"));
+                Assert.Contains("toast: Neustart erforderlich", phone.Screen());
+                Assert.Single(Directory.GetFiles(phone.DataDir, "devapp.dat", SearchOption.AllDirectories));
+            }
+            finally { Console.SetOut(output); server.Stop(); }
+        }
+
+        sealed class DevBuildFactAttribute : FactAttribute
+        {
+            public DevBuildFactAttribute()
+            {
+                if (!Setup.DEV_APP) Skip = "needs the dev build (-p:DevApp=true)";
+            }
+        }
     }
 }

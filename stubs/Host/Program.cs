@@ -1,6 +1,6 @@
 // The phone: installs the app's assets, launches its launcher activity, then runs one command a line from stdin
 // (screen, tap, longtap, type, back, tab, menu, button, location, heading, scan, alarms, boot, link, notification,
-// pick, time, language, seek, pull, swipe, quit) and prints the screen after each.
+// pick, time, language, start, seek, pull, swipe, quit) and prints the screen after each.
 using System;
 using System.Globalization;
 using Device;
@@ -45,6 +45,7 @@ public static class Program
 				case "pick": ok = phone.Pick (arg); break;
 				case "time": phone.SetTime (DateTime.ParseExact (arg, "yyyy-MM-dd'T'HH:mm", inv)); phone.Pump (); break;
 				case "language": phone.SetLanguage (arg); break;
+				case "start": ok = !phone.Running && phone.Start (); break;
 				case "seek": ok = phone.Seek (int.Parse (arg)); break;
 				case "pull": ok = phone.Pull (); break;
 				case "swipe": ok = phone.Swipe (int.Parse (arg)); break;

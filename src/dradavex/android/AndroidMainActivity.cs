@@ -343,8 +343,9 @@ namespace dradavex.android
 
 		static bool customSchemeHandling (Intent intent)
 		{
-			// The expected scheme is "ap" followed by the app id with underscores removed.
-			string scheme = "ap" + Setup.APP_ID.Replace ("_", "");
+			// The expected scheme is "ap" followed by the app id with underscores as dots, as the
+			// intent filter declares and State.openCustomUrl strips.
+			string scheme = "ap" + Setup.APP_ID.Replace ("_", ".");
 			if (intent != null && intent.Data != null && intent.Data.Scheme.Equals (scheme)) {
 				// A plus sign is turned into a space before unescaping, as in form-encoded text.
 				string text = Uri.UnescapeDataString (intent.Data.ToString ().Replace ('+', ' '));

@@ -284,10 +284,12 @@ namespace Device
 
 		public void Boot () { World.Broadcast (new Intent (Intent.ActionBootCompleted)); Pump (); }
 
-		/// <summary>Opens a link: a view intent with that data to the launcher activity (a new intent if it runs, else a fresh start).</summary>
+		/// <summary>Opens a link: a view intent with that data to the launcher activity (a new intent if it runs, else a fresh start), when its intent filter takes the link's scheme.</summary>
 		public bool Link (string url)
 		{
 			if (World.Launcher == null) return false;
+			string scheme = Android.Net.Uri.Parse (url).Scheme;
+			if (!World.Launcher.GetCustomAttributes<IntentFilterAttribute> ().Any (f => f.Actions.Contains (Intent.ActionView) && f.DataScheme == scheme)) return false;
 			var intent = new Intent (Intent.ActionView, Android.Net.Uri.Parse (url)).SetClass (null, World.Launcher);
 			var running = World.Stack.LastOrDefault (a => a.GetType () == World.Launcher);
 			World.Post (() => { if (running != null && World.Stack.Contains (running)) running.DoNewIntent (intent); else World.Launch (intent, null, -1); }, 0);

@@ -92,7 +92,7 @@ namespace Device
 			Stack.Clear (); Dialogs.Clear (); Toasts.Clear (); Notifications.Clear (); Externals.Clear (); Alarms.Clear ();
 			Pending.Clear (); Services.Clear (); LocationListeners.Clear (); LogLines.Clear (); Crashes.Clear ();
 			lock (queue) queue.Clear ();
-			LastLocation = null; Focused = null; Waiting = null; ExitStatus = null; scanText = null; scan = null;
+			LastLocation = null; Focused = null; Waiting = null; ExitStatus = null; scanText = null; scan = null; Language = "de";
 			alarmManager = new AlarmManager (); notificationManager = new NotificationManager (); sensorManager = new Android.Hardware.SensorManager.Impl ();
 			Resources = new Resources ();
 			Application = new Application ();
