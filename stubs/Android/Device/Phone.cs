@@ -84,7 +84,7 @@ namespace Device
 
 		bool Act (Action a) { World.FromUser = true; try { World.Run (a); } finally { World.FromUser = false; } Pump (); return true; }
 
-		/// <summary>Taps the view showing TEXT (or with that id name or type name, a link in a text, a map marker, a link in the web view).</summary>
+		/// <summary>Taps the view showing TEXT (or with that id name or type name, "image N" for the Nth picture shown, a link in a text, a map marker, a link in the web view).</summary>
 		public bool Tap (string text) { return Press (text, false); }
 		public bool LongTap (string text) { return Press (text, true); }
 
@@ -146,7 +146,8 @@ namespace Device
 				?? all.FirstOrDefault (v => v.Id != -1 && (World.ResourceName ("Id", v.Id) == text || "#" + v.Id == text))
 				?? all.FirstOrDefault (v => shown (v)?.Split ('\n') [0] == text)
 				?? all.FirstOrDefault (v => !string.IsNullOrEmpty (text) && shown (v)?.Contains (text) == true)
-				?? all.FirstOrDefault (v => v.GetType ().Name == text); // a view with neither text nor id, by the type the screen shows
+				?? all.FirstOrDefault (v => v.GetType ().Name == text) // a view with neither text nor id, by the type the screen shows
+				?? (text.StartsWith ("image ") && int.TryParse (text.Substring (6), out int n) ? all.OfType<ImageView> ().Where (i => i.Bitmap != null).ElementAtOrDefault (n - 1) : null);
 		}
 
 		/// <summary>Types into the open dialog's text field, the expanded search view (and submits), or the focused or only text field.</summary>
@@ -286,10 +287,12 @@ namespace Device
 		/// <summary>Reboots the device (the app stops; alarms and notifications are gone) and sends BOOT_COMPLETED.</summary>
 		public void Boot () { Pump (); World.Run (World.Reboot); World.Broadcast (new Intent (Intent.ActionBootCompleted)); Pump (); }
 
-		/// <summary>Opens a link: a view intent with that data to the launcher activity (a new intent if it runs, else a fresh start).</summary>
+		/// <summary>Opens a link: a view intent with that data to the launcher activity (a new intent if it runs, else a fresh start), when its intent filter takes the link's scheme.</summary>
 		public bool Link (string url)
 		{
 			if (World.Launcher == null) return false;
+			string scheme = Android.Net.Uri.Parse (url).Scheme;
+			if (!World.Launcher.GetCustomAttributes<IntentFilterAttribute> ().Any (f => f.Actions.Contains (Intent.ActionView) && f.DataScheme == scheme)) return false;
 			var intent = new Intent (Intent.ActionView, Android.Net.Uri.Parse (url)).SetClass (null, World.Launcher);
 			var running = World.Stack.LastOrDefault (a => a.GetType () == World.Launcher);
 			World.Post (() => { if (running != null && World.Stack.Contains (running)) running.DoNewIntent (intent); else World.Launch (intent, null, -1); }, 0);
