@@ -216,9 +216,8 @@ namespace shared_base
                     if (actionTarget.Contains("/"))
                     {
                         var current = State.getState().Gui.peekModel(State.getState().CurrentlyActiveTab);
-                        // current is a PageModel, so this concatenates its ToString() where a view
-                        // ID is expected.
-                        actionTarget = "web://" + current + "###http://" + actionTarget;
+                        // The current page's view ID becomes the caller of the web page.
+                        actionTarget = "web://" + current.getID() + "###http://" + actionTarget;
                     }
                 }
                 PageModel m = null;
