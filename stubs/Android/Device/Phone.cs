@@ -119,7 +119,8 @@ namespace Device
 				if (marker != null) return Act (() => m.map.markerClick.OnMarkerClick (marker));
 			}
 			var web = Visible (root).OfType<Android.Webkit.WebView> ().FirstOrDefault ();
-			if (web != null && text.Contains ("://")) return Act (() => web.FollowLink (text));
+			string link = web?.LinkTo (text);
+			if (link != null && !longPress) return Act (() => web.FollowLink (link));
 			return false;
 		}
 
@@ -383,6 +384,8 @@ namespace Device
 				foreach (var m in mv.map.markers) sb.AppendLine (new string (' ', depth * 2 + 2) + "marker " + m.Id + " " + m.Position + (m.Icon?.hue == Android.Gms.Maps.Model.BitmapDescriptorFactory.HueRed ? " (selected)" : string.Empty) + (mv.map.markerClick != null ? " [tap]" : string.Empty));
 				foreach (var p in mv.map.polylines) sb.AppendLine (new string (' ', depth * 2 + 2) + "route " + string.Join (" ", p.points));
 			}
+			if (v is Android.Webkit.WebView wv)
+				foreach (var l in wv.Links) sb.AppendLine (new string (' ', depth * 2 + 2) + "link \"" + l.Item1 + "\" " + l.Item2 + " [tap]");
 			foreach (var c in v.Children.ToList ()) Print (sb, c, depth + 1);
 		}
 

@@ -130,7 +130,29 @@ namespace Device
 			else Post (action, 0);
 		}
 		public static void Background (Action action) { new Task (action).Start (tracker); }
-		public static bool Busy { get { return tracker.Running > 0; } }
+		public static bool Busy { get { return tracker.Running > 0 || Net.Waiting; } }
+
+		// HTTP requests in flight (System.Net.Http's events): the device waits for an answer up to NetWaitMillis,
+		// then shows the screen as it is (a slow page under its progress dialog).
+		public static int NetWaitMillis = 3000;
+		static readonly NetRequests Net = new NetRequests ();
+		class NetRequests : System.Diagnostics.Tracing.EventListener
+		{
+			readonly List<long> started = new List<long> ();
+			public bool Waiting { get { lock (started) return started.Count > 0 && watch.ElapsedMilliseconds - started [0] < NetWaitMillis; } }
+			protected override void OnEventSourceCreated (System.Diagnostics.Tracing.EventSource source)
+			{
+				if (source.Name == "System.Net.Http") EnableEvents (source, System.Diagnostics.Tracing.EventLevel.Informational);
+			}
+			protected override void OnEventWritten (System.Diagnostics.Tracing.EventWrittenEventArgs e)
+			{
+				lock (started) {
+					if (e.EventName == "RequestStart") started.Add (watch.ElapsedMilliseconds);
+					else if (e.EventName == "RequestStop" && started.Count > 0) started.RemoveAt (0);
+				}
+				Touch ();
+			}
+		}
 
 		// Runs app code as the UI thread does; what it starts with new Task (...).Start () is tracked.
 		public static void Run (Action action)
