@@ -132,14 +132,14 @@ namespace Device
 		public static void Background (Action action) { new Task (action).Start (tracker); }
 		public static bool Busy { get { return tracker.Running > 0 || Net.Waiting; } }
 
-		// HTTP requests in flight (System.Net.Http's events): the device waits for an answer up to NetWaitMillis,
-		// then shows the screen as it is (a slow page under its progress dialog).
+		// HTTP requests in flight (System.Net.Http's events; the events name no request, so a stop ends the newest): the device
+		// waits for an answer up to NetWaitMillis after the newest start, then shows the screen as it is (a slow page under its dialog).
 		public static int NetWaitMillis = 3000;
 		static readonly NetRequests Net = new NetRequests ();
 		class NetRequests : System.Diagnostics.Tracing.EventListener
 		{
 			readonly List<long> started = new List<long> ();
-			public bool Waiting { get { lock (started) return started.Count > 0 && watch.ElapsedMilliseconds - started [0] < NetWaitMillis; } }
+			public bool Waiting { get { lock (started) return started.Count > 0 && watch.ElapsedMilliseconds - started [started.Count - 1] < NetWaitMillis; } }
 			protected override void OnEventSourceCreated (System.Diagnostics.Tracing.EventSource source)
 			{
 				if (source.Name == "System.Net.Http") EnableEvents (source, System.Diagnostics.Tracing.EventLevel.Informational);
@@ -148,7 +148,7 @@ namespace Device
 			{
 				lock (started) {
 					if (e.EventName == "RequestStart") started.Add (watch.ElapsedMilliseconds);
-					else if (e.EventName == "RequestStop" && started.Count > 0) started.RemoveAt (0);
+					else if (e.EventName == "RequestStop" && started.Count > 0) started.RemoveAt (started.Count - 1);
 				}
 				Touch ();
 			}
