@@ -82,7 +82,7 @@ namespace Device
 		/// <summary>Runs app code on the UI thread as a user action does (what it starts is tracked), then pumps.</summary>
 		public bool Run (Action a) { return Act (a); }
 
-		bool Act (Action a) { World.FromUser = true; try { World.Run (a); } finally { World.FromUser = false; } Pump (); return true; }
+		bool Act (Action a) { World.FromUser = true; try { World.Run (a); } finally { World.FromUser = false; } World.Touch (); Pump (); return true; }
 
 		/// <summary>Taps the view showing TEXT (or with that id name, a link in a text, a map marker, a link in the web view).</summary>
 		public bool Tap (string text) { return Press (text, false); }

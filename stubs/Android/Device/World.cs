@@ -130,7 +130,23 @@ namespace Device
 			else Post (action, 0);
 		}
 		public static void Background (Action action) { new Task (action).Start (tracker); }
-		public static bool Busy { get { return tracker.Running > 0; } }
+		public static bool Busy { get { return tracker.Running > 0 || requests > 0; } }
+
+		// HTTP requests the app sends (HttpWebRequest runs on HttpClient, which reports each one to the
+		// "System.Net.Http" activity source) count as running until their answer is in.
+		static int requests;
+		static readonly System.Diagnostics.ActivityListener http = Listen ();
+		static System.Diagnostics.ActivityListener Listen ()
+		{
+			var l = new System.Diagnostics.ActivityListener {
+				ShouldListenTo = s => s.Name == "System.Net.Http",
+				Sample = (ref System.Diagnostics.ActivityCreationOptions<System.Diagnostics.ActivityContext> o) => System.Diagnostics.ActivitySamplingResult.AllData,
+				ActivityStarted = a => Interlocked.Increment (ref requests),
+				ActivityStopped = a => { Interlocked.Decrement (ref requests); Touch (); }
+			};
+			System.Diagnostics.ActivitySource.AddActivityListener (l);
+			return l;
+		}
 
 		// Runs app code as the UI thread does; what it starts with new Task (...).Start () is tracked.
 		public static void Run (Action action)
