@@ -20,7 +20,8 @@ namespace shared_base
 
 		public News (ViewModel pageModel)
 		{
-			// SpecialViewModel.asViewModel wraps the special node as the view's only child.
+			// SpecialViewModel.asViewModel wraps the special node as the view's only child; the
+			// model of loaded news keeps it first (TeltatiaNews refreshes with that model).
 			this.specialNode = pageModel.getNode ().getChild (0);
 			this.stream = new MemoryStream ();
 			this.download = new Download (this, this.stream);
@@ -55,7 +56,9 @@ namespace shared_base
 			}
 			string result = new UTF8Encoding (false).GetString (this.stream.ToArray ());
 			JArray parsed = JsonConvert.DeserializeObject<JArray> (result, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
-			FakeXmlNode view = new FakeXmlNode ("view", string.Empty, new string[] { "id", specialNode.getAttribute ("id", string.Empty) }, null);
+			// The special node stays the view's first child (blocks are read by tag), so a refresh
+			// built from this model asks for the same channel again.
+			FakeXmlNode view = new FakeXmlNode ("view", string.Empty, new string[] { "id", specialNode.getAttribute ("id", string.Empty) }, specialNode);
 			foreach (JToken item in parsed) {
 				FakeXmlNode block = new FakeXmlNode ("block", string.Empty, new string[] {
 					"header_line", (string)item ["title"] ?? string.Empty,

@@ -16,15 +16,21 @@ public static class Packer
 	public const long BUNDLE_TIMESTAMP = 1704067200;
 	public const string DEFAULT_APP_ID = "bad_sollevan";
 
-	// pack [contentDir [outFile]]: every app folder in contentDir goes into outFile.
+	// pack [contentDir [outFile]]: the default app and the apps its "languages" attribute names go
+	// into outFile; the other app folders of contentDir are sub-apps, left on the server until the
+	// app installs them.
 	public static int Run (string[] args)
 	{
 		string root = findRepoRoot ();
 		string contentDir = args.Length > 1 ? args [1] : Path.Combine (root, "stubs", "Server", "content");
 		string outFile = args.Length > 2 ? args [2] : Path.Combine (root, "src", "Assets", "app_plist2.dat");
-		List<string> appIDs = new List<string> ();
-		foreach (string dir in Directory.GetDirectories (contentDir))
-			appIDs.Add (Path.GetFileName (dir));
+		List<string> appIDs = new List<string> { DEFAULT_APP_ID };
+		string languages = (string)XDocument.Load (Path.Combine (contentDir, DEFAULT_APP_ID, "app_plist.xml")).Root.Attribute ("languages") ?? string.Empty;
+		foreach (string pair in languages.Split (',', StringSplitOptions.RemoveEmptyEntries)) {
+			string appID = pair.Substring (pair.IndexOf (':') + 1).Trim ();
+			if (!appIDs.Contains (appID) && Directory.Exists (Path.Combine (contentDir, appID)))
+				appIDs.Add (appID);
+		}
 		appIDs.Sort (StringComparer.Ordinal);
 		Directory.CreateDirectory (Path.GetDirectoryName (Path.GetFullPath (outFile)));
 		File.WriteAllBytes (outFile, Pack (contentDir, appIDs, DEFAULT_APP_ID, BUNDLE_TIMESTAMP));

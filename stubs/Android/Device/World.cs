@@ -181,6 +181,8 @@ namespace Device
 				if (passes++ >= 10) return true;
 				long before = Interlocked.Read (ref lastTouch);
 				Run (ScreenPass);
+				// a request the pass started (the news page loads on its first draw) shows up from a pool thread
+				if (Interlocked.Read (ref lastTouch) == before && !Busy) Thread.Sleep (50);
 				if (Interlocked.Read (ref lastTouch) == before && !Busy) return true;
 			}
 			return true;
