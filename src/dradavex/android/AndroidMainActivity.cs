@@ -406,6 +406,14 @@ namespace dradavex.android
 			ActionBar.SetDisplayHomeAsUpEnabled (enalbe);
 		}
 
+		// GUI.reload (also for a subapp pushed or popped) hands its menu items to new tabs.
+		public void resetTabs ()
+		{
+			MenuItems.Clear ();
+			TabsSetup = false;
+			ActionBar.RemoveAllTabs ();
+		}
+
 		protected override void OnNewIntent (Intent intent)
 		{
 			base.OnNewIntent (intent);

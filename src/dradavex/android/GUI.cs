@@ -45,6 +45,7 @@ namespace dradavex.android
             MainActivity.CURRENT.InvalidateOptionsMenu();
 
             AppModel appModel = AppModel.CurrentApp;
+            MainActivity.CURRENT.resetTabs();
 
             int tabIndex = 0;
             foreach (MenuItemModel menuItem in appModel.MenuItems)
