@@ -272,7 +272,6 @@ namespace tests
             stalled.Start();
             try
             {
-                phone.TimeoutMillis = 1000;
                 phone.Tab(3);
                 phone.Menu("ic_action_refresh");
                 Assert.Contains("dialog \"Lade ...\"", phone.Screen());

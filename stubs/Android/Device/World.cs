@@ -130,19 +130,21 @@ namespace Device
 			else Post (action, 0);
 		}
 		public static void Background (Action action) { new Task (action).Start (tracker); }
-		public static bool Busy { get { return tracker.Running > 0 || requests > 0; } }
+		public static bool Busy { get { return tracker.Running > 0 || Requesting; } }
 
 		// HTTP requests the app sends (HttpWebRequest runs on HttpClient, which reports each one to the
-		// "System.Net.Http" activity source) count as running until their answer is in.
-		static int requests;
+		// "System.Net.Http" activity source) count as running until their answer is in, for at most 5 s,
+		// so a server that never answers leaves the app's progress dialog on the screen to cancel.
+		static readonly System.Collections.Concurrent.ConcurrentDictionary<System.Diagnostics.Activity, long> requests = new System.Collections.Concurrent.ConcurrentDictionary<System.Diagnostics.Activity, long> ();
+		static bool Requesting { get { long now = watch.ElapsedMilliseconds; return requests.Values.Any (t => now - t < 5000); } }
 		static readonly System.Diagnostics.ActivityListener http = Listen ();
 		static System.Diagnostics.ActivityListener Listen ()
 		{
 			var l = new System.Diagnostics.ActivityListener {
 				ShouldListenTo = s => s.Name == "System.Net.Http",
 				Sample = (ref System.Diagnostics.ActivityCreationOptions<System.Diagnostics.ActivityContext> o) => System.Diagnostics.ActivitySamplingResult.AllData,
-				ActivityStarted = a => Interlocked.Increment (ref requests),
-				ActivityStopped = a => { Interlocked.Decrement (ref requests); Touch (); }
+				ActivityStarted = a => requests [a] = watch.ElapsedMilliseconds,
+				ActivityStopped = a => { long t; requests.TryRemove (a, out t); Touch (); }
 			};
 			System.Diagnostics.ActivitySource.AddActivityListener (l);
 			return l;
