@@ -80,7 +80,9 @@ namespace tests
                 Assert.True(phone.Tab(3));
                 Assert.True(phone.Tap("Apotheken"));
                 screen = phone.Screen();
-                Assert.Matches(DateTime.Today.ToString("dd.MM.yyyy") + ": [^\"]*, 1234[56] Bad Sollevan, Tel\\.", screen);
+                // apo_zeitraum="2": the town's pharmacy on duty today and tomorrow, with call and route buttons
+                Assert.Single(Regex.Matches(screen, DateTime.Today.ToString("dd.MM.yyyy") + ": [^\"]*, 1234[56] Bad Sollevan, Tel\\."));
+                Assert.Single(Regex.Matches(screen, DateTime.Today.AddDays(1).ToString("dd.MM.yyyy") + ": [^\"]*, 1234[56] Bad Sollevan, Tel\\."));
                 Assert.Equal(2, Regex.Matches(screen, " Anrufen\"").Count);
                 Assert.Equal(2, Regex.Matches(screen, "\"Anfahrt\"").Count);
                 Assert.Empty(phone.Crashes);
@@ -89,7 +91,7 @@ namespace tests
         }
 
         [Fact]
-        public void PharmaciesFollowRangeDistanceAndCountWithCallAndRouteButtons()
+        public void PharmaciesNearMeFollowDistanceAndCountAndCallAndRouteNeedWhatTheyNeed()
         {
             var server = App.Server();
             try
@@ -97,11 +99,6 @@ namespace tests
                 var phone = App.Start();
                 phone.Tab(3);
                 phone.Tap("Apotheken");
-                string screen = phone.Screen();
-                // apo_zeitraum="2": today and tomorrow, the town's pharmacy on duty each day
-                Assert.Single(Regex.Matches(screen, DateTime.Today.ToString("dd.MM.yyyy") + ": "));
-                Assert.Single(Regex.Matches(screen, DateTime.Today.AddDays(1).ToString("dd.MM.yyyy") + ": "));
-                Assert.DoesNotContain("Kirchdorf", screen);
                 Assert.True(phone.Tap("Anfahrt"));
                 Assert.Contains("toast: Derzeitige Position unbekannt", phone.Screen());
 
@@ -110,7 +107,7 @@ namespace tests
                 Assert.Contains("toast: Derzeitige Position unbekannt", phone.Screen());
                 phone.Location(54.15, 13.30);
                 phone.Tap("Apotheken in der Nähe");
-                screen = phone.Screen();
+                string screen = phone.Screen();
                 // apo_nearme with apo_count="2": the nearest two on duty today, Kirchdorf first
                 Assert.Matches("12350 Kirchdorf[^\\n]*\\n(.*\\n)*.*12345 Bad Sollevan", screen);
                 Assert.DoesNotContain("Neuhafen", screen);
