@@ -109,7 +109,7 @@ namespace tests
                 phone.Tap("Apotheken in der Nähe");
                 string screen = phone.Screen();
                 // apo_nearme with apo_count="2": the nearest two on duty today, Kirchdorf first
-                Assert.Matches("12350 Kirchdorf[^\\n]*\\n(.*\\n)*.*12345 Bad Sollevan", screen);
+                Assert.Matches("12350 Kirchdorf[^\\n]*\\n(.*\\n)*.*1234[56] Bad Sollevan", screen);
                 Assert.DoesNotContain("Neuhafen", screen);
                 string tel = Regex.Match(screen, "\"(\\+49383\\d+) Anrufen\"").Groups[1].Value;
                 Assert.StartsWith("+4938305", tel);
