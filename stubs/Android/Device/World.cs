@@ -136,28 +136,24 @@ namespace Device
 			else Post (action, 0);
 		}
 		public static void Background (Action action) { new Task (action).Start (tracker); }
-		public static bool Busy { get { return tracker.Running > 0 || Net.Waiting; } }
+		public static bool Busy { get { return tracker.Running > 0 || Requesting; } }
 
-		// HTTP requests in flight (System.Net.Http's events; the events name no request, so a stop ends the newest): the device
-		// waits for an answer up to NetWaitMillis after the newest start, then shows the screen as it is (a slow page under its dialog).
-		public static int NetWaitMillis = 3000;
-		static readonly NetRequests Net = new NetRequests ();
-		class NetRequests : System.Diagnostics.Tracing.EventListener
+		// HTTP requests the app sends (HttpWebRequest runs on HttpClient, which reports each one to the
+		// "System.Net.Http" activity source) count as running until their answer is in, for at most 5 s,
+		// so a server that never answers leaves the app's progress dialog on the screen to cancel.
+		static readonly System.Collections.Concurrent.ConcurrentDictionary<System.Diagnostics.Activity, long> requests = new System.Collections.Concurrent.ConcurrentDictionary<System.Diagnostics.Activity, long> ();
+		static bool Requesting { get { long now = watch.ElapsedMilliseconds; return requests.Values.Any (t => now - t < 5000); } }
+		static readonly System.Diagnostics.ActivityListener http = Listen ();
+		static System.Diagnostics.ActivityListener Listen ()
 		{
-			readonly List<long> started = new List<long> ();
-			public bool Waiting { get { lock (started) return started.Count > 0 && watch.ElapsedMilliseconds - started [started.Count - 1] < NetWaitMillis; } }
-			protected override void OnEventSourceCreated (System.Diagnostics.Tracing.EventSource source)
-			{
-				if (source.Name == "System.Net.Http") EnableEvents (source, System.Diagnostics.Tracing.EventLevel.Informational);
-			}
-			protected override void OnEventWritten (System.Diagnostics.Tracing.EventWrittenEventArgs e)
-			{
-				lock (started) {
-					if (e.EventName == "RequestStart") started.Add (watch.ElapsedMilliseconds);
-					else if (e.EventName == "RequestStop" && started.Count > 0) started.RemoveAt (started.Count - 1);
-				}
-				Touch ();
-			}
+			var l = new System.Diagnostics.ActivityListener {
+				ShouldListenTo = s => s.Name == "System.Net.Http",
+				Sample = (ref System.Diagnostics.ActivityCreationOptions<System.Diagnostics.ActivityContext> o) => System.Diagnostics.ActivitySamplingResult.AllData,
+				ActivityStarted = a => requests [a] = watch.ElapsedMilliseconds,
+				ActivityStopped = a => { long t; requests.TryRemove (a, out t); Touch (); }
+			};
+			System.Diagnostics.ActivitySource.AddActivityListener (l);
+			return l;
 		}
 
 		// Runs app code as the UI thread does; what it starts with new Task (...).Start () is tracked.
@@ -193,6 +189,8 @@ namespace Device
 				if (passes++ >= 10) return true;
 				long before = Interlocked.Read (ref lastTouch);
 				Run (ScreenPass);
+				// a request the pass started (the news page loads on its first draw) shows up from a pool thread
+				if (Interlocked.Read (ref lastTouch) == before && !Busy) Thread.Sleep (50);
 				if (Interlocked.Read (ref lastTouch) == before && !Busy) return true;
 			}
 			return true;
