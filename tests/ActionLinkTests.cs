@@ -41,10 +41,8 @@ namespace tests
         [Fact]
         public void ImageMailAddsEditsRemovesAndUploads()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
-                string data = (string)typeof(ServerMain).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
                 var phone = App.Start();
                 Assert.True(phone.Tap("Kontakt"));
                 Assert.True(phone.Tap("Schaden melden"));
@@ -61,11 +59,10 @@ namespace tests
                 Assert.Single(phone.Screen().Split('\n').Where(l => l.Contains("ImageView image 320x180")));
                 Assert.True(phone.Tap("Meldung absenden"));
                 Assert.Contains("toast: Nachricht gesendet", phone.Screen());
-                string upload = Directory.GetDirectories(Path.Combine(data, "uploads")).Single();
+                string upload = Directory.GetDirectories(Path.Combine(server.Data, "uploads")).Single();
                 Assert.Contains("form_ort=Kurpark, Brunnen", File.ReadAllText(Path.Combine(upload, "fields.txt")));
                 Assert.True(File.Exists(Path.Combine(upload, "image0.jpg")));
             }
-            finally { server.Stop(); }
         }
 
         // The form's untouched check: a field edited back to its text and a picture added and removed leave the form untouched.
@@ -151,7 +148,7 @@ namespace tests
         [DevBuildFact]
         public void DevBuildToastsAndItsMenuListsInstallsAndValidates()
         {
-            var server = App.Server();
+            using var server = App.Server();
             var output = Console.Out;
             var log = new StringWriter();
             try
@@ -168,7 +165,7 @@ namespace tests
                 Assert.Contains("toast: Neustart erforderlich", phone.Screen());
                 Assert.Single(Directory.GetFiles(phone.DataDir, "devapp.dat", SearchOption.AllDirectories));
             }
-            finally { Console.SetOut(output); server.Stop(); }
+            finally { Console.SetOut(output); }
         }
 
         sealed class DevBuildFactAttribute : FactAttribute

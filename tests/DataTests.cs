@@ -68,11 +68,9 @@ public class DataTests
 	[Fact]
 	public void PackerRebuildsTheShippedBundle ()
 	{
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists (Path.Combine (dir, "stubs", "Server", "content")))
-			dir = Path.GetDirectoryName (dir);
+		string home = ServerMain.ProjectDir ();
 		string packed = Path.Combine (Path.GetTempPath (), "repacked_app_plist2.dat");
-		Assert.Equal (0, Packer.Run (new[] { "pack", Path.Combine (dir, "stubs", "Server", "content"), packed }));
-		Assert.Equal (File.ReadAllBytes (Path.Combine (dir, "src", "Assets", "app_plist2.dat")), File.ReadAllBytes (packed));
+		Assert.Equal (0, Packer.Run (new[] { "pack", Path.Combine (home, "content"), packed }));
+		Assert.Equal (File.ReadAllBytes (Path.Combine (home, "..", "..", "src", "Assets", "app_plist2.dat")), File.ReadAllBytes (packed));
 	}
 }

@@ -47,8 +47,7 @@ namespace tests
         [Fact]
         public void RouteAsksTheServerAndOpensDirectionsOrTheInAppMapWhenEmpty()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
                 var phone = App.Start();
                 Assert.True(phone.Tap("Umgebung"));
@@ -65,10 +64,6 @@ namespace tests
                 string map = phone.Screen();
                 Assert.Contains("activity MapsActivity", map);
                 Assert.Contains("route 52.52,13.405 54.0975,13.389", map);
-            }
-            finally
-            {
-                server.Stop();
             }
         }
 

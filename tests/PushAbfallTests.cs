@@ -26,8 +26,7 @@ namespace tests
         [Fact]
         public void HourlyPollShowsTheNewMessageOnceAndTheTapOpensTheNewsTab()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
                 var phone = App.Start();
                 phone.SetTime(Tomorrow.AddHours(10));
@@ -47,17 +46,12 @@ namespace tests
                 Assert.Equal(1, phone.FireAlarms());
                 Assert.Empty(phone.Crashes);
             }
-            finally
-            {
-                server.Stop();
-            }
         }
 
         [Fact]
         public void WasteRemindersFollowTheSubscriptionAndComeBackAfterBoot()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
                 var phone = App.Start();
                 Assert.True(TabNamed(phone, "Abfall"));
@@ -80,17 +74,12 @@ namespace tests
                 Assert.DoesNotContain("Restmüll, 21.01.2030", shown);
                 Assert.DoesNotContain(shown, n => n.StartsWith("Papier"));
             }
-            finally
-            {
-                server.Stop();
-            }
         }
 
         [Fact]
         public void NoPollFromTenAtNightToSevenInTheMorning()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
                 var phone = App.Start();
                 var times = new[] { (21, 59, true), (22, 0, false), (30, 59, false), (31, 0, true) };
@@ -102,17 +91,12 @@ namespace tests
                     Assert.Equal(polls, phone.Log.Count(l => l.EndsWith(": on alarm")) > before);
                 }
             }
-            finally
-            {
-                server.Stop();
-            }
         }
 
         [Fact]
         public void PollShowsTheNewestMessageNotSeenBeforeAndKeepsTheServerList()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
                 var phone = App.Start();
                 phone.Run(() =>
@@ -128,17 +112,12 @@ namespace tests
                 phone.Run(() => kept = PullInfo.load(MainActivity.CURRENT).LastPushMessages.Count);
                 Assert.Equal(2, kept);
             }
-            finally
-            {
-                server.Stop();
-            }
         }
 
         [Fact]
         public void AtMost64RemindersAreScheduledAndPastOnesAreSkipped()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
                 var phone = App.Start();
                 bool code63 = false, code64 = true;
@@ -164,10 +143,6 @@ namespace tests
                 phone.FireAlarms();
                 var shown = phone.Notifications.Where(n => n.StartsWith("Tonne")).ToList();
                 Assert.Equal(Enumerable.Range(0, 64).Select(i => "Tonne " + i), shown);
-            }
-            finally
-            {
-                server.Stop();
             }
         }
 

@@ -19,25 +19,13 @@ namespace tests
         /// <summary>A copy of the sample content; change edits the base app's xml; without the sub-app if asked.</summary>
         static string Content(Func<string, string> change = null, bool withSubapp = true)
         {
-            string from = Path.Combine(ServerMain.ProjectDir(), "content");
-            string to = Path.Combine(Path.GetTempPath(), "content-" + Guid.NewGuid().ToString("N"));
-            foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-            {
-                string rel = Path.GetRelativePath(from, f);
-                if (!withSubapp && rel.StartsWith("bad_sollevan_hafen")) continue;
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(to, rel)));
-                File.Copy(f, Path.Combine(to, rel));
-            }
+            string to = App.Copy(Path.Combine(ServerMain.ProjectDir(), "content"), "content-", rel => !withSubapp && rel.StartsWith("bad_sollevan_hafen"));
             string xml = Path.Combine(to, "bad_sollevan", "app_plist.xml");
             if (change != null) File.WriteAllText(xml, change(File.ReadAllText(xml)));
             return to;
         }
 
         static string Warmer(string xml) => xml.Replace("Solewasser, 32 Grad", "Solewasser, 34 Grad");
-
-        /// <summary>The server's own copy of its data folder.</summary>
-        static string DataOf(ServerMain server) =>
-            (string)typeof(ServerMain).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
 
         static string[] Installed(Phone phone, string pattern) =>
             Directory.GetFiles(phone.DataDir, pattern, SearchOption.AllDirectories).Select(Path.GetFileName).ToArray();
@@ -53,8 +41,7 @@ namespace tests
         [Fact]
         public void NewsWeatherAndPharmacyPagesShowWhatTheServerComputes()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
                 var phone = App.Start();
                 Assert.True(phone.Tab(3));
@@ -62,7 +49,7 @@ namespace tests
                 string screen = phone.Screen();
                 Assert.Contains("\"Baustelle Hafenstraße\"", screen);
                 Assert.DoesNotContain("Konzert im Kurpark", screen);
-                string news = Path.Combine(DataOf(server), "news.json");
+                string news = Path.Combine(server.Data, "news.json");
                 File.WriteAllText(news, File.ReadAllText(news).Replace("[", "[\n{ \"appid\": \"bad_sollevan\", \"channel\": \"verkehr\", \"date\": \"2025-05-11 06:00\", \"title\": \"Sperrung Kurallee\", \"text\": \"Heute gesperrt.\" },"));
                 Assert.True(phone.Pull());
                 screen = phone.Screen();
@@ -87,14 +74,12 @@ namespace tests
                 Assert.Equal(2, Regex.Matches(screen, "\"Anfahrt\"").Count);
                 Assert.Empty(phone.Crashes);
             }
-            finally { server.Stop(); }
         }
 
         [Fact]
         public void PharmaciesNearMeFollowDistanceAndCountAndCallAndRouteNeedWhatTheyNeed()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
                 var phone = App.Start();
                 phone.Tab(3);
@@ -119,14 +104,12 @@ namespace tests
                 Assert.Contains(phone.ExternalIntents, i => i.Contains("tel:" + tel));
                 Assert.Contains(phone.ExternalIntents, i => i.Contains("maps.google.com/maps?saddr=54.15,13.3&daddr=54.1"));
             }
-            finally { server.Stop(); }
         }
 
         [Fact]
         public void UpdateAtStartAsksDownloadsAndReloadsWithTheNewContent()
         {
-            var server = App.Server(Content(Warmer));
-            try
+            using (var server = App.Server(Content(Warmer)))
             {
                 var phone = App.Start();
                 Assert.Contains(Dialog, phone.Screen());
@@ -139,16 +122,15 @@ namespace tests
                 phone.Tab(2);
                 Assert.Contains("\"Warmes Solewasser, 34 Grad.\"", phone.Screen());
             }
-            finally { server.Stop(); }
         }
 
         [Fact]
         public void RefreshToolbarSaysCurrentAndKeepsClicksUntilAnUpdateIsDelivered()
         {
-            var server = App.Server();
-            var phone = App.Start();
-            try
+            Phone phone;
+            using (App.Server())
             {
+                phone = App.Start();
                 Assert.DoesNotContain("Neue Inhalte", phone.Screen());
                 int before = Clicked(phone);
                 phone.Tap("Kurpark");
@@ -158,9 +140,7 @@ namespace tests
                 Assert.Empty(Installed(phone, "*.update"));
                 Assert.Equal(before + 1, Clicked(phone));
             }
-            finally { server.Stop(); }
-            server = App.Server(Content(Warmer));
-            try
+            using (App.Server(Content(Warmer)))
             {
                 Assert.True(phone.Menu("ic_action_refresh"));
                 Assert.Equal(new[] { "bad_sollevan_0.update" }, Installed(phone, "*.update"));
@@ -168,15 +148,13 @@ namespace tests
                 phone.Tab(2);
                 Assert.Contains("34 Grad", phone.Screen());
             }
-            finally { server.Stop(); }
         }
 
         [Fact]
         public void AutoUpdateAtStartDownloadsWithoutAskingOnlyTheFirstTime()
         {
             string auto = Content(x => Warmer(x).Replace("xml_version=\"1\"", "xml_version=\"1\" initial_auto_update=\"1\""));
-            var server = App.Server(auto);
-            try
+            using (var server = App.Server(auto))
             {
                 var phone = new Phone();
                 // the installed content asks for an update at its first start
@@ -190,19 +168,16 @@ namespace tests
                 phone.Tab(2);
                 Assert.Contains("34 Grad", phone.Screen());
 
-                var again = new Phone(phone.DataDir);
-                Assert.True(again.Start(), again.Problem);
+                var again = App.Start(phone.DataDir);
                 Assert.Equal(2, Installed(again, "*.update").Length);
                 Assert.DoesNotContain("toast:", again.Screen());
             }
-            finally { server.Stop(); }
         }
 
         [Fact]
         public void SubappInstallsOnRequestThenIsPushedAndHomeReturns()
         {
-            var server = App.Server();
-            try
+            using (var server = App.Server())
             {
                 var phone = App.Start();
                 phone.Tab(3);
@@ -222,7 +197,6 @@ namespace tests
                 Assert.DoesNotContain("Region verfügbar", screen);
                 Assert.Contains("tabs: [Hafen] | Markt", screen);
             }
-            finally { server.Stop(); }
         }
 
         [Fact]
@@ -241,10 +215,9 @@ namespace tests
             Assert.Empty(Installed(phone, "bad_sollevan_hafen.dat"));
 
             // the server holds no sub-app and no forecast for the place: 404
-            var server = App.Server(Content(withSubapp: false));
-            try
+            using (var server = App.Server(Content(withSubapp: false)))
             {
-                string wetter = Path.Combine(DataOf(server), "wetter.csv");
+                string wetter = Path.Combine(server.Data, "wetter.csv");
                 File.WriteAllLines(wetter, File.ReadAllLines(wetter).Where(l => !l.StartsWith("Bad Sollevan")));
                 phone.Tap("Region Hafen");
                 phone.Button("Ja");
@@ -256,7 +229,6 @@ namespace tests
                 Assert.Contains("tabs: Start | Info | Therme | [Service]", screen);
                 Assert.Contains("\"Region Hafen\"", screen);
             }
-            finally { server.Stop(); }
             Assert.Empty(phone.Crashes);
         }
 
@@ -265,9 +237,7 @@ namespace tests
         {
             var phone = App.Start();
             // a server that takes the request and never answers
-            var stalled = new TcpListener(IPAddress.Loopback, 8377);
-            stalled.Start();
-            try
+            using (App.Stalled())
             {
                 phone.Tab(3);
                 phone.Menu("ic_action_refresh");
@@ -281,7 +251,6 @@ namespace tests
                 Assert.Empty(Installed(phone, "*.update"));
                 Assert.Empty(Installed(phone, "download.tmp"));
             }
-            finally { stalled.Stop(); }
         }
     }
 }

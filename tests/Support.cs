@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using Device;
 using Xunit;
@@ -18,17 +20,41 @@ namespace tests
             return phone;
         }
 
-        public static ServerMain Server(string contentDir = null)
+        public static Running Server(string contentDir = null)
         {
             string home = ServerMain.ProjectDir();
-            string data = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
-            foreach (string f in Directory.GetFiles(Path.Combine(home, "data"), "*", SearchOption.AllDirectories))
+            return new Running(Copy(Path.Combine(home, "data"), "server-"), contentDir ?? Path.Combine(home, "content"));
+        }
+
+        /// <summary>A copy of a folder in the temp folder, without the files whose relative path skip names.</summary>
+        public static string Copy(string from, string prefix, Func<string, bool> skip = null)
+        {
+            string to = Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"));
+            foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
             {
-                string to = Path.Combine(data, Path.GetRelativePath(Path.Combine(home, "data"), f));
-                Directory.CreateDirectory(Path.GetDirectoryName(to));
-                File.Copy(f, to);
+                string rel = Path.GetRelativePath(from, f);
+                if (skip != null && skip(rel)) continue;
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(to, rel)));
+                File.Copy(f, Path.Combine(to, rel));
             }
-            return ServerMain.Start(8377, data, contentDir ?? Path.Combine(home, "content"));
+            return to;
+        }
+
+        /// <summary>A server on 127.0.0.1:8377 that takes connections and never answers.</summary>
+        public static TcpListener Stalled()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 8377);
+            listener.Start();
+            return listener;
+        }
+
+        /// <summary>The running server stand-in; Data is its own copy of the data folder; Dispose stops it.</summary>
+        public sealed class Running : IDisposable
+        {
+            readonly ServerMain server;
+            public readonly string Data;
+            public Running(string data, string content) { Data = data; server = ServerMain.Start(8377, data, content); }
+            public void Dispose() { server.Stop(); }
         }
     }
 }

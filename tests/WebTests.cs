@@ -26,7 +26,7 @@ namespace tests
         [Fact]
         public void PageLoadsGoesBackAndForwardAndOpensInTheBrowser()
         {
-            using var server = new Running(App.Server());
+            using var server = App.Server();
             var phone = OpenWebPage();
             string screen = phone.Screen();
             Assert.Contains("MyWebView #124 " + Index + " \"Bad Sollevan – Veranstaltungen\"", screen);
@@ -48,7 +48,7 @@ namespace tests
         [Fact]
         public void IcsLinkIsParsedAndOfferedToTheCalendar()
         {
-            using var server = new Running(App.Server());
+            using var server = App.Server();
             var phone = OpenWebPage();
             Assert.True(phone.Tap("Termine (Kalender)"));
             Assert.Contains("dialog \"Termin im Kalender eintragen?\"", phone.Screen());
@@ -64,7 +64,7 @@ namespace tests
         [Fact]
         public void EveryWebTargetOpensTheWebView()
         {
-            using var server = new Running(App.Server());
+            using var server = App.Server();
             var phone = App.Start();
             phone.Tab(1);
             phone.Tap("Im Netz");
@@ -82,33 +82,24 @@ namespace tests
         public void SlowPageShowsLoadingUntilCancelled()
         {
             var phone = App.Start();
-            // A server that takes connections and never answers.
-            var slow = new TcpListener(IPAddress.Loopback, 8377);
-            slow.Start();
-            try
-            {
-                phone.Tab(1);
-                phone.Tap("Im Netz");
-                phone.Tap("Termine und Kalender");
-                string screen = phone.Screen();
-                Assert.Contains(Index + " (loading)", screen);
-                Assert.Contains("dialog \"Lade ..\" (progress)", screen);
-                Assert.True(phone.Button("Abbruch"));
-                screen = phone.Screen();
-                Assert.Contains(Index + " (stopped)", screen);
-                Assert.DoesNotContain("Lade ..", screen);
-                Assert.Contains("ImageButton #reload image=black_refresh [tap]", screen);
-            }
-            finally
-            {
-                slow.Stop();
-            }
+            using var slow = App.Stalled();
+            phone.Tab(1);
+            phone.Tap("Im Netz");
+            phone.Tap("Termine und Kalender");
+            string screen = phone.Screen();
+            Assert.Contains(Index + " (loading)", screen);
+            Assert.Contains("dialog \"Lade ..\" (progress)", screen);
+            Assert.True(phone.Button("Abbruch"));
+            screen = phone.Screen();
+            Assert.Contains(Index + " (stopped)", screen);
+            Assert.DoesNotContain("Lade ..", screen);
+            Assert.Contains("ImageButton #reload image=black_refresh [tap]", screen);
         }
 
         [Fact]
         public void CustomLinksAreDispatchedAndOtherLinksOfTheWebContextGetTheAppHeader()
         {
-            using var server = new Running(App.Server());
+            using var server = App.Server();
             var phone = OpenWebPage();
             // A /route link of the web context: the route from the server, then the map (two points: external directions).
             Assert.True(phone.Tap("Route vom Kurpark nach Kirchdorf"));
@@ -130,13 +121,6 @@ namespace tests
             Assert.False(otherHost || noQuery || otherPath || noHost);
             Assert.Equal("1", MyWebViewClient.getExtraHeaders("http://127.0.0.1:8377/web/seite.html")["AppRequest"]);
             Assert.Null(MyWebViewClient.getExtraHeaders("http://localhost:8377/web/seite.html"));
-        }
-
-        sealed class Running : IDisposable
-        {
-            readonly ServerMain server;
-            public Running(ServerMain server) { this.server = server; }
-            public void Dispose() { server.Stop(); }
         }
     }
 }
