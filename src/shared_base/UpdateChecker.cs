@@ -1,11 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
-using System.Text;
-
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 using dradavex.android;
 
@@ -27,42 +21,7 @@ namespace shared_base
         public void begin()
         {
             asked = false;
-            Dictionary<string, string> statusMap = new Dictionary<string, string>();
-            foreach (string app in State.getState().getAllAvailableApps())
-            {
-                List<DatResource> drs = new List<DatResource>(State.getState().getDatResources(app));
-                drs.Reverse();
-                foreach (DatResource dr in drs)
-                {
-                    foreach (KeyValuePair<string, JToken> kvp in dr.getMd5Map())
-                    {
-                        statusMap[kvp.Key] = kvp.Value.ToString();
-                    }
-                }
-            }
-
-            Dictionary<string, object> req = new Dictionary<string, object>();
-            req["dev"] = Setup.DEV_APP ? "yes" : "no";
-            req["appid"] = State.getState().DistributedAppID;
-            req["updateid"] = "upid_" + new Random().Next();
-            req["status_installed"] = statusMap;
-            req["xml_version"] = "#" + AppModel.CurrentApp.getXmlVersion();
-            req["xml_version_functional"] = "#" + AppModel.CurrentApp.getXmlVersionFunctional();
-            req["platform"] = "android";
-            req["extraupdate"] = AppModel.CurrentApp.isAndroidUpdateExtra() ? "yes" : "no";
-            req["installBase"] = "no";
-            req["nocache"] = Setup.DEV_APP ? "yes" : "no";
-            req["include_subs"] = State.getState().getAllAvailableApps().ToArray();
-            byte[] content = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(req));
-            using (MemoryStream stream = new MemoryStream())
-            {
-                using (GZipStream zip = new GZipStream(stream, CompressionMode.Compress))
-                {
-                    zip.Write(content, 0, content.Length);
-                }
-                content = stream.ToArray();
-            }
-
+            byte[] content = new Updater(State.getState().CurrentAppID).requestBody(false);
             Download download = new Download(this, Stream.Null);
             download.setPath("/requestupdate3");
             download.setPost(true, content);

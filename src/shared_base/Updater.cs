@@ -40,6 +40,22 @@ namespace shared_base
     public void begin()
     {
       ViewAction.activeUpdate = true;
+      byte[] content = requestBody(true);
+      // The old temp file is removed first so the download starts from an empty file.
+      new Files().removeExternalFile("download.tmp");
+      targetStream = new Files().getExternalFile("download.tmp", true, false);
+      Download download = new Download(this, targetStream);
+      download.setPath("/requestupdate3");
+      download.setPost(true, content);
+      download.setHeader("gzip-post", "yes");
+      download.begin(true, false);
+    }
+
+    /// <summary>
+    /// The gzip JSON body of /requestupdate3; UpdateChecker sends it without the click counts.
+    /// </summary>
+    internal byte[] requestBody(bool withClicks)
+    {
 
       Dictionary<string, string> statusMap = new Dictionary<string, string>();
 
@@ -75,11 +91,6 @@ namespace shared_base
       }
       String updateID = "upid_" + rand;
 
-      // The old temp file is removed first so the download starts from an empty file.
-      new Files().removeExternalFile("download.tmp");
-      targetStream = new Files().getExternalFile("download.tmp", true, false);
-      Download download = new Download(this, targetStream);
-      download.setPath("/requestupdate3");
       Dictionary<string, object> req = new Dictionary<string, object>();
       req["dev"] = Setup.DEV_APP ? "yes" : "no";
       req["appid"] = devappInstall ? appID : State.getState().DistributedAppID;
@@ -101,7 +112,7 @@ namespace shared_base
       req["installBase"] = devappInstall ? "yes" : "no";
       req["nocache"] = Setup.DEV_APP ? "yes" : "no";
 
-      if (false == Setup.DEV_APP && null != Clicks.Instance)
+      if (withClicks && false == Setup.DEV_APP && null != Clicks.Instance)
       {
         req["pages"] = new Dictionary<string, string>(Clicks.Instance.Values);
       }
@@ -128,10 +139,7 @@ namespace shared_base
         }
         content = stream.ToArray();
       }
-
-      download.setPost(true, content);
-      download.setHeader("gzip-post", "yes");
-      download.begin(true, false);
+      return content;
     }
 
     public void downloadComplete(string errorMessage, int httpStatusCode)
