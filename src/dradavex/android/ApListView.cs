@@ -630,26 +630,38 @@ namespace dradavex.android
                     // Further actions are blocked for 1000 ms so that a repeated tap
                     // cannot open the calendar insert twice.
                     ViewAction.disableActionsFor(1000);
-                    try
-                    {
-                        // Null event fields become empty strings; when a URL exists it
-                        // is added after the text, separated by three spaces.
-                        Intent intent = new Intent(Intent.ActionInsert)
-                            .SetData(CalendarContract.Events.ContentUri)
-                            .PutExtra("beginTime", model.getEventBegin())
-                            .PutExtra("endTime", model.getEventEnd())
-                            .PutExtra("title", model.getEventTitle() == null ? string.Empty : model.getEventTitle())
-                            .PutExtra("description", (model.getEventText() == null ? string.Empty : model.getEventText()) + (model.getEventUrl() == null ? string.Empty : "   " + model.getEventUrl()))
-                            .PutExtra("eventLocation", model.getEventOrt() == null ? string.Empty : model.getEventOrt());
-                        MainActivity.CURRENT.StartActivity(intent);
-                    }
-                    catch (System.Exception e)
-                    {
-                        AppModel.log("failed to launch addressbook intent. " + e.Message);
-                        shared_base.Toast.toast(e.Message, true);
-                    }
+                    // Null event fields become empty strings; when a URL exists it
+                    // is added after the text, separated by three spaces.
+                    insertKalendarEvent(model.getEventBegin(), model.getEventEnd(),
+                        model.getEventTitle() == null ? string.Empty : model.getEventTitle(),
+                        (model.getEventText() == null ? string.Empty : model.getEventText()) + (model.getEventUrl() == null ? string.Empty : "   " + model.getEventUrl()),
+                        model.getEventOrt() == null ? string.Empty : model.getEventOrt());
                 }
             });
+        }
+
+        /// <summary>
+        /// Starts the calendar insert with the event's fields (none of them null); the calendar
+        /// export and IcsSupport use it.
+        /// </summary>
+        public static void insertKalendarEvent(long begin, long end, string title, string description, string location)
+        {
+            try
+            {
+                Intent intent = new Intent(Intent.ActionInsert)
+                    .SetData(CalendarContract.Events.ContentUri)
+                    .PutExtra("beginTime", begin)
+                    .PutExtra("endTime", end)
+                    .PutExtra("title", title)
+                    .PutExtra("description", description)
+                    .PutExtra("eventLocation", location);
+                MainActivity.CURRENT.StartActivity(intent);
+            }
+            catch (System.Exception e)
+            {
+                AppModel.log("failed to launch addressbook intent. " + e.Message);
+                shared_base.Toast.toast(e.Message, true);
+            }
         }
     }
 }

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using Android.Content;
-using Android.Provider;
 using iCalLibrary;
 using iCalLibrary.Component;
 using shared_base;
@@ -63,19 +61,7 @@ namespace dradavex.android
 			string location = ev.Location == null ? string.Empty : ev.Location.Value.Text;
 			SimpleDialog.showYesNoDialog (Strings.getString ("calendarexport.confirm"), (yes) => {
 				if (yes) {
-					try {
-						Intent intent = new Intent (Intent.ActionInsert)
-							.SetData (CalendarContract.Events.ContentUri)
-							.PutExtra ("beginTime", begin)
-							.PutExtra ("endTime", end)
-							.PutExtra ("title", title)
-							.PutExtra ("description", description)
-							.PutExtra ("eventLocation", location);
-						MainActivity.CURRENT.StartActivity (intent);
-					} catch (Exception e) {
-						AppModel.log ("failed to launch calendar intent. " + e.Message);
-						shared_base.Toast.toast (e.Message, true);
-					}
+					ApCellView.insertKalendarEvent (begin, end, title, description, location);
 				}
 			});
 		}
