@@ -21,9 +21,9 @@ public static class Packer
 	// app installs them.
 	public static int Run (string[] args)
 	{
-		string root = findRepoRoot ();
-		string contentDir = args.Length > 1 ? args [1] : Path.Combine (root, "stubs", "Server", "content");
-		string outFile = args.Length > 2 ? args [2] : Path.Combine (root, "src", "Assets", "app_plist2.dat");
+		string home = ServerMain.ProjectDir ();
+		string contentDir = args.Length > 1 ? args [1] : Path.Combine (home, "content");
+		string outFile = args.Length > 2 ? args [2] : Path.GetFullPath (Path.Combine (home, "..", "..", "src", "Assets", "app_plist2.dat"));
 		List<string> appIDs = new List<string> { DEFAULT_APP_ID };
 		string languages = (string)XDocument.Load (Path.Combine (contentDir, DEFAULT_APP_ID, "app_plist.xml")).Root.Attribute ("languages") ?? string.Empty;
 		foreach (string pair in languages.Split (',', StringSplitOptions.RemoveEmptyEntries)) {
@@ -40,16 +40,20 @@ public static class Packer
 
 	// Layout as DatResource reads it: a big-endian 4-byte header length, the UTF-8 JSON header,
 	// 4 bytes (zero), then the files; header offsets count from the end of those 4 bytes.
-	public static byte[] Pack (string contentDir, IList<string> appIDs, string defaultAppID, long timestamp)
+	// keep (file name, md5 hex), when given, chooses the files that go in.
+	public static byte[] Pack (string contentDir, IList<string> appIDs, string defaultAppID, long timestamp, Func<string, string, bool> keep = null)
 	{
 		var offset = new Dictionary<string, int> ();
 		var size = new Dictionary<string, int> ();
 		var md5 = new Dictionary<string, string> ();
 		var data = new MemoryStream ();
 		foreach (KeyValuePair<string, byte[]> file in collect (contentDir, appIDs)) {
+			string hex = md5Hex (file.Value);
+			if (keep != null && !keep (file.Key, hex))
+				continue;
 			offset.Add (file.Key, (int)data.Length);
 			size.Add (file.Key, file.Value.Length);
-			md5.Add (file.Key, md5Hex (file.Value));
+			md5.Add (file.Key, hex);
 			data.Write (file.Value, 0, file.Value.Length);
 		}
 		var header = new Dictionary<string, object> {
@@ -63,15 +67,6 @@ public static class Packer
 		writeInt32 (dat, 0);
 		data.WriteTo (dat);
 		return dat.ToArray ();
-	}
-
-	// File name in the bundle -> md5 hex of its bytes, as Pack writes them into the header.
-	public static Dictionary<string, string> Md5Map (string contentDir, IList<string> appIDs)
-	{
-		var map = new Dictionary<string, string> ();
-		foreach (KeyValuePair<string, byte[]> file in collect (contentDir, appIDs))
-			map.Add (file.Key, md5Hex (file.Value));
-		return map;
 	}
 
 	// Each app gives "<appID>_app_plist.xml" (binary plist) and the files beside its xml;
@@ -132,14 +127,5 @@ public static class Packer
 	static void writeInt32 (Stream s, int v)
 	{
 		s.Write (new byte[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }, 0, 4);
-	}
-
-	// The folder holding stubs/Server/content, searched upwards from the current directory.
-	static string findRepoRoot ()
-	{
-		string dir = Directory.GetCurrentDirectory ();
-		while (dir != null && !Directory.Exists (Path.Combine (dir, "stubs", "Server", "content")))
-			dir = Path.GetDirectoryName (dir);
-		return dir ?? Directory.GetCurrentDirectory ();
 	}
 }

@@ -223,47 +223,17 @@ public partial class ServerMain
 
 		JObject installed = req ["status_installed"] as JObject ?? new JObject ();
 		List<string> changed = new List<string> ();
-		foreach (KeyValuePair<string, string> kv in Packer.Md5Map (content, apps)) {
-			if ((string)installed [kv.Key] != kv.Value)
-				changed.Add (kv.Key);
-		}
+		long timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds ();
+		byte[] dat = Packer.Pack (content, apps, sub ?? (apps.Contains (appid) ? appid : apps [0]), timestamp, (name, md5) => {
+			if ((string)installed [name] == md5)
+				return false;
+			changed.Add (name);
+			return true;
+		});
 		if (changed.Count == 0)
 			return new Reply (404, "up to date");
-		long timestamp = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds ();
-		byte[] dat = Packer.Pack (content, apps, sub ?? (apps.Contains (appid) ? appid : apps [0]), timestamp);
 		Console.WriteLine ("update " + string.Join (",", apps) + " at " + timestamp + ": " + string.Join (", ", changed));
-		return new Reply (Subset (dat, changed), "application/octet-stream");
-	}
-
-	/// <summary>
-	/// The bundle cut down to the named files: same apps, default app, timestamp and the 4 bytes
-	/// after the header; offsets, sizes and md5s of the kept files only.
-	/// </summary>
-	static byte[] Subset (byte[] dat, List<string> keep)
-	{
-		int headerLen = (dat [0] << 24) | (dat [1] << 16) | (dat [2] << 8) | dat [3];
-		int start = 4 + headerLen + 4;
-		JObject header = JObject.Parse (Encoding.UTF8.GetString (dat, 4, headerLen));
-		JObject offset = new JObject (), size = new JObject (), md5 = new JObject ();
-		using (MemoryStream files = new MemoryStream ())
-		using (MemoryStream o = new MemoryStream ()) {
-			foreach (string name in keep) {
-				int length = (int)header ["size"] [name];
-				offset [name] = files.Length;
-				size [name] = length;
-				md5 [name] = header ["md5"] [name];
-				files.Write (dat, start + (int)header ["offset"] [name], length);
-			}
-			header ["offset"] = offset;
-			header ["size"] = size;
-			header ["md5"] = md5;
-			byte[] h = new UTF8Encoding (false).GetBytes (header.ToString (Formatting.None));
-			o.Write (new byte[] { (byte)(h.Length >> 24), (byte)(h.Length >> 16), (byte)(h.Length >> 8), (byte)h.Length }, 0, 4);
-			o.Write (h, 0, h.Length);
-			o.Write (dat, 4 + headerLen, 4);
-			files.WriteTo (o);
-			return o.ToArray ();
-		}
+		return new Reply (dat, "application/octet-stream");
 	}
 
 	/// <summary>
