@@ -43,7 +43,7 @@ public static class Program
 				case "link": ok = phone.Link (arg); break;
 				case "notification": ok = phone.TapNotification (int.Parse (arg)); break;
 				case "pick": ok = phone.Pick (arg); break;
-				case "time": phone.SetTime (DateTime.ParseExact (arg, "yyyy-MM-dd'T'HH:mm", inv)); phone.Pump (); break;
+				case "time": phone.SetTime (DateTime.ParseExact (arg, "yyyy-MM-dd'T'HH:mm", inv)); break;
 				case "language": phone.SetLanguage (arg); break;
 				case "start": ok = !phone.Running && phone.Start (); break;
 				case "seek": ok = phone.Seek (int.Parse (arg)); break;

@@ -23,10 +23,7 @@ namespace Device
 
 		public static View Inflate (Context context, int layout)
 		{
-			string name = World.ResourceName ("Layout", layout);
-			string file = name == null ? null : World.ResourceFiles ("layout", name + ".xml").FirstOrDefault ();
-			if (file == null) throw new Android.Content.Res.Resources.NotFoundException ("Resource ID #0x" + layout.ToString ("x"));
-			return Build (context, XDocument.Load (file).Root);
+			return Build (context, XDocument.Load (World.ResourceFile ("Layout", layout, ".xml")).Root);
 		}
 
 		static View Build (Context context, XElement e)

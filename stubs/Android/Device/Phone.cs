@@ -82,7 +82,7 @@ namespace Device
 		/// <summary>Runs app code on the UI thread as a user action does (what it starts is tracked), then pumps.</summary>
 		public bool Run (Action a) { return Act (a); }
 
-		bool Act (Action a) { World.FromUser = true; try { World.Run (a); } finally { World.FromUser = false; } World.Touch (); Pump (); return true; }
+		bool Act (Action a) { World.Run (a); World.Touch (); Pump (); return true; }
 
 		/// <summary>Taps the view showing TEXT (or with that id name or type name, "image N" for the Nth picture shown, a link in a text, a map marker, a link in the web view).</summary>
 		public bool Tap (string text) { return Press (text, false); }
@@ -93,7 +93,8 @@ namespace Device
 			Pump ();
 			var root = World.Top?.content;
 			if (root == null) return false;
-			var v = FindView (root, text);
+			var all = Visible (root).ToList ();
+			var v = FindView (all, text);
 			if (v != null) {
 				for (var x = v; x != null; x = x.parent) {
 					if (!x.Enabled) return false;
@@ -110,16 +111,16 @@ namespace Device
 				if (inner != null && !longPress) return Act (() => inner.PerformClick ());
 			}
 			// a link inside a text with nothing tappable around it
-			foreach (var tv in Visible (root).OfType<TextView> ().Where (t => t.MovementMethod != null && t.TextFormatted is SpannableString)) {
+			foreach (var tv in all.OfType<TextView> ().Where (t => t.MovementMethod != null && t.TextFormatted is SpannableString)) {
 				var s = (SpannableString)tv.TextFormatted;
 				var span = s.spans.Where (p => p.Item1 is ClickableSpan && s.text.Substring (p.Item2, p.Item3 - p.Item2) == text).Select (p => (ClickableSpan)p.Item1).FirstOrDefault ();
 				if (span != null && !longPress) return Act (() => span.OnClick (tv));
 			}
-			foreach (var m in Visible (root).OfType<MapView> ().Where (m => m.map?.markerClick != null)) {
+			foreach (var m in all.OfType<MapView> ().Where (m => m.map?.markerClick != null)) {
 				var marker = m.map.markers.FirstOrDefault (k => k.Id == text);
 				if (marker != null) return Act (() => m.map.markerClick.OnMarkerClick (marker));
 			}
-			var web = Visible (root).OfType<Android.Webkit.WebView> ().FirstOrDefault ();
+			var web = all.OfType<Android.Webkit.WebView> ().FirstOrDefault ();
 			string link = web?.LinkTo (text);
 			if (link != null && !longPress) return Act (() => web.FollowLink (link));
 			return false;
@@ -139,9 +140,15 @@ namespace Device
 				foreach (var d in Visible (c)) yield return d;
 		}
 
-		static View FindView (View root, string text)
+		// The first visible view of type T on the top activity's screen, or null.
+		static T Shown<T> () where T : View
 		{
-			var all = Visible (root).ToList ();
+			var root = World.Top?.content;
+			return root == null ? null : Visible (root).OfType<T> ().FirstOrDefault ();
+		}
+
+		static View FindView (List<View> all, string text)
+		{
 			Func<View, string> shown = v => v is TextView t ? t.Text : null;
 			return all.FirstOrDefault (v => shown (v) == text)
 				?? all.FirstOrDefault (v => v.Id != -1 && (World.ResourceName ("Id", v.Id) == text || "#" + v.Id == text))
@@ -171,7 +178,7 @@ namespace Device
 		public bool Seek (int value)
 		{
 			Pump ();
-			var bar = World.Top?.content == null ? null : Visible (World.Top.content).OfType<SeekBar> ().FirstOrDefault ();
+			var bar = Shown<SeekBar> ();
 			if (bar == null || !bar.Enabled) return false;
 			return Act (() => bar.Progress = value);
 		}
@@ -180,7 +187,7 @@ namespace Device
 		public bool Pull ()
 		{
 			Pump ();
-			var l = World.Top?.content == null ? null : Visible (World.Top.content).OfType<Android.Support.V4.Widget.SwipeRefreshLayout> ().FirstOrDefault ();
+			var l = Shown<Android.Support.V4.Widget.SwipeRefreshLayout> ();
 			bool pulled = false;
 			if (l != null) Act (() => pulled = l.Pull ());
 			return pulled;
@@ -190,7 +197,7 @@ namespace Device
 		public bool Swipe (int page)
 		{
 			Pump ();
-			var p = World.Top?.content == null ? null : Visible (World.Top.content).OfType<Android.Support.V4.View.ViewPager> ().FirstOrDefault ();
+			var p = Shown<Android.Support.V4.View.ViewPager> ();
 			if (p == null || p.Adapter == null || page < 0 || page >= p.Adapter.Count) return false;
 			return Act (() => p.Swipe (page));
 		}

@@ -73,7 +73,6 @@ namespace Device
 		public static Android.Locations.Location LastLocation;
 		public static View Focused;
 		public static External Waiting;
-		public static bool FromUser;
 		public static int? ExitStatus;
 		static AlarmManager alarmManager;
 		static NotificationManager notificationManager;
@@ -268,10 +267,15 @@ namespace Device
 		public static void StartTask (Intent intent)
 		{
 			Post (() => {
-				foreach (var a in Stack.AsEnumerable ().Reverse ().ToList ()) { a.DoPause (); a.DoStop (); a.DoDestroy (); }
-				Stack.Clear ();
+				EndActivities ();
 				Launch (intent, null, -1);
 			}, 0);
+		}
+		// Ends every activity of the task, the top first.
+		static void EndActivities ()
+		{
+			foreach (var a in Stack.AsEnumerable ().Reverse ().ToList ()) { a.DoPause (); a.DoStop (); a.DoDestroy (); }
+			Stack.Clear ();
 		}
 		public static void InvalidateMenu (Activity a)
 		{
@@ -281,8 +285,8 @@ namespace Device
 		// A reboot: the app's activities end; alarms, pending intents, services, notifications and queued work are gone; uptime starts at 0.
 		public static void Reboot ()
 		{
-			foreach (var a in Stack.AsEnumerable ().Reverse ().ToList ()) { a.DoPause (); a.DoStop (); a.DoDestroy (); }
-			Stack.Clear (); Dialogs.Clear (); Alarms.Clear (); Pending.Clear (); Services.Clear ();
+			EndActivities ();
+			Dialogs.Clear (); Alarms.Clear (); Pending.Clear (); Services.Clear ();
 			lock (Notifications) Notifications.Clear ();
 			lock (queue) queue.Clear ();
 			bootMillis = NowMillis ();
@@ -416,10 +420,12 @@ namespace Device
 			string d = Path.Combine (AppDir ?? ".", "Resources", folder);
 			return Directory.Exists (d) ? Directory.GetFiles (d, pattern) : Enumerable.Empty<string> ();
 		}
-		public static string DrawableFile (int id)
+		public static string DrawableFile (int id) { return ResourceFile ("Drawable", id, ".*"); }
+		// The file of resource ID under Resources/<kind in lower case>/, as on a device that has no such resource.
+		public static string ResourceFile (string kind, int id, string extension)
 		{
-			string name = ResourceName ("Drawable", id);
-			string f = name == null ? null : ResourceFiles ("drawable", name + ".*").FirstOrDefault ();
+			string name = ResourceName (kind, id);
+			string f = name == null ? null : ResourceFiles (kind.ToLowerInvariant (), name + extension).FirstOrDefault ();
 			if (f == null) throw new Resources.NotFoundException ("Resource ID #0x" + id.ToString ("x"));
 			return f;
 		}
