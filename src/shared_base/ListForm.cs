@@ -5,6 +5,7 @@ using Android.Widget;
 using Java.Lang;
 using shared_base;
 using dradavex.android;
+using shared_android_native;
 using Android.Graphics;
 using Android.Text;
 

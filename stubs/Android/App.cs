@@ -9,11 +9,11 @@ using Device;
 
 namespace Android.App
 {
-	public enum ActionBarNavigationMode { Standard = 0, Tabs = 2 }
-	public enum AlarmType { RtcWakeup = 0, Rtc = 1, ElapsedRealtimeWakeup = 2, ElapsedRealtime = 3 }
+	public enum ActionBarNavigationMode { Tabs = 2 }
+	public enum AlarmType { RtcWakeup = 0, Rtc = 1, ElapsedRealtimeWakeup = 2 }
 	[Flags] public enum NotificationDefaults { Sound = 1, Lights = 4 }
 	[Flags] public enum PendingIntentFlags { NoCreate = 0x20000000, UpdateCurrent = 0x8000000 }
-	public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
+	public enum ProgressDialogStyle { Horizontal = 1 }
 	public enum Result { Canceled = 0, Ok = -1 }
 	[Flags] public enum StartCommandFlags { None = 0 }
 	public enum StartCommandResult { NotSticky = 2 }
@@ -177,7 +177,7 @@ namespace Android.App
 		internal void DoResult (int code, Result r, Intent data) { OnActivityResult (code, r, data); }
 	}
 
-	public class Dialog : Java.Lang.Object, IDialogInterface
+	public class Dialog : Java.Lang.Object
 	{
 		internal string title;
 		internal bool cancelable = true;
@@ -194,9 +194,8 @@ namespace Android.App
 		internal void Back ()
 		{
 			if (KeyPress != null) {
-				var e = new DialogKeyEventArgs (Keycode.Back) { Handled = true };
-				KeyPress (this, e);
-				if (e.Handled) return;
+				KeyPress (this, new DialogKeyEventArgs (Keycode.Back));
+				return;
 			}
 			if (cancelable) Cancel ();
 		}

@@ -12,9 +12,8 @@ using Device;
 
 namespace Android.Content
 {
-	[Flags] public enum ActivityFlags { SingleTop = 0x20000000, NewTask = 0x10000000, ClearTask = 0x8000 }
-	public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
-	public interface IDialogInterface : Android.Runtime.IJavaObject { void Cancel (); void Dismiss (); }
+	[Flags] public enum ActivityFlags { SingleTop = 0x20000000 }
+	public enum DialogButtonType { Positive = -1, Negative = -2 }
 	public class DialogClickEventArgs : EventArgs
 	{
 		internal DialogClickEventArgs (int which) { Which = which; }
@@ -24,7 +23,6 @@ namespace Android.Content
 	{
 		internal DialogKeyEventArgs (Android.Views.Keycode keyCode) { KeyCode = keyCode; }
 		public Android.Views.Keycode KeyCode { get; private set; }
-		internal bool Handled { get; set; }
 	}
 	[AttributeUsage (AttributeTargets.Class)]
 	public class BroadcastReceiverAttribute : Attribute { }
@@ -220,9 +218,7 @@ namespace Android.Content.Res
 		}
 		public Drawable GetDrawable (int id)
 		{
-			string path = World.DrawableFile (id);
-			using (var s = File.OpenRead (path))
-				return new BitmapDrawable (BitmapFactory.DecodeStream (s, null, null)) { Name = World.ResourceName ("Drawable", id) };
+			return new BitmapDrawable (BitmapFactory.DecodeResource (this, id, null)) { Name = World.ResourceName ("Drawable", id) };
 		}
 	}
 }

@@ -30,9 +30,9 @@ namespace Android.Locations
 namespace Android.Hardware
 {
 	public enum SensorDelay { Ui = 2 }
-	public enum SensorStatus { AccuracyHigh = 3 }
+	public enum SensorStatus { }
 	public enum SensorType { Orientation = 3 }
-	public sealed class Sensor : Java.Lang.Object { internal SensorType type; }
+	public sealed class Sensor : Java.Lang.Object { }
 	public class SensorEvent : Java.Lang.Object { public IList<float> Values { get; internal set; } }
 	public interface ISensorEventListener : Android.Runtime.IJavaObject
 	{
@@ -43,7 +43,7 @@ namespace Android.Hardware
 	{
 		internal class Impl : SensorManager { }
 		internal readonly List<ISensorEventListener> listeners = new List<ISensorEventListener> ();
-		public Sensor GetDefaultSensor (SensorType type) { return new Sensor { type = type }; }
+		public Sensor GetDefaultSensor (SensorType type) { return new Sensor (); }
 		public bool RegisterListener (ISensorEventListener listener, Sensor sensor, SensorDelay samplingPeriodUs)
 		{
 			if (listener != null && !listeners.Contains (listener)) listeners.Add (listener);
@@ -151,12 +151,12 @@ namespace Android.Gms.Location
 namespace Android.Gms.Maps
 {
 	public interface IOnMapReadyCallback : Android.Runtime.IJavaObject { void OnMapReady (GoogleMap googleMap); }
-	public sealed class CameraUpdate : Java.Lang.Object { internal LatLng target; }
+	public sealed class CameraUpdate : Java.Lang.Object { }
 	public sealed class CameraUpdateFactory : Java.Lang.Object
 	{
-		public static CameraUpdate NewLatLng (LatLng latLng) { return new CameraUpdate { target = latLng }; }
-		public static CameraUpdate NewLatLngBounds (LatLngBounds bounds, int width, int height, int padding) { return new CameraUpdate { target = bounds.Center }; }
-		public static CameraUpdate NewLatLngZoom (LatLng latLng, float zoom) { return new CameraUpdate { target = latLng }; }
+		public static CameraUpdate NewLatLng (LatLng latLng) { return new CameraUpdate (); }
+		public static CameraUpdate NewLatLngBounds (LatLngBounds bounds, int width, int height, int padding) { return new CameraUpdate (); }
+		public static CameraUpdate NewLatLngZoom (LatLng latLng, float zoom) { return new CameraUpdate (); }
 	}
 	public sealed class GoogleMap : Java.Lang.Object
 	{
@@ -164,7 +164,6 @@ namespace Android.Gms.Maps
 		internal readonly List<Marker> markers = new List<Marker> ();
 		internal readonly List<Polyline> polylines = new List<Polyline> ();
 		internal IOnMarkerClickListener markerClick;
-		internal LatLng camera;
 		public bool MyLocationEnabled { get; set; }
 		public Marker AddMarker (MarkerOptions options)
 		{
@@ -173,8 +172,8 @@ namespace Android.Gms.Maps
 			return m;
 		}
 		public Polyline AddPolyline (PolylineOptions options) { var p = new Polyline { points = options.points.ToList () }; polylines.Add (p); return p; }
-		public void AnimateCamera (CameraUpdate update) { camera = update.target; }
-		public void MoveCamera (CameraUpdate update) { camera = update.target; }
+		public void AnimateCamera (CameraUpdate update) { }
+		public void MoveCamera (CameraUpdate update) { }
 		public void SetOnMarkerClickListener (IOnMarkerClickListener listener) { markerClick = listener; }
 	}
 	// The map fragment's view lists the markers for the device to tap.
@@ -210,7 +209,6 @@ namespace Android.Gms.Maps.Model
 	}
 	public sealed class LatLngBounds : Java.Lang.Object
 	{
-		internal LatLng Center;
 		public sealed class Builder : Java.Lang.Object
 		{
 			readonly List<LatLng> points = new List<LatLng> ();
@@ -218,7 +216,8 @@ namespace Android.Gms.Maps.Model
 			public Builder Include (LatLng point) { points.Add (point); return this; }
 			public LatLngBounds Build ()
 			{
-				return new LatLngBounds { Center = new LatLng ((points.Min (p => p.Latitude) + points.Max (p => p.Latitude)) / 2, (points.Min (p => p.Longitude) + points.Max (p => p.Longitude)) / 2) };
+				if (points.Count == 0) throw new InvalidOperationException ("no included points");
+				return new LatLngBounds ();
 			}
 		}
 	}

@@ -10,7 +10,6 @@ namespace Android.Graphics
 		readonly int argb;
 		public Color (int argb) { this.argb = argb; }
 		public int ToArgb () { return argb; }
-		public byte A { get { return (byte)(argb >> 24); } }
 		public static Color Argb (int alpha, int red, int green, int blue) { return new Color ((alpha << 24) | (red << 16) | (green << 8) | blue); }
 		public static Color Black { get { return new Color (unchecked((int)0xFF000000)); } }
 		public static Color Gray { get { return new Color (unchecked((int)0xFF888888)); } }
@@ -115,7 +114,7 @@ namespace Android.Graphics
 		public void DrawBitmap (Bitmap bitmap, float left, float top, Paint paint) { }
 	}
 
-	public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
+	public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2 }
 	public class Typeface : Java.Lang.Object
 	{
 		public string Name { get; private set; }
@@ -158,7 +157,7 @@ namespace Android.Graphics
 
 	public sealed class Rect : Java.Lang.Object
 	{
-		public int Left, Top, Right, Bottom;
+		public int Left, Right, Bottom;
 		public int Width () { return Right - Left; }
 	}
 }

@@ -20,8 +20,8 @@ namespace Java.Lang
 		public Runnable (Action handler) { this.handler = handler; }
 		public void Run () { handler (); }
 	}
-	public class Throwable : System.Exception { public Throwable () { } public Throwable (string m) : base (m) { } }
-	public class Exception : Throwable { public Exception () { } public Exception (string m) : base (m) { } }
+	public class Throwable : System.Exception { public Throwable (string m) : base (m) { } }
+	public class Exception : Throwable { public Exception (string m) : base (m) { } }
 	public class Number : Object { }
 	public sealed class Integer : Number
 	{
@@ -39,8 +39,7 @@ namespace Java.Lang
 	}
 	public class Class : Object
 	{
-		public Type Type { get; private set; }
-		public static Class FromType (Type type) { return new Class { Type = type }; }
+		public static Class FromType (Type type) { return new Class (); }
 	}
 	public sealed class JavaSystem : Object
 	{

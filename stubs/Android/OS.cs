@@ -60,15 +60,10 @@ namespace Android.OS
 			return World.Dir (System.IO.Path.Combine ("external", type));
 		}
 	}
-	public sealed class Looper : Java.Lang.Object
-	{
-		public static Looper MainLooper { get; } = new Looper ();
-	}
 	// Posts go to the device's one UI queue (the main looper).
 	public class Handler : Java.Lang.Object
 	{
 		public Handler () { }
-		public bool Post (Action action) { World.Post (action, 0); return true; }
 		public bool PostDelayed (Action action, long delayMillis) { World.Post (action, delayMillis); return true; }
 	}
 	public sealed class SystemClock : Java.Lang.Object
@@ -79,19 +74,19 @@ namespace Android.OS
 
 namespace Android.Util
 {
-	[Flags] public enum Base64Flags { Default = 0 }
+	[Flags] public enum Base64Flags { }
 	public class Base64 : Java.Lang.Object
 	{
 		public static byte[] Decode (byte[] input, Base64Flags flags)
 		{
 			var sb = new StringBuilder ();
 			foreach (char c in Encoding.ASCII.GetString (input))
-				if (!char.IsWhiteSpace (c) && c != '=') sb.Append (c == '-' ? '+' : c == '_' ? '/' : c);
+				if (!char.IsWhiteSpace (c) && c != '=') sb.Append (c);
 			while (sb.Length % 4 != 0) sb.Append ('=');
 			return Convert.FromBase64String (sb.ToString ());
 		}
 	}
-	public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2 }
+	public enum ComplexUnitType { Dip = 1, Sp = 2 }
 	public enum DisplayMetricsDensity { Xxhigh = 480 }
 	public class DisplayMetrics : Java.Lang.Object
 	{
@@ -130,7 +125,6 @@ namespace Android.Net
 		public static Uri Parse (string uriString) { return new StringUri { text = uriString }; }
 		public static Uri FromFile (Java.IO.File file) { return Parse ("file://" + System.IO.Path.GetFullPath (file.Path)); }
 		public string Scheme { get { int i = text.IndexOf (':'); return i > 0 ? text.Substring (0, i) : null; } }
-		public string Path { get { try { return new System.Uri (text).AbsolutePath; } catch (UriFormatException) { return null; } } }
 		public override string ToString () { return text; }
 	}
 }

@@ -13,3 +13,10 @@ namespace Java.Interop { class Placeholder { } }
 namespace Java.Security { class Placeholder { } }
 namespace ZXing.Net.Mobile.Core { class Placeholder { } }
 namespace ZXing.Net.Mobile.Android { class Placeholder { } }
+namespace Com.Dlazaro66.Wheelindicatorview { class Placeholder { } }
+namespace Com.Google.Android.Gms.Flags { class Placeholder { } }
+namespace Com.Tonicartos.Widget.Stickygridheaders { class Placeholder { } }
+namespace MapDemo { class Placeholder { } }
+namespace SimpleFileDialog { class Placeholder { } }
+namespace shared_android { class Placeholder { } }
+namespace shared_android_native { class Placeholder { } }

@@ -17,7 +17,6 @@ namespace Android.Text
 		{
 			readonly string name;
 			Alignment (string name) { this.name = name; }
-			public static Alignment AlignNormal { get; } = new Alignment ("normal");
 			public static Alignment AlignCenter { get; } = new Alignment ("center");
 			public static Alignment AlignOpposite { get; } = new Alignment ("opposite");
 			public override string ToString () { return name; }

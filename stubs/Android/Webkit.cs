@@ -14,7 +14,7 @@ using Device;
 
 namespace Android.Webkit
 {
-	public enum ClientError { Unknown = -1, Connect = -6 }
+	public enum ClientError { Connect = -6 }
 	public class MimeTypeMap : Java.Lang.Object
 	{
 		static readonly Dictionary<string, string> types = new Dictionary<string, string> {

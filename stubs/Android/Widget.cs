@@ -13,9 +13,9 @@ using Device;
 namespace Android.Widget
 {
 	public enum ChoiceMode { None = 0 }
-	public enum GridOrientation { Horizontal = 0, Vertical = 1 }
+	public enum GridOrientation { Vertical = 1 }
 	public enum Orientation { Horizontal = 0, Vertical = 1 }
-	public enum SpinnerMode { Dialog = 0, Dropdown = 1 }
+	public enum SpinnerMode { Dialog = 0 }
 	public enum ToastLength { Short = 0, Long = 1 }
 	public enum LayoutRules
 	{
@@ -45,7 +45,6 @@ namespace Android.Widget
 		public new class LayoutParams : MarginLayoutParams
 		{
 			public LayoutParams (int width, int height) : base (width, height) { }
-			public GravityFlags Gravity { get; set; }
 		}
 		public LinearLayout (Context context) : base (context) { }
 		public Orientation Orientation { get; set; }
@@ -108,7 +107,6 @@ namespace Android.Widget
 	{
 		Java.Lang.ICharSequence text = new Java.Lang.String (string.Empty);
 		float textSize = 42;
-		internal Color color = Color.Black;
 		public TextView (Context context) : base (context) { }
 
 		public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
@@ -130,8 +128,8 @@ namespace Android.Widget
 		public void SetMaxLines (int maxlines) { }
 		public void SetSingleLine () { }
 		public void SetSingleLine (bool singleLine) { }
-		public void SetTextColor (Color color) { this.color = color; }
-		public void SetTextColor (ColorStateList colors) { color = new Color (colors.DefaultColor); }
+		public void SetTextColor (Color color) { }
+		public void SetTextColor (ColorStateList colors) { }
 		public void SetTextSize (Android.Util.ComplexUnitType unit, float size) { textSize = Android.Util.TypedValue.ApplyDimension (unit, size, World.Resources.DisplayMetrics); }
 		internal override int MeasureHeight () { return (int)(Math.Max (1, Text.Split ('\n').Length) * textSize * 1.2f); }
 	}
@@ -193,18 +191,13 @@ namespace Android.Widget
 	public abstract class AbsSeekBar : ProgressBar { protected AbsSeekBar (Context context) : base (context) { } }
 	public class SeekBar : AbsSeekBar
 	{
-		public class ProgressChangedEventArgs : EventArgs
-		{
-			internal ProgressChangedEventArgs (int progress, bool fromUser) { Progress = progress; FromUser = fromUser; }
-			public int Progress { get; private set; }
-			public bool FromUser { get; private set; }
-		}
+		public class ProgressChangedEventArgs : EventArgs { }
 		public SeekBar (Context context) : base (context) { }
 		public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
 		public override int Progress
 		{
 			get { return base.Progress; }
-			set { int old = base.Progress; base.Progress = value; if (old != base.Progress) ProgressChanged?.Invoke (this, new ProgressChangedEventArgs (base.Progress, World.FromUser)); }
+			set { int old = base.Progress; base.Progress = value; if (old != base.Progress) ProgressChanged?.Invoke (this, new ProgressChangedEventArgs ()); }
 		}
 	}
 
@@ -366,7 +359,6 @@ namespace Android.Widget
 		bool selectedOnce;
 		View shown;
 		public Spinner (Context context, SpinnerMode mode) : base (context) { Clickable = true; }
-		internal int SelectedItemPosition { get { return selection; } }
 		// Shows the selected item; the first layout reports the initial selection, as Android does.
 		internal override void Layout ()
 		{

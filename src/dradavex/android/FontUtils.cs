@@ -11,6 +11,7 @@ using Android.Graphics;
 using Java.Lang;
 using Android.Webkit;
 using com.dradavex.ruegenapp;
+using Com.Dlazaro66.Wheelindicatorview;
 using Android.Telephony;
 using Android.Media;
 using Android.Provider;
@@ -20,12 +21,14 @@ using Android.Hardware;
 using Java.Interop;
 using Android.Gms.Maps;
 using ZXing.Net.Mobile.Android;
+using SimpleFileDialog;
 using Android.Support.V4.Content;
 using Android.Support.V4.App;
 using Android.Hardware.Usb;
 using Android.Support.V4.Graphics;
 using Android.Support.V4.View;
 using Apjava;
+using Com.Tonicartos.Widget.Stickygridheaders;
 using shared_base;
 
 namespace dradavex.android

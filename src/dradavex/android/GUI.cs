@@ -9,6 +9,7 @@ using Android.Content;
 using System.Threading.Tasks;
 using shared_base;
 using Java.Lang;
+using MapDemo;
 using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.Net;

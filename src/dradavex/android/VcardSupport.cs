@@ -4,6 +4,7 @@ using Android.Webkit;
 
 using Android.Content;
 using Android.App;
+using Com.Google.Android.Gms.Flags;
 using Android.OS;
 using shared_base;
 using Android.Util;

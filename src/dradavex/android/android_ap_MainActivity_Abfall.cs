@@ -12,6 +12,7 @@ using static Android.Views.ViewGroup;
 using Android.Graphics;
 using Java.Lang;
 using Android.Webkit;
+using Com.Dlazaro66.Wheelindicatorview;
 using Android.Telephony;
 using Android.Media;
 using Android.Provider;

@@ -12,6 +12,7 @@ using Android.Widget;
 using Android.Support.V4.Content;
 using System.IO;
 using Android.Locations;
+using shared_android;
 using shared_base;
 using System.Threading;
 using Java.Net;
