@@ -1,7 +1,9 @@
 // The data layer: the shipped bundle read through DatResource -> Plist -> XmlNode, and the
 // node rules the page models rest on.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Android.Graphics;
 using shared_base;
 using Xunit;
@@ -62,6 +64,34 @@ public class DataTests
 		view.putAttribute ("id", "w");
 		Assert.Equal ("w", view.fullAttributeAccess () ["id"]);
 		Assert.Equal ("v", copy.getAttribute ("id"));
+	}
+
+	static string Show (object o)
+	{
+		if (o is Dictionary<string, object> d)
+			return "{" + string.Join (",", d.OrderBy (p => p.Key).Select (p => p.Key + "=" + Show (p.Value))) + "}";
+		return o is object[] a ? "[" + string.Join (",", a.Select (Show)) + "]" : o.ToString ();
+	}
+
+	// Whole trees read back: nested arrays and dictionaries before later entries, and a text of
+	// 65536 characters or more, whose count is a 4-byte integer.
+	[Fact]
+	public void NestedCollectionsAndLongTextsReadBackWhole ()
+	{
+		string content = Path.Combine (Path.GetTempPath (), "plist-" + Guid.NewGuid ().ToString ("N"));
+		string longText = new string ('x', 70000);
+		Directory.CreateDirectory (Path.Combine (content, "bad_sollevan"));
+		File.WriteAllText (Path.Combine (content, "bad_sollevan", "app_plist.xml"),
+			"<app id=\"bad_sollevan\"><view id=\"a\"><block><content>eins</content></block></view><view id=\"b\">" + longText + "</view></app>");
+		string dat = content + ".dat";
+		File.WriteAllBytes (dat, Packer.Pack (content, new[] { "bad_sollevan" }, "bad_sollevan", 1));
+		using (DatResource res = new DatResource (new MyStreamRead (dat))) {
+			Plist plist = res.getPlist ("bad_sollevan");
+			Assert.Equal (longText, plist.getRoot ().getChild (1).getText ());
+			// The binary plist's first object is its root.
+			Assert.Equal ("{ATTRIBUTES={id=bad_sollevan},CHILDREN=[{ATTRIBUTES={id=a},CHILDREN=[{CHILDREN=[{TAG=content,TEXT=eins}],TAG=block}],TAG=view},{ATTRIBUTES={id=b},TAG=view,TEXT=" + longText + "}],TAG=app}",
+				Show (plist.readRef (0)));
+		}
 	}
 
 	// The shipped bundle is what the pack command makes from stubs/Server/content.

@@ -85,6 +85,15 @@ namespace tests
             Assert.True(see > 0 && muschel > see, list);
             Assert.Contains("#ViewListItemBadgeText \"11 m\"", list);
             Assert.Contains("#ViewListItemBadgeText \"809 m\"", list);
+
+            // A system dialog pauses and resumes the app: fixes still arrive.
+            Assert.True(phone.Pause());
+            phone.Location(KurparkLat, KurparkLng);
+            Assert.Equal(KurparkLat, State.CurrentLocation.Latitude);
+            // Stopped while still connecting, the client stays disconnected: no more fixes.
+            phone.Run(() => { var client = dradavex.android.MainActivity.CURRENT.PlayLocation; client.stop(); client.start(); client.stop(); });
+            phone.Location(SeeLat, SeeLng);
+            Assert.Equal(KurparkLat, State.CurrentLocation.Latitude);
         }
 
         [Fact]

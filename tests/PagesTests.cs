@@ -209,6 +209,14 @@ namespace tests
             string pager = Regex.Match(screen, "ViewPager (#\\d+)").Groups[1].Value;
             Assert.True(phone.Tap(pager));
             Assert.Contains("activity GalleryActivity", phone.Screen());
+
+            // A gallery without images opens empty.
+            phone.Run(() => {
+                AppModel.CurrentApp.addView("bad_sollevan_LEER_BILDER", new GalleryViewModel(new FakeXmlNode("gallery", "", new[] { "id", "bad_sollevan_LEER_BILDER" })));
+                ViewAction.fire("bad_sollevan_LEER_BILDER", true);
+            });
+            Assert.Matches("activity GalleryActivity\n(.*\n)*.*ViewPager", phone.Screen());
+            Assert.Empty(phone.Crashes);
         }
 
         [Fact]
@@ -256,6 +264,19 @@ namespace tests
             });
             Assert.Equal(new[] { "bad_sollevan_ORT" }, kept);
             Assert.Empty(ids);
+
+            // Bookmarks keep the order they were set in, and a move puts one before another.
+            phone.Run(() => {
+                BookmarkListViewModel bookmarks = AppModel.CurrentApp.BookmarkModel;
+                foreach (string id in new[] { "bad_sollevan_ORT", "bad_sollevan_SEEBLICK", "bad_sollevan_KURHOTEL" })
+                    bookmarks.addBookmark(id);
+                kept = bookmarks.getListItems().Select(i => i.getActionTarget()).ToList();
+                bookmarks.moveItemBefore(bookmarks.getListItems()[2], bookmarks.getListItems()[1]);
+            });
+            Assert.Equal(new[] { "bad_sollevan_ORT", "bad_sollevan_SEEBLICK", "bad_sollevan_KURHOTEL" }, kept);
+            phone = App.Start(phone.DataDir);
+            phone.Run(() => ids = BookmarkListViewModel.loadBoookmarkViews().Select(v => v.getID()).ToList());
+            Assert.Equal(new[] { "bad_sollevan_ORT", "bad_sollevan_KURHOTEL", "bad_sollevan_SEEBLICK" }, ids);
         }
     }
 }

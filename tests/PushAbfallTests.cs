@@ -46,6 +46,30 @@ namespace tests
                 Assert.Equal(1, phone.FireAlarms());
                 Assert.Empty(phone.Crashes);
             }
+            // a server that answers in chunks, with no Content-Length
+            var chunked = new System.Net.HttpListener();
+            chunked.Prefixes.Add("http://127.0.0.1:8377/");
+            chunked.Start();
+            new System.Threading.Thread(() => {
+                try
+                {
+                    while (true)
+                    {
+                        var c = chunked.GetContext();
+                        c.Response.SendChunked = true;
+                        c.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("[{\"date\":\"2099-01-01 10:00\",\"content\":\"Kurkonzert fällt aus.\"}]"));
+                        c.Response.Close();
+                    }
+                }
+                catch (Exception) { } // stopped
+            }).Start();
+            using (chunked)
+            {
+                var again = App.Start();
+                again.SetTime(Tomorrow.AddHours(14).AddMinutes(20));
+                Assert.Equal(1, again.FireAlarms());
+                Assert.Contains("Kurkonzert fällt aus.", again.Notifications);
+            }
         }
 
         [Fact]

@@ -154,14 +154,18 @@ namespace tests
         public void AutoUpdateAtStartDownloadsWithoutAskingOnlyTheFirstTime()
         {
             string auto = Content(x => Warmer(x).Replace("xml_version=\"1\"", "xml_version=\"1\" initial_auto_update=\"1\""));
-            using (var server = App.Server(auto))
-            {
-                var phone = new Phone();
-                // the installed content asks for an update at its first start
-                string ext = Path.Combine(phone.DataDir, "external", "Android", "data", "com.dradavex.bad_sollevan", "files");
+            // a phone whose installed content asks for an update at its first start
+            Func<Phone> installed = () => {
+                var fresh = new Phone();
+                string ext = Path.Combine(fresh.DataDir, "external", "Android", "data", "com.dradavex.bad_sollevan", "files");
                 Directory.CreateDirectory(ext);
                 File.WriteAllBytes(Path.Combine(ext, "bad_sollevan_0.update"), Packer.Pack(Content(x => x.Replace("xml_version=\"1\"", "xml_version=\"1\" initial_auto_update=\"1\"")), new[] { "bad_sollevan" }, "bad_sollevan", Packer.BUNDLE_TIMESTAMP + 1));
-                Assert.True(phone.Start(), phone.Problem);
+                Assert.True(fresh.Start(), fresh.Problem);
+                return fresh;
+            };
+            using (var server = App.Server(auto))
+            {
+                var phone = installed();
                 string screen = phone.Screen();
                 Assert.DoesNotContain("Neue Inhalte", screen);
                 Assert.Equal(2, Installed(phone, "*.update").Length);
@@ -172,6 +176,10 @@ namespace tests
                 Assert.Equal(2, Installed(again, "*.update").Length);
                 Assert.DoesNotContain("toast:", again.Screen());
             }
+            // a first start whose update failed stays the only first start: later the update is offered
+            var offline = installed();
+            using (App.Server(auto))
+                Assert.Contains(Dialog, App.Start(offline.DataDir).Screen());
         }
 
         [Fact]
@@ -251,6 +259,11 @@ namespace tests
                 Assert.Empty(Installed(phone, "*.update"));
                 Assert.Empty(Installed(phone, "download.tmp"));
             }
+            // a download that ends before its dialog opened leaves none open
+            var worker = new System.Threading.Thread(() => { ProgressDialog.show("Lade ..."); ProgressDialog.hide(null); });
+            worker.Start();
+            worker.Join();
+            Assert.DoesNotContain("dialog", phone.Screen());
         }
     }
 }

@@ -36,6 +36,8 @@ namespace tests
             Assert.Contains(Seite + " \"Anfahrt und Parken\"", screen);
             Assert.Contains("ImageButton #back image=black_left_long [tap]", screen);
             Assert.Contains("ImageButton #forward image=black_right_long (disabled)", screen);
+            Assert.True(phone.Tap("web"));
+            Assert.Contains("external: android.intent.action.VIEW " + Seite, phone.Screen());
             Assert.True(phone.Tap("back"));
             screen = phone.Screen();
             Assert.Contains(Index + " \"Bad Sollevan – Veranstaltungen\"", screen);

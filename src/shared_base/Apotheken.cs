@@ -98,7 +98,7 @@ namespace shared_base
 				foreach (string key in keys) {
 					if (result.ContainsKey (key)) {
 						string keyTemplate = "#" + key;
-						if (key.Equals ("tel") && template.Contains (keyTemplate) && templatedNode.hasNonEmptyAttribute ("action_target") && !templatedNode.getAttribute ("action_target").StartsWith ("tel://")) {
+						if (key.Equals ("tel") && template.Contains (keyTemplate) && (!templatedNode.hasNonEmptyAttribute ("action_target") || !templatedNode.getAttribute ("action_target").StartsWith ("tel://"))) {
 							tel = result [key].ToString ();
 						}
 						if (key.Equals ("lat")) {

@@ -35,12 +35,11 @@ namespace shared_base
             // remove from old position
             bookmarkIDs.Remove(fromID);
 
-            // insert at new position (move to top)
-            for (int i = 0; i < bookmarkIDs.Count; i++)
-            {
-                bookmarkIDs.Insert(i, fromID);
-                break;
-            }
+            // insert at new position (before beforeID; at the top when it is not listed)
+            int before = bookmarkIDs.IndexOf(beforeID);
+            bookmarkIDs.Insert(before < 0 ? 0 : before, fromID);
+            storeBookmarks(bookmarkIDs);
+            resetBookmarkListViewModel();
             notifyModelUpdated();
         }
 
@@ -97,6 +96,8 @@ namespace shared_base
             {
                 s.Remove("bookmark." + bm);
             }
+            // A copy has no freed slots to refill, so the bookmarks are added below in bms order.
+            s = new Dictionary<String, string>(s);
             foreach (string bm in bms)
             {
                 // The key is derived from the ID, so duplicate IDs collapse into one entry.

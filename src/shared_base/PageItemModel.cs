@@ -39,6 +39,7 @@ namespace shared_base
 				if (item.Target != null) {
 					if (item.Target.StartsWith ("email://") ||
 						item.Target.StartsWith ("http://") ||
+						item.Target.StartsWith ("https://") ||
 						item.Target.StartsWith ("tel://") ||
 						item.Target.StartsWith ("web://") ||
 						item.Target.StartsWith ("vcard://")) {

@@ -277,16 +277,18 @@ namespace shared_base
 					}
 					break;
 				case 0x1: // int
-					// The low nibble is log2 of the byte count: 0, 1 and 3 give 1, 2 and 4 bytes;
-					// 8-byte integers throw.
+					// The low nibble is log2 of the byte count: 0, 1, 2 and 3 give 1, 2, 4 and 8
+					// bytes; 8-byte integers come back as long.
 					switch (size)
 					{
 						case 0: // one byte
 							return (int)readVariableSizeLong(1, Stream);
 						case 1: // two bytes
 							return (int)readVariableSizeLong(2, Stream);
-						case 3: // four bytes
+						case 2: // four bytes
 							return (int)readVariableSizeLong(4, Stream);
+						case 3: // eight bytes
+							return readVariableSizeLong(8, Stream);
 						default:
 							throw new System.SystemException("invalid byte length: 2 ^ " + size);
 					}
@@ -301,18 +303,18 @@ namespace shared_base
 					return unicode;
 				case 0xA:// array
 					size = getSize(size);
-					int[] arrayObjs = readObjRefArray(size, true);
+					// Not the shared buffer: a nested array or dictionary element reads its own refs
+					// into it before the later elements are reached.
+					int[] arrayObjs = readObjRefArray(size, false);
 					object[] array = new object[size];
 					for (int i = 0; i < size; i++)
 					{
-						// readRef moves Stream, so arrayObjs is copied out element by element
-						// before any nested read reuses the shared buffer.
 						array[i] = readRef(arrayObjs[i]);
 					}
 					return array;
 				case 0xD: // dictionary
 					size = getSize(size);
-					int[] dictObjs = readObjRefArray(2 * size, true);
+					int[] dictObjs = readObjRefArray(2 * size, false);
 					Dictionary<string, object> dict = new Dictionary<string, object>();
 					for (int i = 0; i < size; i++)
 					{

@@ -45,6 +45,9 @@ namespace shared_base
 
         private static SimpleDialog cancelConfirmDialog = null;
 
+        // Counts the shows, so a posted show that a hide or a later show overtook opens nothing.
+        private static int shown = 0;
+
         public static bool Visible { get; set; }
 
         public static void showConfirmCancelDialog()
@@ -110,13 +113,22 @@ namespace shared_base
                 lastProgressUpdate = -1;
 
                 currentMessage = message;
+                int thisShow = ++shown;
 
                 MainActivity.CURRENT.RunOnUiThread(() =>
                     {                       
                         var pd = new Android.App.ProgressDialog(MainActivity.CURRENT);
-                        // Set only when the posted action runs, so a back press before that has no
-                        // callback to use.
-                        ProgressDialog.cancelCallback = cancelCallback;
+                        lock (Lock)
+                        {
+                            if (!Visible || thisShow != shown)
+                            {
+                                return;
+                            }
+                            // Set only when the posted action runs, so a back press before that has
+                            // no callback to use.
+                            ProgressDialog.cancelCallback = cancelCallback;
+                            progressDialog = pd;
+                        }
 
                         pd.Indeterminate = indeterminate;
 
@@ -128,8 +140,6 @@ namespace shared_base
                         pd.SetProgressStyle(ProgressDialogStyle.Horizontal);
                         pd.SetProgressNumberFormat(null);
                         pd.SetProgressPercentFormat(null);
-
-                        progressDialog = pd; 
 
                         pd.KeyPress += (sender, e) =>
                         {

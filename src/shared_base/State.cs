@@ -677,9 +677,8 @@ namespace shared_base
 
             bool update = false;
 
-            // "First time" means the last update still equals the install time, so an update has
-            // never been recorded.
-            if (lastupdate.CompareTo(installtime) == 0)
+            // "First time" means no last update is stored, so an update has never been recorded.
+            if (!date.ContainsKey("lastupdate"))
             {
                 // first time
                 if (installUpdate)

@@ -249,11 +249,10 @@ namespace shared_base
                 {
                     actionTarget = actionTarget.Substring("nearthis://".Length);
                     String[] split = actionTarget.Split(',');
-                    // Expects four comma-separated fields. parentModel is used without a null
-                    // check.
+                    // Expects four comma-separated fields; a parent that is no page gives no filter.
                     m = AppModel.CurrentApp.lookupView(split[3]);
                     PageModel parentModel = AppModel.CurrentApp.lookupView(split[2]);
-                    HashSet<String> filter = parentModel.getPoiFilter();
+                    HashSet<String> filter = parentModel == null ? null : parentModel.getPoiFilter();
                     if (m != null)
                     {
                         PointInSpace point = new PointInSpace(split[0], split[1]);

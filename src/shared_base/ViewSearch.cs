@@ -124,7 +124,7 @@ namespace shared_base
 									continue;
 								}
 							}
-							if(disabledCategoriesSet!=null && disabledCategoriesSet.Contains (topCategory)) {
+							if(disabledCategoriesSet!=null && disabledCategoriesSet.Contains (topCategory + ":" + topCategory)) {
 								continue;
 							}
 							if (!specialModel.findNonPosition() && maxRangeInMeters > 0 && loc != null && loc.getDistanceInMeters(viewModel.getPoint()) > maxRangeInMeters)

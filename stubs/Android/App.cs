@@ -51,6 +51,7 @@ namespace Android.App
 		}
 		internal readonly List<IActivityLifecycleCallbacks> callbacks = new List<IActivityLifecycleCallbacks> ();
 		public void RegisterActivityLifecycleCallbacks (IActivityLifecycleCallbacks callback) { callbacks.Add (callback); }
+		public void UnregisterActivityLifecycleCallbacks (IActivityLifecycleCallbacks callback) { callbacks.Remove (callback); }
 		internal void Each (Action<IActivityLifecycleCallbacks> a) { foreach (var c in callbacks.ToList ()) a (c); }
 	}
 

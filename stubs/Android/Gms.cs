@@ -88,17 +88,21 @@ namespace Android.Gms.Common.Apis
 		public interface IOnConnectionFailedListener : Android.Runtime.IJavaObject { void OnConnectionFailed (Android.Gms.Common.ConnectionResult result); }
 		class Impl : GoogleApiClient { }
 		IConnectionCallbacks callbacks;
+		bool connecting;
 		public bool IsConnected { get; private set; }
-		// Connecting succeeds; the callback arrives on the UI queue.
+		// Connecting succeeds; the callback arrives on the UI queue, unless Disconnect came first.
 		public void Connect ()
 		{
+			if (IsConnected) return;
+			connecting = true;
 			World.Post (() => {
-				if (IsConnected) return;
+				if (!connecting) return;
+				connecting = false;
 				IsConnected = true;
 				callbacks.OnConnected (null);
 			}, 0);
 		}
-		public void Disconnect () { IsConnected = false; }
+		public void Disconnect () { connecting = false; IsConnected = false; }
 		public sealed class Builder : Java.Lang.Object
 		{
 			readonly Impl client = new Impl ();

@@ -51,7 +51,7 @@ namespace Android.Webkit
 		internal readonly List<Tuple<string, string>> Links = new List<Tuple<string, string>> ();
 		public WebView (Context context) : base (context) { }
 		public WebSettings Settings { get; } = new WebSettings.Impl ();
-		internal string Url { get { return current >= 0 ? history [current] : null; } }
+		public string Url { get { return current >= 0 ? history [current] : null; } }
 		internal IDictionary<string, string> Headers { get; private set; }
 		public void SetWebChromeClient (WebChromeClient client) { }
 		public void SetWebViewClient (WebViewClient client) { this.client = client; }

@@ -1,6 +1,6 @@
 // The phone: installs the app's assets, launches its launcher activity, then runs one command a line from stdin
 // (screen, tap, longtap, type, back, tab, menu, button, location, heading, scan, alarms, boot, link, notification,
-// pick, time, language, start, seek, pull, swipe, quit) and prints the screen after each.
+// pick, time, language, start, seek, pull, swipe, pause, quit) and prints the screen after each.
 using System;
 using System.Globalization;
 using Device;
@@ -49,6 +49,7 @@ public static class Program
 				case "seek": ok = phone.Seek (int.Parse (arg)); break;
 				case "pull": ok = phone.Pull (); break;
 				case "swipe": ok = phone.Swipe (int.Parse (arg)); break;
+				case "pause": ok = phone.Pause (); break;
 				default: Console.WriteLine ("unknown command: " + cmd); continue;
 				}
 			} catch (FormatException) {

@@ -335,8 +335,7 @@ namespace dradavex.android
 		{
 			base.OnPause ();
 			if (PlayLocation != null) {
-				// Location updates stop on both pause and stop, but only OnStart restarts them, so
-				// a pause followed by a resume without a stop leaves them off.
+				// Location updates stop on both pause and stop; OnStart and OnResume restart them.
 				PlayLocation.stop ();
 			}
 		}
@@ -426,6 +425,9 @@ namespace dradavex.android
 			AppModel.log ("on resume");
 			base.OnResume ();
 			PlayServicesAvailable = checkPlayServices ();
+			if (PlayLocation != null) {
+				PlayLocation.start ();
+			}
 			// A full collection on each resume.
 			GC.Collect ();
 		}
@@ -433,6 +435,7 @@ namespace dradavex.android
 		protected override void OnDestroy ()
 		{
 			AppModel.log ("on destroy");
+			Application.UnregisterActivityLifecycleCallbacks (ActivityLifecycleCallbacks);
 			base.OnDestroy ();
 		}
 

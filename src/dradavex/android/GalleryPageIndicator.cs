@@ -41,9 +41,9 @@ namespace dradavex.android
             this.imageViewIDs = new int[count];
 
             this.imageHeight = GuiView.TenDip * 3;
-            // Each dot cell is the smaller of 2 × TenDip and the screen width divided by count. A
-            // count of zero fails this division.
-            this.imageWidth = Math.Min(GuiView.TenDip * 2, context.Resources.DisplayMetrics.WidthPixels / count); 
+            // Each dot cell is the smaller of 2 × TenDip and the screen width divided by count; a
+            // gallery without images divides by one and gets no dots.
+            this.imageWidth = Math.Min(GuiView.TenDip * 2, context.Resources.DisplayMetrics.WidthPixels / Math.Max(count, 1)); 
 
             for (int i = 0; i < count; i++)
             {

@@ -66,7 +66,7 @@ namespace dradavex.android
 		}
 		/// <summary>
 		/// Stops updates before disconnecting, because removing updates needs a connected client.
-		/// If the client is still connecting, only the flag is cleared.
+		/// Disconnecting a client that is still connecting cancels it, so OnConnected does not follow.
 		/// </summary>
 		public void stop()
 		{
@@ -76,8 +76,8 @@ namespace dradavex.android
 				if (this.Client.IsConnected)
 				{
 					LocationServices.FusedLocationApi.RemoveLocationUpdates(this.Client, this);
-					this.Client.Disconnect();
 				}
+				this.Client.Disconnect();
 				AppModel.log("disconnected location client");
 			}
 		}

@@ -78,7 +78,8 @@ namespace dradavex.android
                 if (ViewAction.ActionsDisabled) return;
                 ViewAction.disableActionsFor(2000);
                 Intent intent = new Intent(Intent.ActionView);
-                intent.SetData(Android.Net.Uri.Parse(this.MyWebView.URL));
+                // The page shown (after followed links), or the start page while none is yet.
+                intent.SetData(Android.Net.Uri.Parse(this.MyWebView.Url ?? this.MyWebView.URL));
                 MainActivity.CURRENT.StartActivity(intent);
             };
 

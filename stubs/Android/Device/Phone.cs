@@ -272,6 +272,9 @@ namespace Device
 			Pump ();
 		}
 
+		/// <summary>A system dialog over the top activity, then gone: it pauses and resumes without stopping.</summary>
+		public bool Pause () { return World.Top != null && Act (() => { World.Top.DoPause (); World.Top.DoResume (); }); }
+
 		/// <summary>An orientation sensor reading (azimuth in degrees).</summary>
 		public void Heading (float degrees)
 		{

@@ -290,9 +290,9 @@ namespace com.dradavex.ruegenapp
 				HttpWebResponse response = (HttpWebResponse)rt.webRequest.EndGetResponse(ar);
 				int statusCode = (int)response.StatusCode;
 
-				// Only a 200 with a positive Content-Length is read. Any other 200 still completes
-				// with 200 but leaves Output empty.
-				if (statusCode == 200 && response.ContentLength > 0)
+				// A 200 is read to its end, with or without a Content-Length (chunked answers have
+				// none).
+				if (statusCode == 200)
 				{
 					using (Stream responseStream = response.GetResponseStream())
 					{
