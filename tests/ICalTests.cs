@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using iCalLibrary;
 using iCalLibrary.Component;
+using iCalLibrary.DataType;
 using iCalLibrary.Parameter;
+using iCalLibrary.Property;
 using Xunit;
 
 namespace tests
@@ -85,6 +88,35 @@ namespace tests
             Assert.Equal("Floating 10:00-01 10:00; NoZone 12:00-01 12:00", Day(ics, 2024, 8, 1));
             Assert.Equal("AllDay 00:00-03 00:00", Day(ics, 2024, 8, 2, tokyo));
             Assert.Equal("", Day(ics, 2024, 8, 3, tokyo));
+        }
+
+        [Fact]
+        public void RDatesOnRuleDatesComeOnceAndValuesReadBack()
+        {
+            // An RDATE on a rule date is one occurrence, not two.
+            var ics = Parse("BEGIN:VEVENT", "DTSTART:20240801T100000Z", "RRULE:FREQ=DAILY;COUNT=3",
+                "RDATE:20240802T100000Z,20240805T100000Z", "SUMMARY:Markt", "END:VEVENT");
+            Assert.Equal("Markt 10:00-02 10:00", Day(ics, 2024, 8, 2));
+            Assert.Equal("Markt 10:00-05 10:00", Day(ics, 2024, 8, 5));
+
+            // A UTC offset reads back what it writes.
+            var offset = new iCalUTCOffset(new iCalUTCOffset("-0530").ToString());
+            Assert.Equal("-053000", offset.ToString());
+            Assert.True(offset.IsMinus && offset.Hour == 5 && offset.Minute == 30);
+
+            // GEO has a decimal point whatever the culture.
+            var culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                var geo = new iCalGeographicPosition(new iCalLineContent("GEO:54.5;13.25"), null);
+                Assert.Equal(54.5, geo.Latitude);
+                Assert.Equal(13.25, geo.Longitude);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -101,8 +101,8 @@ namespace iCalLibrary.Component
             }
 
             iCalDateTimeStart result = null;
-            // Each source holds at most one pending date. Only the one returned is cleared, so the
-            // other waits to be compared again on the next call. The output is in time order only
+            // Each source holds at most one pending date. Only the one returned (and an equal rule
+            // date) is cleared, so the other waits to be compared again on the next call. The output is in time order only
             // if both sources give ascending dates.
             if (rdatesDate == null)
             {
@@ -131,8 +131,9 @@ namespace iCalLibrary.Component
             }
             else
             {
-                // On equal dates the RDate is returned first and the same rule date follows on the
-                // next call, so that date is yielded twice.
+                // On equal dates the RDate is returned and the same rule date is dropped with it, so
+                // that date is yielded once.
+                if (!(rdatesDate < rrulesDate)) rrulesDate = null;
                 result = rdatesDate;
                 rdatesDate = null;
             }

@@ -14,8 +14,8 @@ namespace iCalLibrary.DataType
 
 		/// <summary>
 		/// Unescapes a text value. \\, \; and \, become the plain character, and \n or \N become a
-		/// newline. Any other escaped character is dropped together with its backslash. Null gives
-		/// an empty Text.
+		/// newline. Any other escaped character is dropped together with its backslash, and a lone
+		/// backslash at the end is kept. Null gives an empty Text.
 		/// </summary>
 		public iCalText(string str)
 			: base()
@@ -28,7 +28,7 @@ namespace iCalLibrary.DataType
 
 			for (int i = 0; i < str.Length; i++)
 			{
-				if (str[i] == '\\')
+				if (str[i] == '\\' && i + 1 < str.Length)
 				{
 					++i;
 					if (str[i] == '\\')
@@ -82,7 +82,7 @@ namespace iCalLibrary.DataType
 
 			for (int i = 0; i < str.Length; i++)
 			{
-				if (str[i] == '\\')
+				if (str[i] == '\\' && i + 1 < str.Length)
 				{
 					tmp += str[i];
 					++i;
@@ -118,7 +118,7 @@ namespace iCalLibrary.DataType
 
 		public override int GetHashCode()
 		{
-			return Text.GetHashCode();
+			return Text == null ? 0 : Text.GetHashCode();
 		}
 
 		/// <summary>

@@ -56,7 +56,7 @@ namespace iCalLibrary.DataType
 		}
 
 		/// <summary>
-		/// Always writes the sign and the seconds with colons, as in "+09:00:00".
+		/// Always writes the sign and the seconds, as in "+090000", which the string constructor reads.
 		/// </summary>
 		public override string ToString()
 		{
@@ -71,7 +71,7 @@ namespace iCalLibrary.DataType
 				ret += "+";
 			}
 
-			ret += Hour.ToString("00") + ":" + Minute.ToString("00") + ":" + Second.ToString("00");
+			ret += Hour.ToString("00") + Minute.ToString("00") + Second.ToString("00");
 
 			return ret;
 		}

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using iCalLibrary.Component;
 using iCalLibrary.Parameter;
 
@@ -152,7 +153,7 @@ namespace iCalLibrary.Property
 
 			// Matching ignores case. Any other value maps to Other, while Value keeps the original
 			// text.
-			string val = content.Value.ToLower();
+			string val = content.Value.ToLowerInvariant();
 			if (val == "public")
 			{
 				this.Type = ValueType.Public;
@@ -300,12 +301,12 @@ namespace iCalLibrary.Property
 			int n = str.IndexOf(";");
 			if (n > 0)
 			{
-				Latitude = double.Parse(str.Substring(0, n));
-				Longitude = double.Parse(str.Substring(n + 1));
+				Latitude = double.Parse(str.Substring(0, n), CultureInfo.InvariantCulture);
+				Longitude = double.Parse(str.Substring(n + 1), CultureInfo.InvariantCulture);
 			}
 			else
 			{
-				Latitude = double.Parse(str);
+				Latitude = double.Parse(str, CultureInfo.InvariantCulture);
 				Longitude = 0;
 			}
 		}
