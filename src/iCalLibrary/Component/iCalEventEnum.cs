@@ -102,8 +102,8 @@ namespace iCalLibrary.Component
 
             iCalDateTimeStart result = null;
             // Each source holds at most one pending date. Only the one returned (and an equal rule
-            // date) is cleared, so the other waits to be compared again on the next call. The output is in time order only
-            // if both sources give ascending dates.
+            // date) is cleared, so the other waits to be compared again on the next call. The output
+            // is in time order only if both sources give ascending dates.
             if (rdatesDate == null)
             {
                 if (rdatesEnum.MoveNext())
