@@ -55,9 +55,13 @@ namespace tests
                 {
                     while (true)
                     {
+                        // the push poll gets its message; the update check at start finds nothing
                         var c = chunked.GetContext();
                         c.Response.SendChunked = true;
-                        c.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("[{\"date\":\"2099-01-01 10:00\",\"content\":\"Kurkonzert fällt aus.\"}]"));
+                        if (c.Request.Url.AbsolutePath == "/appserv.xml")
+                            c.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("[{\"date\":\"2099-01-01 10:00\",\"content\":\"Kurkonzert fällt aus.\"}]"));
+                        else
+                            c.Response.StatusCode = 404;
                         c.Response.Close();
                     }
                 }
