@@ -179,7 +179,12 @@ namespace tests
             // a first start whose update failed stays the only first start: later the update is offered
             var offline = installed();
             using (App.Server(auto))
-                Assert.Contains(Dialog, App.Start(offline.DataDir).Screen());
+            {
+                var later = App.Start(offline.DataDir);
+                Assert.Contains(Dialog, later.Screen());
+                Assert.True(later.Button("Ja"));
+                Assert.Equal(2, Installed(later, "*.update").Length);
+            }
         }
 
         [Fact]

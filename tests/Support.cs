@@ -14,8 +14,6 @@ namespace tests
         public static Phone Start(string dataDir = null)
         {
             var phone = new Phone(dataDir);
-            // A fresh app process knows of no update an earlier start found; State keeps that in a static.
-            shared_base.State.UpdateAvailable = false;
             Assert.True(phone.Start(), phone.Problem);
             // A fresh app process knows no location until the phone gives one; State keeps it in a static field.
             typeof(shared_base.State).GetField("currentLocation", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
