@@ -34,19 +34,19 @@ namespace shared_base
 				post += "&lng=" + State.CurrentLocation.Longitude.ToString (CultureInfo.InvariantCulture.NumberFormat);
 			}
 			if (pageModel.getApothekenOrt () != null) {
-				post += "&ort=" + pageModel.getApothekenOrt ();
+				post += "&ort=" + Uri.EscapeDataString (pageModel.getApothekenOrt ());
 			}
 			if (pageModel.getApothekenPlz () != null) {
-				post += "&plz=" + pageModel.getApothekenPlz ();
+				post += "&plz=" + Uri.EscapeDataString (pageModel.getApothekenPlz ());
 			}
 			if (pageModel.getApothekenUrl () != null) {
-				post += "&url=" + pageModel.getApothekenUrl ();
+				post += "&url=" + Uri.EscapeDataString (pageModel.getApothekenUrl ());
 			}
 			if (pageModel.getApothekenCount () != null) {
-				post += "&count=" + pageModel.getApothekenCount ();
+				post += "&count=" + Uri.EscapeDataString (pageModel.getApothekenCount ());
 			}
 			if (pageModel.getApothekenZeitraum () != null) {
-				post += "&zeitraum=" + pageModel.getApothekenZeitraum ();
+				post += "&zeitraum=" + Uri.EscapeDataString (pageModel.getApothekenZeitraum ());
 			}
 			this.download.setPost (true, new UTF8Encoding (false).GetBytes (post));
 			this.download.setPath ("appserv.xml");

@@ -225,6 +225,12 @@ namespace shared_base
                         stream.Close();
                      }
                 }
+                else
+                {
+                    // The request stream that BeginGetRequestStream opened is closed even without
+                    // a body, so the request can go out.
+                    myself.webRequest.EndGetRequestStream(ar).Close();
+                }
                 
                 myself.webRequest.BeginGetResponse(RespCallback, myself);
                 return;
@@ -256,11 +262,12 @@ namespace shared_base
                 // and completeness checks both skip non-positive limits.
                 myself.responseContentLength = (int)resp.ContentLength;
 
-                // A non-200 status without an earlier message only records the error; the body is
-                // not read.
+                // A non-200 status without an earlier message only records the error and closes the
+                // response; the body is not read.
                 if (myself.httpStatusCode != 200 && myself.errorMessage == null)
                 {
                     myself.errorMessage = Strings.getString("download.failed") + " " + resp.StatusCode.ToString();
+                    resp.Close();
                 }
                 else
                 {

@@ -28,7 +28,7 @@ namespace shared_base
 			string post = "appid=" + AppModel.CurrentApp.getID () + "&type=news";
 			string channel = specialNode.getAttribute ("channel", string.Empty);
 			if (channel.Length > 0) {
-				post += "&channel=" + channel;
+				post += "&channel=" + Uri.EscapeDataString (channel);
 			}
 			this.download.setPost (true, new UTF8Encoding (false).GetBytes (post));
 			this.download.setPath ("appserv.xml");

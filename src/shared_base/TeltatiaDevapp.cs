@@ -234,9 +234,9 @@ namespace shared_base
     {
       responseOut = new MemoryStream();
       downloader = new Download(this, responseOut);
-      // The app name is added to the form body as it stands, with no URL encoding.
+      // The app name is URL-encoded into the form body.
       downloader.setPost(true, Encoding.UTF8.GetBytes("appid=" + AppModel.CurrentApp.getID() +
-              "&validatethis=" + validatethis));
+              "&validatethis=" + Uri.EscapeDataString(validatethis)));
       downloader.setPath("/requestappupdate");
       downloader.begin(true, true);
     }

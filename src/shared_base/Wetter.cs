@@ -38,7 +38,7 @@ namespace shared_base
       stream = new MemoryStream();
       download = new Download(this, stream);
       download.setPost(true, null);
-      download.setPath("appserv.xml?appid=" + AppModel.CurrentApp.getID() + "&type=wetter&wetter_ort=" + pageModel.getNode().getAttribute("wetter_ort"));
+      download.setPath("appserv.xml?appid=" + AppModel.CurrentApp.getID() + "&type=wetter&wetter_ort=" + Uri.EscapeDataString(pageModel.getNode().getAttribute("wetter_ort", string.Empty)));
     }
 
     public void begin()

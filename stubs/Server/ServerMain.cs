@@ -153,8 +153,8 @@ public partial class ServerMain
 	}
 
 	/// <summary>
-	/// Query values (escaped by the app's Uri) and form body values (raw UTF-8, the app does not
-	/// encode them) in one map; a gzip or multipart body is left to its endpoint.
+	/// Query values (escaped by the app's Uri) and form body values (URL-encoded UTF-8) in one
+	/// map; a gzip or multipart body is left to its endpoint.
 	/// </summary>
 	static Dictionary<string, string> Params (HttpListenerRequest r, byte[] body)
 	{
@@ -166,7 +166,7 @@ public partial class ServerMain
 		if (r.Headers ["gzip-post"] != "yes" && (r.ContentType ?? string.Empty).StartsWith ("application/x-www-form-urlencoded")) {
 			foreach (string pair in Encoding.UTF8.GetString (body).Split ('&', StringSplitOptions.RemoveEmptyEntries)) {
 				string[] kv = pair.Split ('=', 2);
-				p [kv [0]] = kv.Length > 1 ? kv [1] : string.Empty;
+				p [kv [0]] = kv.Length > 1 ? Uri.UnescapeDataString (kv [1].Replace ('+', ' ')) : string.Empty;
 			}
 		}
 		return p;
