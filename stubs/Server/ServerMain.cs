@@ -153,21 +153,18 @@ public partial class ServerMain
 	}
 
 	/// <summary>
-	/// Query values (escaped by the app's Uri) and form body values (URL-encoded UTF-8) in one
-	/// map; a gzip or multipart body is left to its endpoint.
+	/// Query values and form body values (both URL-encoded UTF-8) in one map, the body's last; a
+	/// gzip or multipart body is left to its endpoint.
 	/// </summary>
 	static Dictionary<string, string> Params (HttpListenerRequest r, byte[] body)
 	{
 		Dictionary<string, string> p = new Dictionary<string, string> ();
-		foreach (string pair in r.Url.Query.TrimStart ('?').Split ('&', StringSplitOptions.RemoveEmptyEntries)) {
-			string[] kv = pair.Split ('=', 2);
+		string pairs = r.Url.Query.TrimStart ('?');
+		if (r.Headers ["gzip-post"] != "yes" && (r.ContentType ?? string.Empty).StartsWith ("application/x-www-form-urlencoded"))
+			pairs += "&" + Encoding.UTF8.GetString (body);
+		foreach (string pair in pairs.Split ('&', StringSplitOptions.RemoveEmptyEntries)) {
+			string[] kv = pair.Replace ('+', ' ').Split ('=', 2);
 			p [Uri.UnescapeDataString (kv [0])] = kv.Length > 1 ? Uri.UnescapeDataString (kv [1]) : string.Empty;
-		}
-		if (r.Headers ["gzip-post"] != "yes" && (r.ContentType ?? string.Empty).StartsWith ("application/x-www-form-urlencoded")) {
-			foreach (string pair in Encoding.UTF8.GetString (body).Split ('&', StringSplitOptions.RemoveEmptyEntries)) {
-				string[] kv = pair.Split ('=', 2);
-				p [kv [0]] = kv.Length > 1 ? Uri.UnescapeDataString (kv [1].Replace ('+', ' ')) : string.Empty;
-			}
 		}
 		return p;
 	}
