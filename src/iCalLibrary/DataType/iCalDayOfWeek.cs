@@ -110,17 +110,17 @@ namespace iCalLibrary.DataType
 		/// </summary>
 		public int CompareTo(iCalDayOfWeek other)
 		{
-			int num1 = this.NumOfWeek;
+			int thisOrdinal = this.NumOfWeek;
 			if (this.IsMinus)
 			{
-				num1 = -num1;
+				thisOrdinal = -thisOrdinal;
 			}
-			int num2 = other.NumOfWeek;
+			int otherOrdinal = other.NumOfWeek;
 			if (other.IsMinus)
 			{
-				num2 = -num2;
+				otherOrdinal = -otherOrdinal;
 			}
-			int ret = num1 - num2;
+			int ret = thisOrdinal - otherOrdinal;
 			if (ret == 0)
 			{
 				ret = (int)this.DayOfWeek - (int)other.DayOfWeek;
