@@ -111,17 +111,17 @@ namespace iCalLibrary.Property
 		public iCalDuration(iCalLineContent content, iCalComponent component)
 			: base(content, component)
 		{
-			string num = string.Empty;
+			string digits = string.Empty;
 			foreach (char c in content.Value)
 			{
 				if (char.IsDigit(c))
 				{
-					num += c;
+					digits += c;
 				}
 				else if ("WDHMS".IndexOf(c) >= 0)
 				{
-					int n = int.Parse(num);
-					num = string.Empty;
+					int n = int.Parse(digits);
+					digits = string.Empty;
 					Value += c == 'W' ? TimeSpan.FromDays(7 * n) : c == 'D' ? TimeSpan.FromDays(n)
 						: c == 'H' ? TimeSpan.FromHours(n) : c == 'M' ? TimeSpan.FromMinutes(n) : TimeSpan.FromSeconds(n);
 				}
