@@ -36,8 +36,7 @@ namespace iCalLibrary.Property
 		/// </summary>
 		public virtual Object Clone()
 		{
-			var ret = (iCalProperty)this.MemberwiseClone();
-			return ret;
+			return this.MemberwiseClone();
 		}
 	}
 
