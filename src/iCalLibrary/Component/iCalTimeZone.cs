@@ -90,11 +90,11 @@ namespace iCalLibrary.Component
             // Reached when no element has a transition at or before src.
             if (latestOffset == null)
                 throw new Exception("TimeZone " + TimeZoneId.Value + " is not correct");
-            DataType.iCalUTCOffset offset = latestOffset.OffsetTo.Value as DataType.iCalUTCOffset;
+            DataType.iCalUTCOffset offset = latestOffset.OffsetTo.Value;
             // Local time minus the offset gives UTC, e.g. 10:00 at +09:00 becomes 01:00.
             result -= offset;
             result.Time.IsUTC = true;
-            return (DataType.iCalDateTime)result;
+            return result;
         }
     }
 }
