@@ -80,8 +80,7 @@ namespace iCalLibrary.Component
             iCalDateTimeStart rdate = nextRDate();
             // Null means both the RDate list and the rule are used up, so enumeration ends.
             if (rdate == null) return false;
-            iCalEvent next = Original.RecalcFromStartTime(rdate);
-            this.Current = next;
+            this.Current = Original.RecalcFromStartTime(rdate);
             return true;
         }
 

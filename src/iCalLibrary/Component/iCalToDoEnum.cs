@@ -81,8 +81,7 @@ namespace iCalLibrary.Component
             iCalDateTimeStart rdate = nextRDate();
             // Null means both the RDate list and the rule are used up, so enumeration ends.
             if (rdate == null) return false;
-            iCalToDo next = Original.RecalcFromStartTime(rdate);
-            this.Current = next;
+            this.Current = Original.RecalcFromStartTime(rdate);
             return true;
         }
 
