@@ -50,8 +50,7 @@ namespace iCalLibrary.Parameter
 		/// </summary>
 		public virtual string[] GetValueKeywords()
 		{
-			var strs = new string[] { string.Empty };
-			return strs;
+			return new string[] { string.Empty };
 		}
 
 		/// <summary>
@@ -100,11 +99,10 @@ namespace iCalLibrary.Parameter
 		{
 			// The order must follow ValueType: index 1 is "individual" for Individual, up to 5 for
 			// "unknown".
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "individual", "group",
 				"resource", "room", "unknown"
 			};
-			return strs;
 		}
 	}
 
@@ -134,10 +132,9 @@ namespace iCalLibrary.Parameter
 
 		public override string[] GetValueKeywords()
 		{
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "8bit", "base64"
 			};
-			return strs;
 		}
 	}
 
@@ -159,11 +156,10 @@ namespace iCalLibrary.Parameter
 
 		public override string[] GetValueKeywords()
 		{
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "free", "busy",
 				"busy-unavailable", "busy-tentative"
 			};
-			return strs;
 		}
 	}
 
@@ -192,10 +188,9 @@ namespace iCalLibrary.Parameter
 
 		public override string[] GetValueKeywords()
 		{
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "needs-action", "accepted", "declined", "tentative", "delegated", "in-process"
 			};
-			return strs;
 		}
 	}
 
@@ -210,10 +205,9 @@ namespace iCalLibrary.Parameter
 
 		public override string[] GetValueKeywords()
 		{
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "thisandfuture"
 			};
-			return strs;
 		}
 	}
 
@@ -228,10 +222,9 @@ namespace iCalLibrary.Parameter
 
 		public override string[] GetValueKeywords()
 		{
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "start", "end"
 			};
-			return strs;
 		}
 	}
 
@@ -247,10 +240,9 @@ namespace iCalLibrary.Parameter
 
 		public override string[] GetValueKeywords()
 		{
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "parent", "child", "sibling"
 			};
-			return strs;
 		}
 	}
 
@@ -267,10 +259,9 @@ namespace iCalLibrary.Parameter
 
 		public override string[] GetValueKeywords()
 		{
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "chair", "req-participant", "opt-participant", "non-participant"
 			};
-			return strs;
 		}
 	}
 
@@ -285,10 +276,9 @@ namespace iCalLibrary.Parameter
 
 		public override string[] GetValueKeywords()
 		{
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "true", "false"
 			};
-			return strs;
 		}
 	}
 
@@ -327,11 +317,10 @@ namespace iCalLibrary.Parameter
 		{
 			// The keyword order must track the ValueType numbers, from 1 for "binary" to 14 for
 			// "utc-offset".
-			var strs = new string[] {
+			return new string[] {
 				string.Empty, "binary", "boolean", "cal-address", "date", "date-time",
 				"duration", "float", "integer", "period", "recur", "text", "time", "uri", "utc-offset"
 			};
-			return strs;
 		}
 	}
 }
