@@ -60,10 +60,10 @@ namespace iCalLibrary.Parameter
 		/// </summary>
 		public int GetValueType(string str)
 		{
-			var strs = GetValueKeywords();
-			for (int i = 0; i < strs.Length; ++i)
+			var keywords = GetValueKeywords();
+			for (int i = 0; i < keywords.Length; ++i)
 			{
-				if (str == strs[i])
+				if (str == keywords[i])
 				{
 					return i;
 				}
