@@ -16,12 +16,12 @@ namespace shared_base
 		/// <summary>
 		/// Orders by priority first, then by Title using culture-sensitive string comparison.
 		/// </summary>
-		public override int Compare (ListItemModel v0, ListItemModel v1)
+		public override int Compare (ListItemModel lhs, ListItemModel rhs)
 		{
-			String s0 = v0.Title;
-			String s1 = v1.Title;
-			// A null Title on v0 would throw here.
-			return priorityCompare(v0, v1, s0.CompareTo(s1));
+			String lhsTitle = lhs.Title;
+			String rhsTitle = rhs.Title;
+			// A null Title on lhs would throw here.
+			return priorityCompare(lhs, rhs, lhsTitle.CompareTo(rhsTitle));
 		}
 
 		public override string getName ()

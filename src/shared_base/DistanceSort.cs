@@ -24,31 +24,31 @@ namespace shared_base
 		/// Items whose views have no point compare as if float.MaxValue meters away, so they sort
 		/// after located ones.
 		/// </summary>
-		public override int Compare (ListItemModel v0, ListItemModel v1)
+		public override int Compare (ListItemModel lhs, ListItemModel rhs)
 		{
-			PageModel pm = AppModel.CurrentApp.lookupView(v0.getActionTarget());
-			PageModel sm = AppModel.CurrentApp.lookupView(v1.getActionTarget());
+			PageModel lhsView = AppModel.CurrentApp.lookupView(lhs.getActionTarget());
+			PageModel rhsView = AppModel.CurrentApp.lookupView(rhs.getActionTarget());
 			
-			if(pm != null && sm != null && pm.hasPoint () && sm.hasPoint ())
+			if(lhsView != null && rhsView != null && lhsView.hasPoint () && rhsView.hasPoint ())
 			{
-				double d1 = pm.getPoint().getDistanceInMeters(referencePoint);
-				double d2 = sm.getPoint().getDistanceInMeters(referencePoint);
-				return priorityCompare(v0, v1, d1.CompareTo(d2));
+				double lhsDistance = lhsView.getPoint().getDistanceInMeters(referencePoint);
+				double rhsDistance = rhsView.getPoint().getDistanceInMeters(referencePoint);
+				return priorityCompare(lhs, rhs, lhsDistance.CompareTo(rhsDistance));
 			}
-			else if(pm != null && sm != null && pm.hasPoint ())
+			else if(lhsView != null && rhsView != null && lhsView.hasPoint ())
 			{
-				double d1 = pm.getPoint().getDistanceInMeters(referencePoint);
+				double lhsDistance = lhsView.getPoint().getDistanceInMeters(referencePoint);
 				// For example, a view 500 m away against one without a point gives -1, placing the
 				// located view first.
-				return priorityCompare(v0, v1, d1.CompareTo(float.MaxValue));
+				return priorityCompare(lhs, rhs, lhsDistance.CompareTo(float.MaxValue));
 			}
-			else if(pm != null && sm != null && sm.hasPoint ())
+			else if(lhsView != null && rhsView != null && rhsView.hasPoint ())
 			{
-				double d2 = sm.getPoint().getDistanceInMeters(referencePoint);
-				return priorityCompare(v0, v1, ((double)float.MaxValue).CompareTo(d2));
+				double rhsDistance = rhsView.getPoint().getDistanceInMeters(referencePoint);
+				return priorityCompare(lhs, rhs, ((double)float.MaxValue).CompareTo(rhsDistance));
 			}
 			// Also reached when either view lookup returns null; then only priority decides.
-			return priorityCompare(v0, v1, 0);
+			return priorityCompare(lhs, rhs, 0);
 			
 		}
 		#endregion

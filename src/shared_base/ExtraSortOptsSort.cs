@@ -73,19 +73,19 @@ namespace shared_base
             return rawEso;
         }
 
-        public override int Compare(ListItemModel v0, ListItemModel v1)
+        public override int Compare(ListItemModel lhs, ListItemModel rhs)
         {
-            bool skipLhs = isSkip(v0);
-            bool skipRhs = isSkip(v1);
-            int lhsInt = getEsv(v0);
-            int rhsInt = getEsv(v1);
+            bool skipLhs = isSkip(lhs);
+            bool skipRhs = isSkip(rhs);
+            int lhsInt = getEsv(lhs);
+            int rhsInt = getEsv(rhs);
             // Reverse is ignored when either side is a skip item, so MaxValue items still compare
             // greater and sort after the others in both directions.
             if (skipLhs || skipRhs)
             {
-                return priorityCompare(v0, v1, lhsInt.CompareTo(rhsInt));
+                return priorityCompare(lhs, rhs, lhsInt.CompareTo(rhsInt));
             }
-            return priorityCompare(v0, v1, lhsInt.CompareTo(rhsInt) * (reverse ? -1 : 1));
+            return priorityCompare(lhs, rhs, lhsInt.CompareTo(rhsInt) * (reverse ? -1 : 1));
         }
 
         private string getEsvAsString(ListItemModel model)

@@ -31,15 +31,15 @@ public abstract class TeltatiaSort : Comparer<ListItemModel>
 			return 0;
 		}
 		
-		protected int priorityCompare(ListItemModel v0, ListItemModel v1,  int defaultResult)
+		protected int priorityCompare(ListItemModel lhs, ListItemModel rhs,  int defaultResult)
 		{
-			int p0 = v0.getPriority();
-			int p1 = v1.getPriority();
+			int lhsPriority = lhs.getPriority();
+			int rhsPriority = rhs.getPriority();
 			
-			if(p0 != p1)
+			if(lhsPriority != rhsPriority)
 			{
 				// Negated so a higher priority sorts first; the sort's own key only decides ties.
-				return p0.CompareTo(p1) * -1;
+				return lhsPriority.CompareTo(rhsPriority) * -1;
 			}
 			return defaultResult;
 		}
