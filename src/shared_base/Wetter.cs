@@ -57,49 +57,49 @@ namespace shared_base
       string content = Encoding.UTF8.GetString(stream.ToArray());
       AppModel.log("content " + content);
 
-      List<object> dict = JsonConvert.DeserializeObject<List<object>>(content);
+      List<object> entries = JsonConvert.DeserializeObject<List<object>>(content);
       // The response array holds forecast pairs: even index is the early half of a day, the
       // following odd index the late half. Entries 0..7 give four days, so fewer than 8 entries
       // throws.
       for (int i = 0; i <= 7; i += 2)
       {
         // Each entry is read as [?, keyword, [image, wide image], value]; element 0 is not used.
-        JArray arr = (JArray)dict[i];
+        JArray entry = (JArray)entries[i];
 
-        wetter_keyword_frueh.Add(arr[1].ToString());
+        wetter_keyword_frueh.Add(entry[1].ToString());
 
-        JArray arr2 = (JArray)arr[2];
-        wetter_bild_frueh.Add("internal:" + arr2[0].ToString() + "_sm.png");
-        wetter_bild_frueh_wide.Add("internal:" + arr2[1].ToString() + "_sm.png");
-        wetter_temp_frueh.Add(arr[3].ToString());
+        JArray images = (JArray)entry[2];
+        wetter_bild_frueh.Add("internal:" + images[0].ToString() + "_sm.png");
+        wetter_bild_frueh_wide.Add("internal:" + images[1].ToString() + "_sm.png");
+        wetter_temp_frueh.Add(entry[3].ToString());
 
-        arr = (JArray)dict[i + 1];
-        wetter_keyword_spaet.Add(arr[1].ToString());
-        arr2 = (JArray)arr[2];
-        wetter_bild_spaet.Add("internal:" + arr2[0].ToString() + "_sm.png");
-        wetter_bild_spaet_wide.Add("internal:" + arr2[1].ToString() + "_sm.png");
-        wetter_temp_spaet.Add(arr[3].ToString());
+        entry = (JArray)entries[i + 1];
+        wetter_keyword_spaet.Add(entry[1].ToString());
+        images = (JArray)entry[2];
+        wetter_bild_spaet.Add("internal:" + images[0].ToString() + "_sm.png");
+        wetter_bild_spaet_wide.Add("internal:" + images[1].ToString() + "_sm.png");
+        wetter_temp_spaet.Add(entry[3].ToString());
       }
 
       // Wind data is read only when the array has at least 15 entries, yet the loop reads up to
-      // index 15, so exactly 15 entries throws at dict[15].
-      if (dict.Count >= 15)
+      // index 15, so exactly 15 entries throws at entries[15].
+      if (entries.Count >= 15)
       {
         for (int i = 8; i <= 15; i += 2)
         {
-          JArray arr = (JArray)dict[i];
+          JArray entry = (JArray)entries[i];
 
-          wetter_wind_keyword_frueh.Add(arr[1].ToString());
+          wetter_wind_keyword_frueh.Add(entry[1].ToString());
 
-          JArray arr2 = (JArray)arr[2];
-          wetter_wind_bild_frueh.Add("internal:" + arr2[0].ToString() + "_sm.png");
-          wetter_wind_frueh.Add(arr[3].ToString());
+          JArray images = (JArray)entry[2];
+          wetter_wind_bild_frueh.Add("internal:" + images[0].ToString() + "_sm.png");
+          wetter_wind_frueh.Add(entry[3].ToString());
 
-          arr = (JArray)dict[i + 1];
-          wetter_wind_keyword_spaet.Add(arr[1].ToString());
-          arr2 = (JArray)arr[2];
-          wetter_wind_bild_spaet.Add("internal:" + arr2[0].ToString() + "_sm.png");
-          wetter_wind_spaet.Add(arr[3].ToString());
+          entry = (JArray)entries[i + 1];
+          wetter_wind_keyword_spaet.Add(entry[1].ToString());
+          images = (JArray)entry[2];
+          wetter_wind_bild_spaet.Add("internal:" + images[0].ToString() + "_sm.png");
+          wetter_wind_spaet.Add(entry[3].ToString());
         }
       }
 
