@@ -31,9 +31,7 @@ namespace shared_base
 				config = Bitmap.Config.Argb8888;
 			}
 
-			Bitmap b = doGetAsBitmap(config, scaleToWidth);
-
-			return b;
+			return doGetAsBitmap(config, scaleToWidth);
 		}
 
 		private System.IO.Stream createStream()
@@ -102,8 +100,8 @@ namespace shared_base
 
 							// re-run decode but at proper inSampleSize
 							options.InJustDecodeBounds = false;
-							using (System.IO.Stream stream2 = createStream()) {
-								return BitmapFactory.DecodeStream(stream2, null, options);
+							using (System.IO.Stream decodeStream = createStream()) {
+								return BitmapFactory.DecodeStream(decodeStream, null, options);
 							}
 						} else {
 							options.InJustDecodeBounds = true;
@@ -117,12 +115,12 @@ namespace shared_base
 
 							// re-run decode but at proper density
 							options.InJustDecodeBounds = false;
-							using (System.IO.Stream stream2 = createStream()) {
+							using (System.IO.Stream decodeStream = createStream()) {
 								if (scale == 1) {
-									return BitmapFactory.DecodeStream(stream2, null, options);
+									return BitmapFactory.DecodeStream(decodeStream, null, options);
 								} else {
 									// AND apply desired scale
-									using (Bitmap small = BitmapFactory.DecodeStream(stream2, null, options)) {
+									using (Bitmap small = BitmapFactory.DecodeStream(decodeStream, null, options)) {
 										Bitmap big = Bitmap.CreateScaledBitmap(small, (int)(scale * currW), (int)(scale * currH), true);
 										// Density is set to the screen's so the scaled bitmap is
 										// not rescaled again when drawn.
@@ -197,9 +195,8 @@ namespace shared_base
 		}
 
 		public static int deviceUnits(int independentSize) {
-			independentSize = (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, independentSize,
+			return (int)Android.Util.TypedValue.ApplyDimension(Android.Util.ComplexUnitType.Dip, independentSize,
 				MainActivity.CURRENT.Resources.DisplayMetrics);
-			return independentSize;
 		}
 
 		public static Bitmap overlay(Bitmap bottom, Bitmap top, int rightmargin) {
@@ -242,9 +239,9 @@ namespace shared_base
 				name = name.Substring("imagemail://".Length);
 
 				// Expects "contact:guid" after the scheme; a value without a colon throws.
-				String[] tk = name.Split(':');
-				String contactName = tk[0];
-				String imageGuid = tk[1];
+				String[] parts = name.Split(':');
+				String contactName = parts[0];
+				String imageGuid = parts[1];
 
 				EmailInfoModel info = EmailInfos.lookup(AppModel.CurrentApp.getID(), contactName);
 				object img = info.getImageByID(imageGuid);
