@@ -281,9 +281,9 @@ namespace shared_base
         public string[] getTopCategories()
         {
             AppModel.log("topCategories count: " + topCategories.Count);
-            string[] array = new string[topCategories.Count];
-            topCategories.CopyTo(array, 0);
-            var sortedTopCats = new List<string>(array);
+            string[] topNames = new string[topCategories.Count];
+            topCategories.CopyTo(topNames, 0);
+            var sortedTopCats = new List<string>(topNames);
             // HashSet order is undefined, so names are sorted ordinally ignoring case.
             sortedTopCats.Sort(StringComparer.OrdinalIgnoreCase);
             return sortedTopCats.ToArray();
@@ -309,9 +309,9 @@ namespace shared_base
                         subcats.Add(pair.Sub);
                     }
                 }
-                string[] array = new string[subcats.Count];
-                subcats.CopyTo(array, 0);
-                return array;
+                string[] subNames = new string[subcats.Count];
+                subcats.CopyTo(subNames, 0);
+                return subNames;
             }
             return null;
         }
