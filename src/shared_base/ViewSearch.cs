@@ -36,43 +36,43 @@ namespace shared_base
 
 			if(anyCategory && optionalSearchString.Length == 0)
 			{
-				string[] topToplist;
+				string[] topCategories;
 				if (specialModel.getNode().hasNonEmptyAttribute("toplist"))
 				{
-					topToplist = specialModel.getNode().getNonEmptyAttribute("toplist").Split(',');
+					topCategories = specialModel.getNode().getNonEmptyAttribute("toplist").Split(',');
 				}
 				else
 				{
-					topToplist = AppModel.CurrentApp.Categories.getTopCategories();
-					List<string> topievs = new List<string>(topToplist);
-					foreach(string toptop in topToplist)
+					topCategories = AppModel.CurrentApp.Categories.getTopCategories();
+					List<string> searchableTops = new List<string>(topCategories);
+					foreach(string top in topCategories)
 					{
-						CategoryPair cp = AppModel.CurrentApp.Categories.get(toptop, toptop);
-						if (!cp.hasSearchableViews () || (disabledCategoriesSet!=null && disabledCategoriesSet.Contains (toptop + ":" + toptop))) {
-							topievs.Remove (toptop);
+						CategoryPair cp = AppModel.CurrentApp.Categories.get(top, top);
+						if (!cp.hasSearchableViews () || (disabledCategoriesSet!=null && disabledCategoriesSet.Contains (top + ":" + top))) {
+							searchableTops.Remove (top);
 						}
 					}
-					topToplist = topievs.ToArray ();
+					topCategories = searchableTops.ToArray ();
 				}
 
-				List<string> fins = new List<string>();
-				List<string> acts = new List<string>();
-				foreach(string topi in topToplist)
+				List<string> titles = new List<string>();
+				List<string> actions = new List<string>();
+				foreach(string top in topCategories)
 				{
-					CategoryPair cp = AppModel.CurrentApp.Categories.get(topi, topi);
-					fins.Add(topi);
-					acts.Add("topcat://" + topi + ":" + specialModel.getID());
+					CategoryPair cp = AppModel.CurrentApp.Categories.get(top, top);
+					titles.Add(top);
+					actions.Add("topcat://" + top + ":" + specialModel.getID());
 				}
 				
-				ListViewModel mod = AppModel.createListModel(fins.ToArray(), acts.ToArray(), string.Empty, null);
+				ListViewModel listModel = AppModel.createListModel(titles.ToArray(), actions.ToArray(), string.Empty, null);
 				
-				foreach(XmlNode no in mod.getNode())
+				foreach(XmlNode itemNode in listModel.getNode())
 				{
-					foreach(string topi in topToplist)
+					foreach(string top in topCategories)
 					{
-						if (topi.Equals(no.getText()) && AppModel.CurrentApp.Categories.has(topi, topi) && AppModel.CurrentApp.Categories.get(topi, topi).OtherIcon != null)
+						if (top.Equals(itemNode.getText()) && AppModel.CurrentApp.Categories.has(top, top) && AppModel.CurrentApp.Categories.get(top, top).OtherIcon != null)
 						{
-                            no.putAttribute("image", AppModel.CurrentApp.Categories.get (topi, topi).OtherIcon);
+                            itemNode.putAttribute("image", AppModel.CurrentApp.Categories.get (top, top).OtherIcon);
                         }
 					}
 				}
@@ -81,10 +81,10 @@ namespace shared_base
 					"header_background_color", "header_line_foreground_color", "subheader_line_foreground_color", "background_color" } ;
 				foreach(string import in imports)
 				{
-					mod.getNode().putAttribute(import, specialModel.getNode().getAttribute(import, string.Empty));
+					listModel.getNode().putAttribute(import, specialModel.getNode().getAttribute(import, string.Empty));
 				}
 
-				State.getState().Gui.showModel(mod);
+				State.getState().Gui.showModel(listModel);
 				return;
 			}
 			ProgressDialog.show(Strings.getString("search.active"), false, this);
@@ -92,25 +92,25 @@ namespace shared_base
 				results = new List<ViewModel>();
 				PointInSpace loc = State.CurrentLocation;
 				string[] BLOCK_SEARCH_TAGS = new string[] { "header_line", "subheader_line" };
-				Dictionary<string, PageModel> myMap = AppModel.CurrentApp.getModelMap();
-				Dictionary<string, PageModel>.KeyCollection views = myMap.Keys;
+				Dictionary<string, PageModel> modelMap = AppModel.CurrentApp.getModelMap();
+				Dictionary<string, PageModel>.KeyCollection views = modelMap.Keys;
 				
-				int krc = 0;
+				int visited = 0;
 				foreach(string key in views)
 				{
-					krc++;
+					visited++;
 					if(stop)
 					{
 						break;
 					}
-					if(krc % 20 == 0)
+					if(visited % 20 == 0)
 					{
 						Thread.Yield();
 					}
-					PageModel model = myMap[key];
-					float ProgressRaw = ((float)krc / (float)views.Count);
-					ProgressRaw *= 100f;
-					ProgressDialog.setProgress((int)ProgressRaw);
+					PageModel model = modelMap[key];
+					float progress = ((float)visited / (float)views.Count);
+					progress *= 100f;
+					ProgressDialog.setProgress((int)progress);
 					if (model.getNode().getTagName().Equals("view") && ( model is ViewModel))
 					{
 						if (specialModel.findNonPosition() || model.hasPoint())
@@ -132,27 +132,27 @@ namespace shared_base
 								continue;
 							}
 							List<Token> mustHaves = Token.stringToTokenList(optionalSearchString);
-							bool toRes = mustHaves.Count == 0;
+							bool found = mustHaves.Count == 0;
 							foreach(BlockModel block in viewModel.getBlocks())
 							{
-								if(toRes)
+								if(found)
 								{
 									break;
 								}
 								foreach(string tag in BLOCK_SEARCH_TAGS)
 								{
-									toRes |= match(block.getNode(), tag, mustHaves);
+									found |= match(block.getNode(), tag, mustHaves);
 								}
 								foreach(ContentModel content in block.getContents())
 								{
 									foreach(string tag in BLOCK_SEARCH_TAGS)
 									{									
-										toRes |= match(content.getNode(), tag, mustHaves);
+										found |= match(content.getNode(), tag, mustHaves);
 									}
-									toRes |= match(content.getNode(), null, mustHaves);
+									found |= match(content.getNode(), null, mustHaves);
 								}
 							}
-							if(toRes)
+							if(found)
 							{
 								results.Add(viewModel);
 							}
