@@ -97,11 +97,11 @@ namespace shared_base
 			{
 				Stream.Position = offsetTable[r];
 
-				byte kizeByte = readByte(Stream);
+				byte markerByte = readByte(Stream);
 				// The low nibble holds the element count; 15 means the real count follows as an
 				// int object, which getSize reads.
-				int size = kizeByte & 0x0f;
-				int kind = (kizeByte & 0xff) >> 4;
+				int size = markerByte & 0x0f;
+				int kind = (markerByte & 0xff) >> 4;
 				// Accepts 0x8 and 0xA as array markers; anything else yields null rather than
 				// throwing.
 				if (kind != 0x8 && kind != 0xA)
@@ -112,8 +112,7 @@ namespace shared_base
 
 				size = getSize(size);
 
-				int[] objrefs = readObjRefArray(size, false);
-				return objrefs;
+				return readObjRefArray(size, false);
 			}
 		}
 
@@ -135,8 +134,7 @@ namespace shared_base
 			lock (Stream) {
 				Stream.Position = offsetTable[r];
 
-				object ret = read();
-				return ret;
+				return read();
 			}
 		}
 
@@ -150,9 +148,9 @@ namespace shared_base
 			{
 				Stream.Position = offsetTable[r];
 
-				byte kizeByte = readByte(Stream);
-				int size = kizeByte & 0x0f;
-				int kind = (kizeByte & 0xff) >> 4;
+				byte markerByte = readByte(Stream);
+				int size = markerByte & 0x0f;
+				int kind = (markerByte & 0xff) >> 4;
 
 				switch (kind)
 				{
@@ -168,8 +166,7 @@ namespace shared_base
 							for (int i = 0; i < size; i++)
 							{
 								string key = AttemptToCacheStrings ? useCached(objrefs[i]) : (string)readRef(objrefs[i]);
-								int val = objrefs[i + size];
-								d[key] = val;
+								d[key] = objrefs[i + size];
 							}
 						}
 						break;
@@ -220,8 +217,7 @@ namespace shared_base
 
 		private static byte readByte(Stream stream)
 		{
-			int val = stream.ReadByte();
-			return (byte)val;
+			return (byte)stream.ReadByte();
 		}
 
 		private static int readInt(Stream stream)
@@ -259,14 +255,14 @@ namespace shared_base
 
 		private object read()
 		{
-			byte kizeByte = readByte(Stream);
-			int size = kizeByte & 0x0f;
-			int kind = (kizeByte & 0xff) >> 4;
+			byte markerByte = readByte(Stream);
+			int size = markerByte & 0x0f;
+			int kind = (markerByte & 0xff) >> 4;
 
 			switch (kind)
 			{
 				case 0x0: //
-					switch (kizeByte & 0xff)
+					switch (markerByte & 0xff)
 					{
 						case 0x0:
 							return null;
@@ -294,13 +290,11 @@ namespace shared_base
 					}
 				case 0x5: // ascii
 					size = getSize(size);
-					string ascii = size > 0 ? parseBinaryAsciiString(size) : string.Empty;
-					return ascii;
+					return size > 0 ? parseBinaryAsciiString(size) : string.Empty;
 				case 0x6:// unicode
 					size = getSize(size);
 					// Unicode sizes count UTF-16 code units, so the byte length is twice the size.
-					string unicode = size > 0 ? parseBinaryUnicodeString(size * 2) : string.Empty;
-					return unicode;
+					return size > 0 ? parseBinaryUnicodeString(size * 2) : string.Empty;
 				case 0xA:// array
 					size = getSize(size);
 					// Not the shared buffer: a nested array or dictionary element reads its own refs
