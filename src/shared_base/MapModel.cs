@@ -42,11 +42,11 @@ namespace shared_base
 
             // Pois come in the order getNearViews returns. This constructor needs a non-null
             // pageModel even though the base call allows null.
-            List<Tuple<ViewModel, double>> tuplesModelName = PointInSpace.getNearViews(referencePoint, false, pageModel.getPoiFilter());
-            this.Pois = new ViewModel[tuplesModelName.Count];
-            for (int i = 0; i < tuplesModelName.Count; i++)
+            List<Tuple<ViewModel, double>> nearViews = PointInSpace.getNearViews(referencePoint, false, pageModel.getPoiFilter());
+            this.Pois = new ViewModel[nearViews.Count];
+            for (int i = 0; i < nearViews.Count; i++)
             {
-                Pois[i] = tuplesModelName[i].Item1;
+                Pois[i] = nearViews[i].Item1;
             }
         }
 

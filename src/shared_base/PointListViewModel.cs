@@ -27,9 +27,9 @@ namespace shared_base
         protected override List<ListItemModel> loadRawList()
         {
             List<ListItemModel> list = new List<ListItemModel>();
-            foreach (Tuple<ViewModel, double> tuplesModelName in this.Views)
+            foreach (Tuple<ViewModel, double> nearView in this.Views)
             {
-                SpecialListItemModel listItemModel = new SpecialListItemModel(tuplesModelName.Item1.getNode(), this);
+                SpecialListItemModel listItemModel = new SpecialListItemModel(nearView.Item1.getNode(), this);
                 if (!listItemModel.isEnabled())
                 {
                     continue;
@@ -40,7 +40,7 @@ namespace shared_base
                 }
                             
                 // The badge shows the distance held in the tuple's second item.
-                listItemModel.Badge = PointInSpace.getDistanceInfo(tuplesModelName.Item2);
+                listItemModel.Badge = PointInSpace.getDistanceInfo(nearView.Item2);
                 list.Add(listItemModel);
             }
             return list;
