@@ -258,9 +258,9 @@ namespace tests
             phone = App.Start(phone.DataDir);
             List<string> kept = null;
             phone.Run(() => {
-                kept = BookmarkListViewModel.loadBoookmarkViews().Select(v => v.getID()).ToList();
+                kept = BookmarkListViewModel.loadBookmarkViews().Select(v => v.getID()).ToList();
                 AppModel.CurrentApp.BookmarkModel.removeBookmark("bad_sollevan_ORT");
-                ids = BookmarkListViewModel.loadBoookmarkViews().Select(v => v.getID()).ToList();
+                ids = BookmarkListViewModel.loadBookmarkViews().Select(v => v.getID()).ToList();
             });
             Assert.Equal(new[] { "bad_sollevan_ORT" }, kept);
             Assert.Empty(ids);
@@ -275,7 +275,7 @@ namespace tests
             });
             Assert.Equal(new[] { "bad_sollevan_ORT", "bad_sollevan_SEEBLICK", "bad_sollevan_KURHOTEL" }, kept);
             phone = App.Start(phone.DataDir);
-            phone.Run(() => ids = BookmarkListViewModel.loadBoookmarkViews().Select(v => v.getID()).ToList());
+            phone.Run(() => ids = BookmarkListViewModel.loadBookmarkViews().Select(v => v.getID()).ToList());
             Assert.Equal(new[] { "bad_sollevan_ORT", "bad_sollevan_KURHOTEL", "bad_sollevan_SEEBLICK" }, ids);
         }
     }

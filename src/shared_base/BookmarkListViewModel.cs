@@ -51,7 +51,7 @@ namespace shared_base
 
         public void resetBookmarkListViewModel()
         {
-            reset(loadBoookmarkViews());
+            reset(loadBookmarkViews());
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace shared_base
             return list;
         }
 
-        public static List<ViewModel> loadBoookmarkViews()
+        public static List<ViewModel> loadBookmarkViews()
         {
             List<ViewModel> list = new List<ViewModel>();
             foreach (String bm in loadBookmarks())

@@ -71,7 +71,7 @@ namespace shared_base
                 if (tag.Equals("bookmarks"))
                 {
                     string text = Environment.NewLine;
-                    List<ViewModel> viewModelsList = BookmarkListViewModel.loadBoookmarkViews();
+                    List<ViewModel> viewModelsList = BookmarkListViewModel.loadBookmarkViews();
                     foreach (ViewModel viewModel in viewModelsList)
                     {
                         string tempateString = templateParameters["template"];
