@@ -57,7 +57,7 @@ namespace shared_base
         // object // Dictionary<string,string> containing 'template' and 'tag'
         // array // ordered list of above objects
 
-        public string applyTemlpateToContent(PageModel pageModel)
+        public string applyTemplateToContent(PageModel pageModel)
         {
             // Each template is a JSON object with "tag", "template" and "offset"; only the
             // "bookmarks" tag changes the content. A missing key throws KeyNotFoundException.
@@ -74,15 +74,15 @@ namespace shared_base
                     List<ViewModel> viewModelsList = BookmarkListViewModel.loadBookmarkViews();
                     foreach (ViewModel viewModel in viewModelsList)
                     {
-                        string tempateString = templateParameters["template"];
+                        string templateText = templateParameters["template"];
                         foreach (KeyValuePair<string, string> pair in viewModel.getNode().fullAttributeAccess())
                         {
                             // Each "#name" is replaced by that attribute of the bookmarked view,
                             // in attribute enumeration order, so "#id" can also match the start of
                             // "#idx".
-                            tempateString = tempateString.Replace("#" + pair.Key, pair.Value);
+                            templateText = templateText.Replace("#" + pair.Key, pair.Value);
                         }
-                        text += tempateString;
+                        text += templateText;
                         text += Environment.NewLine;
                     }
                     // The offset is a character index into the content as already expanded by

@@ -225,7 +225,7 @@ namespace dradavex.android
                         myIntent.PutExtra (Intent.ExtraSubject, model.ExtraEmailOption.Subject);
                     }
                     if(model.ExtraEmailOption.Content != null) {
-                        myIntent.PutExtra (Intent.ExtraText, model.ExtraEmailOption.applyTemlpateToContent (model));
+                        myIntent.PutExtra (Intent.ExtraText, model.ExtraEmailOption.applyTemplateToContent (model));
                     }
                     MainActivity.CURRENT.StartActivity (Intent.CreateChooser (myIntent, "Email"));
                 }));

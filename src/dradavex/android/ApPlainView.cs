@@ -42,7 +42,7 @@ namespace dradavex.android
                     {
                         // The body is taken from the template applied to this view model, not from
                         // the raw Content value, which is only tested for null here.
-                        email.PutExtra(Android.Content.Intent.ExtraText, viewModel.ExtraEmailOption.applyTemlpateToContent(viewModel));
+                        email.PutExtra(Android.Content.Intent.ExtraText, viewModel.ExtraEmailOption.applyTemplateToContent(viewModel));
                     }
                     MainActivity.CURRENT.StartActivity(Android.Content.Intent.CreateChooser(email, "Email"));
                 }));
