@@ -284,11 +284,11 @@ namespace shared_base
                 {
                     AppModel.log("update file found: " + file);
                     DatResource dat = new DatResource(new Files().getExternalFile(file, false, true));
-                    // Despite its name, newer is true when the update bundle is OLDER than the
-                    // main bundle. In that case its plists are hidden, but the bundle is still
-                    // mapped, so its other files stay reachable.
-                    bool newer = dat.Timestamp < mainAppTimestamp;
-                    if (newer) // ignoring update-dats because the main user dat is newer
+                    // older is true when the update bundle is older than the main bundle. In that
+                    // case its plists are hidden, but the bundle is still mapped, so its other
+                    // files stay reachable.
+                    bool older = dat.Timestamp < mainAppTimestamp;
+                    if (older) // ignoring update-dats because the main user dat is newer
                     {
                         foreach (string updatedAppID in dat.AppIDs)
                         {
