@@ -368,12 +368,12 @@ namespace shared_base
 
         public List<string> getAllAvailableApps()
         {
-            List<string> a = new List<string>();
+            List<string> appIDs = new List<string>();
             foreach (VirtualApp vapp in this.allApps)
             {
-                a.Add(vapp.AppID);
+                appIDs.Add(vapp.AppID);
             }
-            return a;
+            return appIDs;
         }
         /// <summary>
         /// syntax: ap[APPNAME]://[VIEWID|ACTION_TARGET]
@@ -463,16 +463,16 @@ namespace shared_base
         public DatResource getDatResource(string appID)
         {
             List<DatResource> list = getDatResources(appID);
-            DatResource fallback = null; // in case a resource for subapp x has a text named y.plist
+            DatResource found = null; // in case a resource for subapp x has a text named y.plist
             foreach (DatResource dat in list)
             {
                 if (dat.hasPlist(appID))
                 {
-                    fallback = dat;
+                    found = dat;
                     break;
                 }
             }
-            return fallback;
+            return found;
         }
 
 
@@ -503,8 +503,7 @@ namespace shared_base
             XmlNode[] children = plistRoot.getChildren();
             // image_stretch defaults to 250 and is written into global Setup state, so loading a
             // subapp changes it for everything. A non-numeric value throws.
-            int osmMagicBorder = Convert.ToInt32(plistRoot.getAttribute("image_stretch", "250"));
-            Setup.MAGIC_IMAGE_STRETCH_BORDER = osmMagicBorder; // model should do this by itself.
+            Setup.MAGIC_IMAGE_STRETCH_BORDER = Convert.ToInt32(plistRoot.getAttribute("image_stretch", "250")); // model should do this by itself.
             int child = 0;
             foreach (XmlNode viewNode in children)
             {
