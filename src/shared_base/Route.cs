@@ -273,12 +273,10 @@ namespace shared_base
                         {
                             var pointsModel = new PointInSpace[] { new PointInSpace(src.Latitude, src.Longitude),
                                     new PointInSpace(dest.Latitude, dest.Longitude) };
-                            var routeData = (ViewModel)null;
-                            var destinationModel = (ViewModel)null;
                             Android.Content.Intent intent = new Android.Content.Intent();
-                            dradavex.android.MapsActivity.Model = new MapModel(previousViewModel, pointsModel, routeData, destinationModel);
+                            dradavex.android.MapsActivity.Model = new MapModel(previousViewModel, pointsModel, null, null);
                             intent.SetClass(MainActivity.CURRENT, typeof(dradavex.android.MapsActivity));
-                            MainActivity.CURRENT.StartActivityForResult(intent, 123);
+                            MainActivity.CURRENT.StartActivityForResult(intent, dradavex.android.MapsActivity.MAPS_ACTIVITY_REQUEST_CODE);
                         }
                         else
                         {
