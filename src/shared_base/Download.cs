@@ -277,7 +277,7 @@ namespace shared_base
                         byte[] buffer = new byte[BUFFER_SIZE];
                         int bytesRead;
                         int limitToReadTo = myself.responseContentLength;
-                        int urlRead = 0;
+                        int totalRead = 0;
 
                         while ((bytesRead = myself.inStream.Read(buffer, 0, buffer.Length)) != 0)
                         {
@@ -285,13 +285,13 @@ namespace shared_base
                             // now that we use content encoding gzip, we won't get the full non-gzipped length from the
                             // web response except if the response does not use encoding gzip.
 
-                            urlRead += bytesRead;
+                            totalRead += bytesRead;
 
                             // Percent is bytes read against the header length: 512 of 2048 bytes
                             // gives 25.
-                            if (myself.showStatus && !myself.indeterminate && limitToReadTo > 0 && urlRead > 0)
+                            if (myself.showStatus && !myself.indeterminate && limitToReadTo > 0 && totalRead > 0)
                             {
-                                float p = urlRead;
+                                float p = totalRead;
                                 p /= limitToReadTo;
                                 p *= 100f;
 
@@ -301,7 +301,7 @@ namespace shared_base
 
                         // Receiving fewer bytes than announced is reported as status 501 with a
                         // message, even though the request itself succeeded.
-                        if (urlRead < limitToReadTo)
+                        if (totalRead < limitToReadTo)
                         {
                             // artificially set an error
                             myself.httpStatusCode = 501;
