@@ -14,7 +14,7 @@ namespace shared_base
     bool longLatOnly;
     Action<bool> onComplete;
     static int searchCount = 0;
-    static readonly object lok = new object();
+    static readonly object searchLock = new object();
     bool dialogShowing;
 
     public ListSearch(ListViewModel listModel, string searchString, bool longLatOnly, Action<bool> onComplete)
@@ -46,13 +46,13 @@ namespace shared_base
     /// </summary>
     private bool invalidated()
     {
-      lock (lok)
+      lock (searchLock)
         return searchID != searchCount;
     }
 
     private void showDialog()
     {
-      lock (lok)
+      lock (searchLock)
       {
         if (false == dialogShowing)
         {
@@ -63,7 +63,7 @@ namespace shared_base
 
     private void hideDialog(int resultCount)
     {
-      lock (lok)
+      lock (searchLock)
       {
         if (dialogShowing)
         {
@@ -75,7 +75,7 @@ namespace shared_base
     private void doBegin()
     {
       // Under the lock so concurrent searches each get a distinct ID.
-      lock (lok)
+      lock (searchLock)
         searchID = searchCount = searchCount + 1;
 
       searchString = searchString == null ? String.Empty : searchString.Trim();
