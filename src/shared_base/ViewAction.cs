@@ -187,11 +187,11 @@ namespace shared_base
                 if (actionTarget.StartsWith("email://"))
                 {
 
-                    string v = actionTarget.Replace("email://", string.Empty);
-                    AppModel.log("email://" + v);
+                    string address = actionTarget.Replace("email://", string.Empty);
+                    AppModel.log("email://" + address);
                     Android.Content.Intent emailIntent = new Android.Content.Intent(Android.Content.Intent.ActionSend);
                     emailIntent.SetType("plain/text");
-                    emailIntent.PutExtra(Android.Content.Intent.ExtraEmail, new string[] { v });
+                    emailIntent.PutExtra(Android.Content.Intent.ExtraEmail, new string[] { address });
                     MainActivity.CURRENT.StartActivity(Android.Content.Intent.CreateChooser(emailIntent, "Email"));
 
                     return true;
