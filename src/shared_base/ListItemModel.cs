@@ -97,20 +97,20 @@ namespace shared_base
         /// </summary>
         public string getImageName()
         {
-            string v = node.getNonEmptyAttribute("image");           
-            if (v == null)
+            string imageName = node.getNonEmptyAttribute("image");           
+            if (imageName == null)
             {
-                v = node.getNonEmptyAttribute("icon");
+                imageName = node.getNonEmptyAttribute("icon");
             }  
-            if (v == null)
+            if (imageName == null)
             {
-                v = node.getNonEmptyAttribute("list_icon");
+                imageName = node.getNonEmptyAttribute("list_icon");
             }
-            if (v == null)
+            if (imageName == null)
             {
-                v = node.getNonEmptyAttribute("grid_image");
+                imageName = node.getNonEmptyAttribute("grid_image");
             }                        
-            if (v == null)
+            if (imageName == null)
             {
                 // no image? try the target and use their icon if any
                 string action_target = getActionTarget();
@@ -119,11 +119,11 @@ namespace shared_base
                     PageModel target_view_model = AppModel.CurrentApp.lookupView(action_target);
                     if (target_view_model != null)
                     {
-                        v = target_view_model.getListIcon();
+                        imageName = target_view_model.getListIcon();
                     }
                 }
             }       
-            return v;
+            return imageName;
         }
 
         /// <summary>
