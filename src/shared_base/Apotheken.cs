@@ -177,8 +177,7 @@ namespace shared_base
 				string result = new UTF8Encoding (false).GetString (this.stream.ToArray ());
 				JArray parsed = JsonConvert.DeserializeObject<JArray> (result);
 				foreach (JToken item in parsed) {
-					Dictionary<string, object> dictionary = item.ToObject<Dictionary<string, object>> ();
-					results.Add (dictionary);
+					results.Add (item.ToObject<Dictionary<string, object>> ());
 				}
 				ViewModel newPageModel = new ViewModel (new XmlNode (this.pageModel.getNode ()), false);
 				// The new page gets this object as its template processor, so replace fills "apo"

@@ -374,8 +374,7 @@ namespace shared_base
 
         public string getBackToTopAppIcon()
         {
-            string value = this.node.getNonEmptyAttribute("back_to_topapp_icon");
-            return value;
+            return this.node.getNonEmptyAttribute("back_to_topapp_icon");
         }
 
         public bool hasLinkColor()

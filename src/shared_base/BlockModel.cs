@@ -94,9 +94,7 @@ namespace shared_base
                 var targetview = AppModel.CurrentApp.lookupView(gallery_target);
                 if (targetview != null && targetview is GalleryViewModel)
                 {
-                    GalleryViewModel view = (GalleryViewModel)targetview;
-
-                    return view;
+                    return (GalleryViewModel)targetview;
                 }
             }
             return null;

@@ -20,8 +20,7 @@ namespace shared_base
         /// </summary>
         public string getMapview()
         {
-            string v = "";
-            return v;
+            return "";
         }          
     }   
 }

@@ -148,8 +148,7 @@ namespace shared_base
 
         public List<Markup> getMarkup2()
         {
-            string m = node.getNonEmptyAttribute("markup2");
-            return Markup.parse(m);
+            return Markup.parse(node.getNonEmptyAttribute("markup2"));
         }
 
     }

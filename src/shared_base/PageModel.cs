@@ -245,8 +245,7 @@ namespace shared_base
 
         public string getNavbarImage()
         {
-            string value = this.node.getNonEmptyAttribute("navbar_image");
-            return value;
+            return this.node.getNonEmptyAttribute("navbar_image");
         }
 
         public bool hasNavbarTitle()
@@ -256,8 +255,7 @@ namespace shared_base
 
         public string getNavbarTitle()
         {
-            string value = this.node.getNonEmptyAttribute("navbar_title");
-            return value;
+            return this.node.getNonEmptyAttribute("navbar_title");
         }
 
         private HashSet<string> poiFilter;

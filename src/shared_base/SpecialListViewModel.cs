@@ -59,8 +59,7 @@ namespace shared_base
                     }
                 }
             }
-            MapModel mapModel = new MapModel(this, views.ToArray());
-            return mapModel;
+            return new MapModel(this, views.ToArray());
         }
 
         /// <summary>

@@ -103,8 +103,7 @@ namespace shared_base
 
 
 
-      bool isExtraUpdate = false;
-      isExtraUpdate = AppModel.CurrentApp.isAndroidUpdateExtra();
+      bool isExtraUpdate = AppModel.CurrentApp.isAndroidUpdateExtra();
 
 
       req["platform"] = "android";

@@ -20,8 +20,7 @@ namespace shared_base
             if (url.EndsWith(".pdf"))
             {
                 string googlePdfViewer = "https://docs.google.com/viewer?&url=";
-                string encodedUrl = url;
-                encodedUrl = Java.Net.URLEncoder.Encode(encodedUrl, "utf-8");
+                string encodedUrl = Java.Net.URLEncoder.Encode(url, "utf-8");
                 this.url = googlePdfViewer + encodedUrl;
             }
         }
