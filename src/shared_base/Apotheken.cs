@@ -21,12 +21,8 @@ namespace shared_base
 			this.stream = new MemoryStream ();
 			this.download = new Download (this, this.stream);
 			string post = "appid=";
-			{
-				post += AppModel.CurrentApp.getID ();
-			}
-			{
-				post += "&type=apotheken";
-			}
+			post += AppModel.CurrentApp.getID ();
+			post += "&type=apotheken";
 			if (State.CurrentLocation != null) {
 				// Invariant culture keeps a "." decimal separator, since a comma would break the
 				// POST parameters.
