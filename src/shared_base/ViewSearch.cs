@@ -108,7 +108,7 @@ namespace shared_base
 						Thread.Yield();
 					}
 					PageModel model = modelMap[key];
-					float progress = ((float)visited / (float)views.Count);
+					float progress = (float)visited / views.Count;
 					progress *= 100f;
 					ProgressDialog.setProgress((int)progress);
 					if (model.getNode().getTagName().Equals("view") && ( model is ViewModel))
