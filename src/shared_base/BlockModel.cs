@@ -152,9 +152,9 @@ namespace shared_base
                         {
                             // One template node can expand into several content nodes, one model
                             // each, in the order returned.
-                            var contentMatrix = ContentTemplateProcessor.replace(child);
+                            var expandedNodes = ContentTemplateProcessor.replace(child);
 
-                            foreach (XmlNode node in contentMatrix)
+                            foreach (XmlNode node in expandedNodes)
                             {
                                 var contentModel = new ContentModel(node, this);
                                 items.Add(contentModel);
