@@ -21,12 +21,8 @@ namespace shared_base
 			this.stream = new MemoryStream ();
 			this.download = new Download (this, this.stream);
 			string post = "appid=";
-			{
-				post += AppModel.CurrentApp.getID ();
-			}
-			{
-				post += "&type=apotheken";
-			}
+			post += AppModel.CurrentApp.getID ();
+			post += "&type=apotheken";
 			if (State.CurrentLocation != null) {
 				// Invariant culture keeps a "." decimal separator, since a comma would break the
 				// POST parameters.
@@ -177,8 +173,7 @@ namespace shared_base
 				string result = new UTF8Encoding (false).GetString (this.stream.ToArray ());
 				JArray parsed = JsonConvert.DeserializeObject<JArray> (result);
 				foreach (JToken item in parsed) {
-					Dictionary<string, object> dictionary = item.ToObject<Dictionary<string, object>> ();
-					results.Add (dictionary);
+					results.Add (item.ToObject<Dictionary<string, object>> ());
 				}
 				ViewModel newPageModel = new ViewModel (new XmlNode (this.pageModel.getNode ()), false);
 				// The new page gets this object as its template processor, so replace fills "apo"
