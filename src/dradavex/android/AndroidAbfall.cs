@@ -52,10 +52,10 @@ namespace dradavex.android
 					{
 						if (pi != null)
 						{
-							using (PendingIntent pi2 = PendingIntent.GetBroadcast(context, i, intent, 0))
+							using (PendingIntent toCancel = PendingIntent.GetBroadcast(context, i, intent, 0))
 							{
-								am.Cancel(pi2);
-								pi2.Cancel();
+								am.Cancel(toCancel);
+								toCancel.Cancel();
 							}
 						}
 					}
@@ -74,15 +74,15 @@ namespace dradavex.android
 				Type receiverClass = typeof(AbfallAlarmReceiver);
 				int i = 0;
 				const long WIDTH_MS = 15 * 60 * 1000;
-				foreach (shared_base.Notification not in notifications)
+				foreach (shared_base.Notification notification in notifications)
 				{
 					// Abstime must be epoch milliseconds, since it is compared with
 					// CurrentTimeMillis and passed to an RTC alarm.
-					if (not.Abstime > JavaSystem.CurrentTimeMillis())
+					if (notification.Abstime > JavaSystem.CurrentTimeMillis())
 					{
 						using (Intent intent = new Intent(context, receiverClass))
 						{
-							intent.PutExtra("ABFALL_MESSAGE", not.Message);
+							intent.PutExtra("ABFALL_MESSAGE", notification.Message);
 							using (PendingIntent pi = PendingIntent.GetBroadcast(context, i++, intent, 0))
 							{
 								// From API 19, Set is inexact. SetWindow bounds delivery to 15
@@ -90,11 +90,11 @@ namespace dradavex.android
 								// after.
 								if ((int)Build.VERSION.SdkInt >= 19)
 								{
-									am.SetWindow(AlarmType.RtcWakeup, not.Abstime - WIDTH_MS / 2, WIDTH_MS, pi);
+									am.SetWindow(AlarmType.RtcWakeup, notification.Abstime - WIDTH_MS / 2, WIDTH_MS, pi);
 								}
 								else
 								{
-									am.Set(AlarmType.RtcWakeup, not.Abstime, pi);
+									am.Set(AlarmType.RtcWakeup, notification.Abstime, pi);
 								}
 
 								if (i >= 64)
@@ -157,8 +157,7 @@ namespace dradavex.android
 						if (file.EndsWith(suffix))
 						{
 							string key = file.Replace(suffix, string.Empty);
-							AbfallDB x = new AbfallDB(key, context);
-							x.reapplyNotifications();
+							new AbfallDB(key, context).reapplyNotifications();
 						}
 					}
 				}
