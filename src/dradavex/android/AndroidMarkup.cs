@@ -163,28 +163,28 @@ namespace dradavex.android
                             if (this.model.hasAction() == false)
                             {
                                 this.HasLinks = true;
-                                string uri1 = "email://" + markup.Attributes["data"];
-                                MyUrlSpan urlSpan1 = new MyUrlSpan(uri1, MyUrlSpanTypes.MAIL, null);
-                                spannableString.SetSpan(urlSpan1, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                string mailUri = "email://" + markup.Attributes["data"];
+                                MyUrlSpan mailSpan = new MyUrlSpan(mailUri, MyUrlSpanTypes.MAIL, null);
+                                spannableString.SetSpan(mailSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "phone":
                             if (this.model.hasAction() == false)
                             {
                                 this.HasLinks = true;
-                                string uri2 = "tel://" + markup.Attributes["data"];
-                                MyUrlSpan urlSpan2 = new MyUrlSpan(uri2, MyUrlSpanTypes.PHONE, null);
-                                spannableString.SetSpan(urlSpan2, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                string phoneUri = "tel://" + markup.Attributes["data"];
+                                MyUrlSpan phoneSpan = new MyUrlSpan(phoneUri, MyUrlSpanTypes.PHONE, null);
+                                spannableString.SetSpan(phoneSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "url":
                             if (this.model.hasAction() == false)
                             {
                                 this.HasLinks = true;
-                                string uri3 = markup.Attributes["data"];
-                                uri3 = "web://" + this.model.getParentBlockModel().getParentViewModel().getID() + "###" + uri3;
-                                MyUrlSpan urlSpan3 = new MyUrlSpan(uri3, MyUrlSpanTypes.LINK, model);
-                                spannableString.SetSpan(urlSpan3, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                string linkUri = markup.Attributes["data"];
+                                linkUri = "web://" + this.model.getParentBlockModel().getParentViewModel().getID() + "###" + linkUri;
+                                MyUrlSpan linkSpan = new MyUrlSpan(linkUri, MyUrlSpanTypes.LINK, model);
+                                spannableString.SetSpan(linkSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                     }
