@@ -43,16 +43,16 @@ namespace dradavex.android
             SpannableString spannableString = new SpannableString(this.model.getText());
 
             // Disposing the managed wrapper after SetSpan leaves the span attached to the string.
-            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentFont()))
+            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentFont()))
             {
-                spannableString.SetSpan(mySpecialSpan, 0, this.model.getText().Length, SpanTypes.ExclusiveExclusive);
+                spannableString.SetSpan(fontSpan, 0, this.model.getText().Length, SpanTypes.ExclusiveExclusive);
             }
 
             if (this.model.CopyrightModel == true)
             {
-                using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.headerFont()))
+                using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.headerFont()))
                 {
-                    spannableString.SetSpan(mySpecialSpan, 0, this.model.getText().Length, SpanTypes.ExclusiveExclusive);
+                    spannableString.SetSpan(fontSpan, 0, this.model.getText().Length, SpanTypes.ExclusiveExclusive);
                 }
 
                 using (AlignmentSpanStandard alignmentSpan = new AlignmentSpanStandard(Android.Text.Layout.Alignment.AlignCenter))
@@ -76,15 +76,15 @@ namespace dradavex.android
                     switch (markup.Tag)
                     {
                         case "b":
-                            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentBoldFont()))
+                            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentBoldFont()))
                             {
-                                spannableString.SetSpan(mySpecialSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                spannableString.SetSpan(fontSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "bold":
-                            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentBoldFont()))
+                            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentBoldFont()))
                             {
-                                spannableString.SetSpan(mySpecialSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                spannableString.SetSpan(fontSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "font":
@@ -103,15 +103,15 @@ namespace dradavex.android
                             }
                             break;
                         case "i":
-                            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentItalicFont()))
+                            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentItalicFont()))
                             {
-                                spannableString.SetSpan(mySpecialSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                spannableString.SetSpan(fontSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "italic":
-                            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentItalicFont()))
+                            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentItalicFont()))
                             {
-                                spannableString.SetSpan(mySpecialSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                spannableString.SetSpan(fontSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "u":
@@ -212,19 +212,19 @@ namespace dradavex.android
                 headerText = new SpannableString(header + (actionHint == null ? string.Empty : actionHint) + (spannableString.Length() > 0 ? System.Environment.NewLine : string.Empty));
 
                 // set header style
-                using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.headerFont()))
+                using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.headerFont()))
                 {
                     // The header font covers only the header itself; with header "Opening hours",
                     // the hint " (tap)" spans 13 to 19 and gets the content font.
-                    headerText.SetSpan(mySpecialSpan, 0, header.Length, SpanTypes.ExclusiveExclusive);
+                    headerText.SetSpan(fontSpan, 0, header.Length, SpanTypes.ExclusiveExclusive);
                 }
 
                 if (actionHint != null)
                 {
                     // set actionHint style
-                    using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentFont()))
+                    using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentFont()))
                     {
-                        headerText.SetSpan(mySpecialSpan, header.Length, header.Length + actionHint.Length, SpanTypes.ExclusiveExclusive);
+                        headerText.SetSpan(fontSpan, header.Length, header.Length + actionHint.Length, SpanTypes.ExclusiveExclusive);
                     }
                 }
 
