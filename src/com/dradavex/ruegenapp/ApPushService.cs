@@ -258,36 +258,36 @@ namespace com.dradavex.ruegenapp
 		private static void requesting(IAsyncResult ar)
 		{
 			//Cast the state back!
-			Pull rt = (Pull)ar.AsyncState;
+			Pull pull = (Pull)ar.AsyncState;
 
 			try
 			{
-				using (Stream stream = rt.webRequest.EndGetRequestStream(ar))
+				using (Stream stream = pull.webRequest.EndGetRequestStream(ar))
 				{
 					//Write the post data to the request stream
-					stream.Write(rt.postData, 0, rt.postData.Length);
+					stream.Write(pull.postData, 0, pull.postData.Length);
 					stream.Close();
 				}
 
 				//Prepare the request for a response
-				rt.webRequest.BeginGetResponse(responseReceived, rt);
+				pull.webRequest.BeginGetResponse(responseReceived, pull);
 			}
 			catch (System.Exception e)
 			{
 				Log.Error("dradavex", "requesting fail. " + e.Message);
-				rt.complete(0);
+				pull.complete(0);
 			}
 		}
 
 		private static void responseReceived(IAsyncResult ar)
 		{
 			//Cast the state back!
-			Pull rt = (Pull)ar.AsyncState;
+			Pull pull = (Pull)ar.AsyncState;
 
 			try
 			{
 				//for Android - HttpWebResponse
-				HttpWebResponse response = (HttpWebResponse)rt.webRequest.EndGetResponse(ar);
+				HttpWebResponse response = (HttpWebResponse)pull.webRequest.EndGetResponse(ar);
 				int statusCode = (int)response.StatusCode;
 
 				// A 200 is read to its end, with or without a Content-Length (chunked answers have
@@ -303,7 +303,7 @@ namespace com.dradavex.ruegenapp
 
 						while ((bytesRead = responseStream.Read(bytes, 0, bytes.Length)) != 0)
 						{
-							rt.Output.Write(bytes, 0, bytesRead);
+							pull.Output.Write(bytes, 0, bytesRead);
 							readBytesCount += bytesRead;
 
 						}
@@ -311,12 +311,12 @@ namespace com.dradavex.ruegenapp
 				}
 
 				//Done
-				rt.complete(statusCode);
+				pull.complete(statusCode);
 			}
 			catch (System.Exception e)
 			{
 				Log.Error("dradavex", "poke responseReceived fail. " + e.Message);
-				rt.complete(0);
+				pull.complete(0);
 			}
 		}
 
