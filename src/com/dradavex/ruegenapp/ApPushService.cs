@@ -296,16 +296,12 @@ namespace com.dradavex.ruegenapp
 				{
 					using (Stream responseStream = response.GetResponseStream())
 					{
-						int length = (int)response.ContentLength;
 						byte[] bytes = new byte[512];
 						int bytesRead;
-						int readBytesCount = 0;
 
 						while ((bytesRead = responseStream.Read(bytes, 0, bytes.Length)) != 0)
 						{
 							pull.Output.Write(bytes, 0, bytesRead);
-							readBytesCount += bytesRead;
-
 						}
 					}
 				}
