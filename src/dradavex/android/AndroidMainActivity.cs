@@ -257,7 +257,7 @@ namespace dradavex.android
 		{
 			base.OnActivityResult (requestCode, resultCode, data);
 			switch (requestCode) {
-			case 123: // SELECT POINT OF INTEREST ACTIVITY REQUEST CODE
+			case MapsActivity.MAPS_ACTIVITY_REQUEST_CODE: // SELECT POINT OF INTEREST ACTIVITY REQUEST CODE
 				if (resultCode == Result.Ok) {
 					String nextViewID = data.GetStringExtra (MapsActivity.MAPS_ACTIVITY_NEXT_VIEW);
 					if (nextViewID != null) {
@@ -269,14 +269,14 @@ namespace dradavex.android
 					}
 				}
 				break;
-			case 1234: // TAKE IMAGE ACTION CODE
+			case TeltatiaImageEmail.ACTIVITY_REQUEST_CODE_IMAGE_TAKE: // TAKE IMAGE ACTION CODE
 				if (resultCode == Result.Ok) {
 					RunOnUiThread (() => {
 						TeltatiaImageEmail.latestImageTakeTargetCallback ();
 					});
 				}
 				break;
-			case 1235: // SELECT IMAGE ACTION CODE
+			case TeltatiaImageEmail.ACTIVITY_REQUEST_CODE_IMAGE_SELECT: // SELECT IMAGE ACTION CODE
 				if (resultCode == Result.Ok) {
 					RunOnUiThread (() => {
 						TeltatiaImageEmail.latestImageSelectTargetCallback (data.Data);

@@ -355,7 +355,7 @@ namespace dradavex.android
                         // intent.
                         MapsActivity.Model = m;
                         mapActivityIntent.SetClass (MainActivity.CURRENT, typeof(MapsActivity));
-                        MainActivity.CURRENT.StartActivityForResult (mapActivityIntent, 123);
+                        MainActivity.CURRENT.StartActivityForResult (mapActivityIntent, MapsActivity.MAPS_ACTIVITY_REQUEST_CODE);
                     } else {
                         shared_base.Toast.toast(Strings.getString("google.play.services.not.avilable"), true);
                     }
