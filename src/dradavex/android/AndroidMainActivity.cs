@@ -401,9 +401,9 @@ namespace dradavex.android
 			}
 		}
 
-		public void homeAsUpEnable (bool enalbe)
+		public void homeAsUpEnable (bool enable)
 		{
-			ActionBar.SetDisplayHomeAsUpEnabled (enalbe);
+			ActionBar.SetDisplayHomeAsUpEnabled (enable);
 		}
 
 		// GUI.reload (also for a subapp pushed or popped) hands its menu items to new tabs.
