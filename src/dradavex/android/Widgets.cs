@@ -22,31 +22,31 @@ namespace dradavex.android
             Action = action;
             switch (kind) {
             case ToolbarItemKind.REFRESH:
-                DrawableID = 2130837555;
+                DrawableID = Resource.Drawable.ic_action_refresh;
                 break;
             case ToolbarItemKind.SEARCH:
-                DrawableID = 2130837556;
+                DrawableID = Resource.Drawable.ic_action_search;
                 break;
             case ToolbarItemKind.SORT:
-                DrawableID = 2130837559;
+                DrawableID = Resource.Drawable.ic_fa_sort;
                 break;
             case ToolbarItemKind.MAP:
-                DrawableID = 2130837553;
+                DrawableID = Resource.Drawable.ic_action_map;
                 break;
             case ToolbarItemKind.DEVAPP:
-                DrawableID = 2130837557;
+                DrawableID = Resource.Drawable.ic_action_settings;
                 break;
             case ToolbarItemKind.FORWARD:
-                DrawableID = 2130837552;
+                DrawableID = Resource.Drawable.ic_action_forward;
                 break;
             case ToolbarItemKind.BACK:
-                DrawableID = 2130837550;
+                DrawableID = Resource.Drawable.ic_action_back;
                 break;
             case ToolbarItemKind.WEB:
-                DrawableID = 2130837558;
+                DrawableID = Resource.Drawable.ic_action_web_site;
                 break;
             case ToolbarItemKind.EMAIL:
-                DrawableID = 2130837551;
+                DrawableID = Resource.Drawable.ic_action_email;
                 break;
             }
         }
