@@ -77,8 +77,8 @@ namespace dradavex.android
 
 		public static Typeface subheaderFont()
 		{
-			string headerFont = AppModel.CurrentApp.getFontSubheader();
-			return headerFont.Equals("system") ? Typeface.DefaultBold : FontLoader.LoadFont(MainActivity.CURRENT.Assets, headerFont, Typeface.DefaultBold);
+			string subheaderFont = AppModel.CurrentApp.getFontSubheader();
+			return subheaderFont.Equals("system") ? Typeface.DefaultBold : FontLoader.LoadFont(MainActivity.CURRENT.Assets, subheaderFont, Typeface.DefaultBold);
 		}
 
 		public static Typeface contentFont()
