@@ -93,8 +93,8 @@ namespace dradavex.android
                         this.apScrollView.AddView(grid, scrollViewParams);
                     }
                 }
-                int modelWidth = MainActivity.CURRENT.Resources.DisplayMetrics.WidthPixels;
-                int modelHeight = MainActivity.CURRENT.Resources.DisplayMetrics.HeightPixels;
+                int screenWidth = MainActivity.CURRENT.Resources.DisplayMetrics.WidthPixels;
+                int screenHeight = MainActivity.CURRENT.Resources.DisplayMetrics.HeightPixels;
                 res.Background = new ColorDrawable(this.model.getBgColor());
                 // BgImage ------------------
                 if (model.hasGridImage())
@@ -104,7 +104,7 @@ namespace dradavex.android
                     {
                         // The background bitmap is scaled to the screen width in RGB565, which
                         // takes half the memory of ARGB8888.
-                        using (Bitmap bgImageBitmap = bgImageInfo.asBitmap(modelWidth, Bitmap.Config.Rgb565))
+                        using (Bitmap bgImageBitmap = bgImageInfo.asBitmap(screenWidth, Bitmap.Config.Rgb565))
                         {
                             if (bgImageBitmap != null)
                             {
@@ -123,7 +123,7 @@ namespace dradavex.android
                                         {
                                             frameLayout.SetPadding(0, 0, 0, 0);
                                             using (FrameLayout.LayoutParams frameParams = new FrameLayout.LayoutParams(
-                                                modelWidth, modelHeight))
+                                                screenWidth, screenHeight))
                                             {
                                                 frameParams.Gravity = GravityFlags.Bottom | GravityFlags.Left;
                                                 frameLayout.AddView(bgImageView, frameParams);
@@ -150,7 +150,7 @@ namespace dradavex.android
                 // Screens wider than 800 pixels ask the model for its "5" column setting, others
                 // for "4".
                 string passNr = "4";
-                if (modelWidth > 800)
+                if (screenWidth > 800)
                 {
                     passNr = "5";
                 }
@@ -179,7 +179,7 @@ namespace dradavex.android
                             grid.RowCount++;
                         }
                     }
-                    int columnWidth = (modelWidth / grid.ColumnCount);
+                    int columnWidth = (screenWidth / grid.ColumnCount);
                     // Child ids count up from this value, three per tile, so ids stay distinct
                     // within the grid.
                     int spinnerCounter = 12356;
