@@ -182,7 +182,7 @@ namespace dradavex.android
                     int columnWidth = (screenWidth / grid.ColumnCount);
                     // Child ids count up from this value, three per tile, so ids stay distinct
                     // within the grid.
-                    int spinnerCounter = 12356;
+                    int viewIdCounter = 12356;
 
                     bool hasLabel = !model.isTGrid() || model.hasGridlabel();
 
@@ -216,26 +216,26 @@ namespace dradavex.android
 
                     foreach (ListItemModel listItem in list)
                     {
-                        int gridXTemp;
-                        int gridYTemp;
+                        int gridX;
+                        int gridY;
 
                         if (model.isTGrid())
                         {
-                            gridXTemp = listItem.getGridX();
-                            gridYTemp = listItem.getGridY();
+                            gridX = listItem.getGridX();
+                            gridY = listItem.getGridY();
                         }
                         else
                         {
-                            gridXTemp = itemCount % grid.ColumnCount;
-                            gridYTemp = itemCount / grid.ColumnCount;
+                            gridX = itemCount % grid.ColumnCount;
+                            gridY = itemCount / grid.ColumnCount;
                         }
                         itemCount++;
                         int width = listItem.getGridWidth();
                         int height = listItem.getGridHeight();
                         using (GridLayout.LayoutParams param = new GridLayout.LayoutParams())
                         {
-                            param.ColumnSpec = GridLayout.InvokeSpec(gridXTemp, width);
-                            param.RowSpec = GridLayout.InvokeSpec(gridYTemp, height);
+                            param.ColumnSpec = GridLayout.InvokeSpec(gridX, width);
+                            param.RowSpec = GridLayout.InvokeSpec(gridY, height);
                             param.Width = columnWidth * width;
                             // Tiles are square per cell, plus room for one label per row spanned;
                             // a 2x1 tile 200 wide with 30 label height is 400 by 230.
@@ -243,7 +243,7 @@ namespace dradavex.android
 
                             using (FrameLayout frameLayout = new FrameLayout(MainActivity.CURRENT))
                             {
-                                frameLayout.Id = spinnerCounter++;
+                                frameLayout.Id = viewIdCounter++;
                                 frameLayout.Clickable = true;
                                 frameLayout.Click += (sender, e) =>
                                 {
@@ -258,7 +258,7 @@ namespace dradavex.android
 
                                 using (ImageView imageView = new ImageView(MainActivity.CURRENT))
                                 {
-                                    imageView.Id = spinnerCounter++;
+                                    imageView.Id = viewIdCounter++;
                                     // Plain grids get a pressed-state highlight on the tile;
                                     // T-grids instead get a pressed overlay on the image.
                                     if (!model.isTGrid())
@@ -271,7 +271,7 @@ namespace dradavex.android
                                     }
                                     using (TextView textView = new TextView(MainActivity.CURRENT))
                                     {
-                                        textView.Id = spinnerCounter++;
+                                        textView.Id = viewIdCounter++;
                                         using (FrameLayout.LayoutParams imageViewParams = new FrameLayout.LayoutParams(
                                             param.Width - sideInset - sideInset,
                                             param.Height - topInset - bottomInset - itemHeight))
