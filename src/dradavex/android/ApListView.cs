@@ -94,7 +94,6 @@ namespace dradavex.android
 
                 this.listView.ItemClick += (sender, e) => {
                     long listPosition = e.Id;
-                    int pos = e.Position;
 
                     // e.Id is checked rather than e.Position because the header view shifts
                     // positions by one; Id is the adapter row, and header or footer clicks give an
@@ -127,7 +126,6 @@ namespace dradavex.android
                 {
                     this.listView.ItemLongClick += (sender, e) => {
                         long listPosition = e.Id;
-                        int pos = e.Position;
 
                         // Same guard as the click handler: header and footer rows yield ids
                         // outside the adapter range and must not reach itemAt.
