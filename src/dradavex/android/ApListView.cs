@@ -191,22 +191,22 @@ namespace dradavex.android
             // single sort gives nothing to choose.
             if (model is DynamicListViewModel)
             {
-                List<TeltatiaSort> Sorts = TeltatiaSort.getSorts ((DynamicListViewModel)model, model.ReferencePoint);
-                if (Sorts.Count > 1) {
+                List<TeltatiaSort> sorts = TeltatiaSort.getSorts ((DynamicListViewModel)model, model.ReferencePoint);
+                if (sorts.Count > 1) {
                     ToolbarItems.Add (new ToolbarItem (ToolbarItemKind.SORT, () => {
-                        string[] sortNames = new string [Sorts.Count];
-                        for (int i = 0; i < Sorts.Count; i++) {
-                            sortNames [i] = Sorts [i].getName ();
+                        string[] sortNames = new string [sorts.Count];
+                        for (int i = 0; i < sorts.Count; i++) {
+                            sortNames [i] = sorts [i].getName ();
                         }
 
                         SimpleDialog sd = new SimpleDialog ();
                         sd.showDialog (
                             Strings.getString ("sort.button.name"),
                             sortNames,
-                            (obj) => {
+                            (index) => {
                                 // The dialog returns the chosen row index, which maps straight
-                                // into Sorts because the names were built in the same order.
-                                this.adapter.sort (Sorts [obj]);
+                                // into sorts because the names were built in the same order.
+                                this.adapter.sort (sorts [index]);
                             });
                     }));
                 }
