@@ -263,11 +263,11 @@ namespace dradavex.android
     public class MyWebViewClient : WebViewClient
     {
         private Android.App.ProgressDialog pd;
-        private WebView myWebView;
+        private WebView webView;
 
-        public MyWebViewClient(WebView myWebView) : base()
+        public MyWebViewClient(WebView webView) : base()
         {
-            this.myWebView = myWebView;
+            this.webView = webView;
         }
 
         public override void OnReceivedError(global::Android.Webkit.WebView view, ClientError errorCode, string description, string failingUrl)
@@ -280,10 +280,10 @@ namespace dradavex.android
             base.OnPageFinished(view, url);
             cancelDialog();
             // The refresh button's image is left disabled-looking; only its Enabled flag is set.
-            this.myWebView.WebButtons.Reload.Enabled = true;
-            this.myWebView.WebButtons.Back.Enabled = myWebView.MyWebView.CanGoBack();
-            this.myWebView.WebButtons.enableForward(myWebView.MyWebView.CanGoForward());
-            this.myWebView.WebButtons.enableBack(myWebView.MyWebView.CanGoBack());
+            this.webView.WebButtons.Reload.Enabled = true;
+            this.webView.WebButtons.Back.Enabled = webView.MyWebView.CanGoBack();
+            this.webView.WebButtons.enableForward(webView.MyWebView.CanGoForward());
+            this.webView.WebButtons.enableBack(webView.MyWebView.CanGoBack());
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace dradavex.android
         public override void OnPageStarted(global::Android.Webkit.WebView view, string url, Android.Graphics.Bitmap favicon)
         {
             base.OnPageStarted(view, url, favicon);
-            myWebView.WebButtons.enableRefresh(false);
+            webView.WebButtons.enableRefresh(false);
             cancelDialog();
             // The dialog cannot be dismissed by touch or back; only Cancel or page finish closes
             // it.
@@ -307,16 +307,16 @@ namespace dradavex.android
                 AppModel.log("cancel load");
                 try
                 {
-                    myWebView.MyWebView.StopLoading();
+                    webView.MyWebView.StopLoading();
                 }
                 catch (System.Exception)
                 {
 
                 }
-                myWebView.Client.cancelDialog();
-                myWebView.WebButtons.enableRefresh(true);
-                myWebView.WebButtons.enableBack(myWebView.MyWebView.CanGoBack());
-                myWebView.WebButtons.enableForward(myWebView.MyWebView.CanGoForward());
+                webView.Client.cancelDialog();
+                webView.WebButtons.enableRefresh(true);
+                webView.WebButtons.enableBack(webView.MyWebView.CanGoBack());
+                webView.WebButtons.enableForward(webView.MyWebView.CanGoForward());
             }));
             pd.Show();
         }
@@ -348,7 +348,7 @@ namespace dradavex.android
                     String path = a.Path != null ? System.Uri.UnescapeDataString(a.Path.Replace('+', ' ')) : null;
                     String query = a.Query != null ? System.Uri.UnescapeDataString(a.Query.Replace('+', ' ')) : null;
                     // A malformed URL throws and falls through to a normal load.
-                    if (Route.processCustomRouteLinks(myWebView.WebViewModel, host, path, query, url))
+                    if (Route.processCustomRouteLinks(webView.WebViewModel, host, path, query, url))
                     {
                         return true;
                     }
@@ -362,11 +362,11 @@ namespace dradavex.android
             Dictionary<string, string> extraHeaders = getExtraHeaders(url);
             if (extraHeaders != null)
             {
-                myWebView.MyWebView.LoadUrl(url, extraHeaders);
+                webView.MyWebView.LoadUrl(url, extraHeaders);
             }
             else
             {
-                myWebView.MyWebView.LoadUrl(url);
+                webView.MyWebView.LoadUrl(url);
             }
             
             return true;
