@@ -341,12 +341,12 @@ namespace dradavex.android
         {
             try
             {
-                using (var a = new Java.Net.URL(url))
+                using (var parsedUrl = new Java.Net.URL(url))
                 {
-                    String host = a.Host;
+                    String host = parsedUrl.Host;
                     // '+' becomes a space before unescaping, as in form-encoded values.
-                    String path = a.Path != null ? System.Uri.UnescapeDataString(a.Path.Replace('+', ' ')) : null;
-                    String query = a.Query != null ? System.Uri.UnescapeDataString(a.Query.Replace('+', ' ')) : null;
+                    String path = parsedUrl.Path != null ? System.Uri.UnescapeDataString(parsedUrl.Path.Replace('+', ' ')) : null;
+                    String query = parsedUrl.Query != null ? System.Uri.UnescapeDataString(parsedUrl.Query.Replace('+', ' ')) : null;
                     // A malformed URL throws and falls through to a normal load.
                     if (Route.processCustomRouteLinks(webView.WebViewModel, host, path, query, url))
                     {
@@ -374,11 +374,11 @@ namespace dradavex.android
 
         public static Dictionary<string,string> getExtraHeaders(string url)
         {
-            string test = url;
-            test = test.Replace("http://", string.Empty).Replace("https://", string.Empty);
-            while (test.EndsWith("/"))
+            string address = url;
+            address = address.Replace("http://", string.Empty).Replace("https://", string.Empty);
+            while (address.EndsWith("/"))
             {
-                test = test.Substring(0, test.Length - 1);
+                address = address.Substring(0, address.Length - 1);
             }
             foreach (string s in AppModel.CurrentApp.getWebContexts())
             {
@@ -387,7 +387,7 @@ namespace dradavex.android
                 {
                     context = context.Substring(0, context.Length - 1);
                 }
-                if (test.StartsWith(context))
+                if (address.StartsWith(context))
                 {
                     return new Dictionary<string, string> { ["AppRequest"] = "1" };
                 }
