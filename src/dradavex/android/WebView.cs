@@ -522,26 +522,26 @@ namespace dradavex.android
 
     public class TeltatiaNewsRequest : shared_base.News
     {
-        private TeltatiaNews table;
+        private TeltatiaNews newsView;
         private bool refreshControlled;
 
-        public TeltatiaNewsRequest(ViewModel pageModel, TeltatiaNews table, bool refreshControlled = false)
+        public TeltatiaNewsRequest(ViewModel pageModel, TeltatiaNews newsView, bool refreshControlled = false)
             : base(pageModel)
         {
-            this.table = table;
+            this.newsView = newsView;
             this.refreshControlled = refreshControlled;
         }
 
         protected override void succeeded(ViewModel viewModel)
         {
-            table.setModel(viewModel);
+            newsView.setModel(viewModel);
         }
 
         public override void downloadComplete(string errorMessage, int httpStatusCode)
         {
             base.downloadComplete(errorMessage, httpStatusCode);
             // Success means an HTTP status in 200–299.
-            table.requestComplete(httpStatusCode >= 200 && httpStatusCode < 300);
+            newsView.requestComplete(httpStatusCode >= 200 && httpStatusCode < 300);
         }
     }    
 }
