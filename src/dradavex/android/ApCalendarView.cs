@@ -33,7 +33,7 @@ namespace dradavex.android {
 
         public override void free() {
             base.free();
-            ((Java.Lang.Object)this.calendarView).Dispose();
+            this.calendarView.Dispose();
             this.calendarView = null;
         }
     }
