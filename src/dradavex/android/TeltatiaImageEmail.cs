@@ -209,8 +209,7 @@ namespace dradavex.android
 						b.SetView(et);
 						b.SetPositiveButton(Strings.getString("dialog.ok"), (sender, e) =>
 						{
-							var x = et.Text;
-							form.Content = x ?? string.Empty;
+							form.Content = et.Text ?? string.Empty;
 
 							// Only ever sets Modified here, never clears it. Editing a form back
 							// to its original text keeps an earlier true.
