@@ -211,7 +211,7 @@ namespace dradavex.android
         {
             shared_base.AppModel.log("on marker click");
             if (markerModelMap.ContainsKey(marker.Id)) {
-                shared_base.AppModel.log("click: " + markerModelMap[marker.Id].getID()); ;
+                shared_base.AppModel.log("click: " + markerModelMap[marker.Id].getID());
                 selectMarker(marker);
                 Map.AnimateCamera(CameraUpdateFactory.NewLatLng(marker.Position));
             }
