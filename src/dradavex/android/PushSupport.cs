@@ -74,8 +74,8 @@ namespace com.dradavex.ruegenapp
 
 		public override void OnReceive(Context context, Intent intent)
 		{
-			using (var t = Java.Util.Calendar.GetInstance(Java.Util.Locale.Default)) {
-				var hour = t.Get (Java.Util.CalendarField.HourOfDay);
+			using (var now = Java.Util.Calendar.GetInstance(Java.Util.Locale.Default)) {
+				var hour = now.Get (Java.Util.CalendarField.HourOfDay);
 				// Checks are skipped from 22:00 to 06:59 local time; skipped alarms are not made
 				// up later.
 				if (hour >= 22 || hour < 7) { // no push 22 o'clock until 7 o'clock
