@@ -62,20 +62,20 @@ namespace dradavex.android
             State.getState().CurrentlyActiveTab = -1;
 
             // Defaults to the first tab; it stays 0 when no menu item is a news item.
-            int n = 0;
+            int tabToSelect = 0;
             if( markNewsTab ) {
                 //find the news tab
                 int i = 0;
                 foreach( MenuItemModel menuItem in appModel.MenuItems ) {
                     if( menuItem.IsNewsItem ) {
-                        n = i;
+                        tabToSelect = i;
                         break;
                     }
                     i++;
                 }
             }
 
-            selectTab(n);
+            selectTab(tabToSelect);
         }
         
         public void showModel(PageModel model)
