@@ -358,10 +358,10 @@ namespace dradavex.android
                                                         {
                                                             using (LayerDrawable layer = new LayerDrawable(new Drawable[] { bitmapDrawable, colorDrawable }))
                                                             {
-                                                                using (ImageView temp = bgLoad.ImageView)
+                                                                using (ImageView targetView = bgLoad.ImageView)
                                                                 {
-                                                                    temp.SetImageDrawable(ImageUtils.createStateDrawable(bitmapDrawable, layer));
-                                                                    temp.Invalidate();
+                                                                    targetView.SetImageDrawable(ImageUtils.createStateDrawable(bitmapDrawable, layer));
+                                                                    targetView.Invalidate();
                                                                     bgLoad.ImageView = null;
                                                                     bgLoad.Dispose();
                                                                     bitmap.Dispose();
