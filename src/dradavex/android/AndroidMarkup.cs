@@ -43,16 +43,16 @@ namespace dradavex.android
             SpannableString spannableString = new SpannableString(this.model.getText());
 
             // Disposing the managed wrapper after SetSpan leaves the span attached to the string.
-            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentFont()))
+            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentFont()))
             {
-                spannableString.SetSpan(mySpecialSpan, 0, this.model.getText().Length, SpanTypes.ExclusiveExclusive);
+                spannableString.SetSpan(fontSpan, 0, this.model.getText().Length, SpanTypes.ExclusiveExclusive);
             }
 
             if (this.model.CopyrightModel == true)
             {
-                using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.headerFont()))
+                using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.headerFont()))
                 {
-                    spannableString.SetSpan(mySpecialSpan, 0, this.model.getText().Length, SpanTypes.ExclusiveExclusive);
+                    spannableString.SetSpan(fontSpan, 0, this.model.getText().Length, SpanTypes.ExclusiveExclusive);
                 }
 
                 using (AlignmentSpanStandard alignmentSpan = new AlignmentSpanStandard(Android.Text.Layout.Alignment.AlignCenter))
@@ -76,15 +76,15 @@ namespace dradavex.android
                     switch (markup.Tag)
                     {
                         case "b":
-                            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentBoldFont()))
+                            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentBoldFont()))
                             {
-                                spannableString.SetSpan(mySpecialSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                spannableString.SetSpan(fontSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "bold":
-                            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentBoldFont()))
+                            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentBoldFont()))
                             {
-                                spannableString.SetSpan(mySpecialSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                spannableString.SetSpan(fontSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "font":
@@ -103,15 +103,15 @@ namespace dradavex.android
                             }
                             break;
                         case "i":
-                            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentItalicFont()))
+                            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentItalicFont()))
                             {
-                                spannableString.SetSpan(mySpecialSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                spannableString.SetSpan(fontSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "italic":
-                            using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentItalicFont()))
+                            using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentItalicFont()))
                             {
-                                spannableString.SetSpan(mySpecialSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                spannableString.SetSpan(fontSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "u":
@@ -163,28 +163,28 @@ namespace dradavex.android
                             if (this.model.hasAction() == false)
                             {
                                 this.HasLinks = true;
-                                string uri1 = "email://" + markup.Attributes["data"];
-                                MyUrlSpan urlSpan1 = new MyUrlSpan(uri1, MyUrlSpanTypes.MAIL, null);
-                                spannableString.SetSpan(urlSpan1, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                string mailUri = "email://" + markup.Attributes["data"];
+                                MyUrlSpan mailSpan = new MyUrlSpan(mailUri, MyUrlSpanTypes.MAIL, null);
+                                spannableString.SetSpan(mailSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "phone":
                             if (this.model.hasAction() == false)
                             {
                                 this.HasLinks = true;
-                                string uri2 = "tel://" + markup.Attributes["data"];
-                                MyUrlSpan urlSpan2 = new MyUrlSpan(uri2, MyUrlSpanTypes.PHONE, null);
-                                spannableString.SetSpan(urlSpan2, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                string phoneUri = "tel://" + markup.Attributes["data"];
+                                MyUrlSpan phoneSpan = new MyUrlSpan(phoneUri, MyUrlSpanTypes.PHONE, null);
+                                spannableString.SetSpan(phoneSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                         case "url":
                             if (this.model.hasAction() == false)
                             {
                                 this.HasLinks = true;
-                                string uri3 = markup.Attributes["data"];
-                                uri3 = "web://" + this.model.getParentBlockModel().getParentViewModel().getID() + "###" + uri3;
-                                MyUrlSpan urlSpan3 = new MyUrlSpan(uri3, MyUrlSpanTypes.LINK, model);
-                                spannableString.SetSpan(urlSpan3, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
+                                string linkUri = markup.Attributes["data"];
+                                linkUri = "web://" + this.model.getParentBlockModel().getParentViewModel().getID() + "###" + linkUri;
+                                MyUrlSpan linkSpan = new MyUrlSpan(linkUri, MyUrlSpanTypes.LINK, model);
+                                spannableString.SetSpan(linkSpan, markup.Begin, markup.End, SpanTypes.ExclusiveExclusive);
                             }
                             break;
                     }
@@ -212,19 +212,19 @@ namespace dradavex.android
                 headerText = new SpannableString(header + (actionHint == null ? string.Empty : actionHint) + (spannableString.Length() > 0 ? System.Environment.NewLine : string.Empty));
 
                 // set header style
-                using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.headerFont()))
+                using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.headerFont()))
                 {
                     // The header font covers only the header itself; with header "Opening hours",
                     // the hint " (tap)" spans 13 to 19 and gets the content font.
-                    headerText.SetSpan(mySpecialSpan, 0, header.Length, SpanTypes.ExclusiveExclusive);
+                    headerText.SetSpan(fontSpan, 0, header.Length, SpanTypes.ExclusiveExclusive);
                 }
 
                 if (actionHint != null)
                 {
                     // set actionHint style
-                    using (MyMetricAffectingSpan mySpecialSpan = new MyMetricAffectingSpan(FontUtils.contentFont()))
+                    using (MyMetricAffectingSpan fontSpan = new MyMetricAffectingSpan(FontUtils.contentFont()))
                     {
-                        headerText.SetSpan(mySpecialSpan, header.Length, header.Length + actionHint.Length, SpanTypes.ExclusiveExclusive);
+                        headerText.SetSpan(fontSpan, header.Length, header.Length + actionHint.Length, SpanTypes.ExclusiveExclusive);
                     }
                 }
 

@@ -93,8 +93,8 @@ namespace dradavex.android
                         this.apScrollView.AddView(grid, scrollViewParams);
                     }
                 }
-                int modelWidth = MainActivity.CURRENT.Resources.DisplayMetrics.WidthPixels;
-                int modelHeight = MainActivity.CURRENT.Resources.DisplayMetrics.HeightPixels;
+                int screenWidth = MainActivity.CURRENT.Resources.DisplayMetrics.WidthPixels;
+                int screenHeight = MainActivity.CURRENT.Resources.DisplayMetrics.HeightPixels;
                 res.Background = new ColorDrawable(this.model.getBgColor());
                 // BgImage ------------------
                 if (model.hasGridImage())
@@ -104,7 +104,7 @@ namespace dradavex.android
                     {
                         // The background bitmap is scaled to the screen width in RGB565, which
                         // takes half the memory of ARGB8888.
-                        using (Bitmap bgImageBitmap = bgImageInfo.asBitmap(modelWidth, Bitmap.Config.Rgb565))
+                        using (Bitmap bgImageBitmap = bgImageInfo.asBitmap(screenWidth, Bitmap.Config.Rgb565))
                         {
                             if (bgImageBitmap != null)
                             {
@@ -123,7 +123,7 @@ namespace dradavex.android
                                         {
                                             frameLayout.SetPadding(0, 0, 0, 0);
                                             using (FrameLayout.LayoutParams frameParams = new FrameLayout.LayoutParams(
-                                                modelWidth, modelHeight))
+                                                screenWidth, screenHeight))
                                             {
                                                 frameParams.Gravity = GravityFlags.Bottom | GravityFlags.Left;
                                                 frameLayout.AddView(bgImageView, frameParams);
@@ -150,7 +150,7 @@ namespace dradavex.android
                 // Screens wider than 800 pixels ask the model for its "5" column setting, others
                 // for "4".
                 string passNr = "4";
-                if (modelWidth > 800)
+                if (screenWidth > 800)
                 {
                     passNr = "5";
                 }
@@ -179,10 +179,10 @@ namespace dradavex.android
                             grid.RowCount++;
                         }
                     }
-                    int columnWidth = (modelWidth / grid.ColumnCount);
+                    int columnWidth = (screenWidth / grid.ColumnCount);
                     // Child ids count up from this value, three per tile, so ids stay distinct
                     // within the grid.
-                    int spinnerCounter = 12356;
+                    int viewIdCounter = 12356;
 
                     bool hasLabel = !model.isTGrid() || model.hasGridlabel();
 
@@ -216,26 +216,26 @@ namespace dradavex.android
 
                     foreach (ListItemModel listItem in list)
                     {
-                        int gridXTemp;
-                        int gridYTemp;
+                        int gridX;
+                        int gridY;
 
                         if (model.isTGrid())
                         {
-                            gridXTemp = listItem.getGridX();
-                            gridYTemp = listItem.getGridY();
+                            gridX = listItem.getGridX();
+                            gridY = listItem.getGridY();
                         }
                         else
                         {
-                            gridXTemp = itemCount % grid.ColumnCount;
-                            gridYTemp = itemCount / grid.ColumnCount;
+                            gridX = itemCount % grid.ColumnCount;
+                            gridY = itemCount / grid.ColumnCount;
                         }
                         itemCount++;
                         int width = listItem.getGridWidth();
                         int height = listItem.getGridHeight();
                         using (GridLayout.LayoutParams param = new GridLayout.LayoutParams())
                         {
-                            param.ColumnSpec = GridLayout.InvokeSpec(gridXTemp, width);
-                            param.RowSpec = GridLayout.InvokeSpec(gridYTemp, height);
+                            param.ColumnSpec = GridLayout.InvokeSpec(gridX, width);
+                            param.RowSpec = GridLayout.InvokeSpec(gridY, height);
                             param.Width = columnWidth * width;
                             // Tiles are square per cell, plus room for one label per row spanned;
                             // a 2x1 tile 200 wide with 30 label height is 400 by 230.
@@ -243,7 +243,7 @@ namespace dradavex.android
 
                             using (FrameLayout frameLayout = new FrameLayout(MainActivity.CURRENT))
                             {
-                                frameLayout.Id = spinnerCounter++;
+                                frameLayout.Id = viewIdCounter++;
                                 frameLayout.Clickable = true;
                                 frameLayout.Click += (sender, e) =>
                                 {
@@ -258,7 +258,7 @@ namespace dradavex.android
 
                                 using (ImageView imageView = new ImageView(MainActivity.CURRENT))
                                 {
-                                    imageView.Id = spinnerCounter++;
+                                    imageView.Id = viewIdCounter++;
                                     // Plain grids get a pressed-state highlight on the tile;
                                     // T-grids instead get a pressed overlay on the image.
                                     if (!model.isTGrid())
@@ -271,7 +271,7 @@ namespace dradavex.android
                                     }
                                     using (TextView textView = new TextView(MainActivity.CURRENT))
                                     {
-                                        textView.Id = spinnerCounter++;
+                                        textView.Id = viewIdCounter++;
                                         using (FrameLayout.LayoutParams imageViewParams = new FrameLayout.LayoutParams(
                                             param.Width - sideInset - sideInset,
                                             param.Height - topInset - bottomInset - itemHeight))
@@ -358,10 +358,10 @@ namespace dradavex.android
                                                         {
                                                             using (LayerDrawable layer = new LayerDrawable(new Drawable[] { bitmapDrawable, colorDrawable }))
                                                             {
-                                                                using (ImageView temp = bgLoad.ImageView)
+                                                                using (ImageView targetView = bgLoad.ImageView)
                                                                 {
-                                                                    temp.SetImageDrawable(ImageUtils.createStateDrawable(bitmapDrawable, layer));
-                                                                    temp.Invalidate();
+                                                                    targetView.SetImageDrawable(ImageUtils.createStateDrawable(bitmapDrawable, layer));
+                                                                    targetView.Invalidate();
                                                                     bgLoad.ImageView = null;
                                                                     bgLoad.Dispose();
                                                                     bitmap.Dispose();

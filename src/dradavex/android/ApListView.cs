@@ -94,7 +94,6 @@ namespace dradavex.android
 
                 this.listView.ItemClick += (sender, e) => {
                     long listPosition = e.Id;
-                    int pos = e.Position;
 
                     // e.Id is checked rather than e.Position because the header view shifts
                     // positions by one; Id is the adapter row, and header or footer clicks give an
@@ -127,7 +126,6 @@ namespace dradavex.android
                 {
                     this.listView.ItemLongClick += (sender, e) => {
                         long listPosition = e.Id;
-                        int pos = e.Position;
 
                         // Same guard as the click handler: header and footer rows yield ids
                         // outside the adapter range and must not reach itemAt.
@@ -193,22 +191,22 @@ namespace dradavex.android
             // single sort gives nothing to choose.
             if (model is DynamicListViewModel)
             {
-                List<TeltatiaSort> Sorts = TeltatiaSort.getSorts ((DynamicListViewModel)model, model.ReferencePoint);
-                if (Sorts.Count > 1) {
+                List<TeltatiaSort> sorts = TeltatiaSort.getSorts ((DynamicListViewModel)model, model.ReferencePoint);
+                if (sorts.Count > 1) {
                     ToolbarItems.Add (new ToolbarItem (ToolbarItemKind.SORT, () => {
-                        string[] sortNames = new string [Sorts.Count];
-                        for (int i = 0; i < Sorts.Count; i++) {
-                            sortNames [i] = Sorts [i].getName ();
+                        string[] sortNames = new string [sorts.Count];
+                        for (int i = 0; i < sorts.Count; i++) {
+                            sortNames [i] = sorts [i].getName ();
                         }
 
                         SimpleDialog sd = new SimpleDialog ();
                         sd.showDialog (
                             Strings.getString ("sort.button.name"),
                             sortNames,
-                            (obj) => {
+                            (index) => {
                                 // The dialog returns the chosen row index, which maps straight
-                                // into Sorts because the names were built in the same order.
-                                this.adapter.sort (Sorts [obj]);
+                                // into sorts because the names were built in the same order.
+                                this.adapter.sort (sorts [index]);
                             });
                     }));
                 }

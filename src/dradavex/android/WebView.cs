@@ -263,11 +263,11 @@ namespace dradavex.android
     public class MyWebViewClient : WebViewClient
     {
         private Android.App.ProgressDialog pd;
-        private WebView myWebView;
+        private WebView webView;
 
-        public MyWebViewClient(WebView myWebView) : base()
+        public MyWebViewClient(WebView webView) : base()
         {
-            this.myWebView = myWebView;
+            this.webView = webView;
         }
 
         public override void OnReceivedError(global::Android.Webkit.WebView view, ClientError errorCode, string description, string failingUrl)
@@ -280,10 +280,10 @@ namespace dradavex.android
             base.OnPageFinished(view, url);
             cancelDialog();
             // The refresh button's image is left disabled-looking; only its Enabled flag is set.
-            this.myWebView.WebButtons.Reload.Enabled = true;
-            this.myWebView.WebButtons.Back.Enabled = myWebView.MyWebView.CanGoBack();
-            this.myWebView.WebButtons.enableForward(myWebView.MyWebView.CanGoForward());
-            this.myWebView.WebButtons.enableBack(myWebView.MyWebView.CanGoBack());
+            this.webView.WebButtons.Reload.Enabled = true;
+            this.webView.WebButtons.Back.Enabled = webView.MyWebView.CanGoBack();
+            this.webView.WebButtons.enableForward(webView.MyWebView.CanGoForward());
+            this.webView.WebButtons.enableBack(webView.MyWebView.CanGoBack());
         }
 
         /// <summary>
@@ -292,7 +292,7 @@ namespace dradavex.android
         public override void OnPageStarted(global::Android.Webkit.WebView view, string url, Android.Graphics.Bitmap favicon)
         {
             base.OnPageStarted(view, url, favicon);
-            myWebView.WebButtons.enableRefresh(false);
+            webView.WebButtons.enableRefresh(false);
             cancelDialog();
             // The dialog cannot be dismissed by touch or back; only Cancel or page finish closes
             // it.
@@ -307,16 +307,16 @@ namespace dradavex.android
                 AppModel.log("cancel load");
                 try
                 {
-                    myWebView.MyWebView.StopLoading();
+                    webView.MyWebView.StopLoading();
                 }
                 catch (System.Exception)
                 {
 
                 }
-                myWebView.Client.cancelDialog();
-                myWebView.WebButtons.enableRefresh(true);
-                myWebView.WebButtons.enableBack(myWebView.MyWebView.CanGoBack());
-                myWebView.WebButtons.enableForward(myWebView.MyWebView.CanGoForward());
+                webView.Client.cancelDialog();
+                webView.WebButtons.enableRefresh(true);
+                webView.WebButtons.enableBack(webView.MyWebView.CanGoBack());
+                webView.WebButtons.enableForward(webView.MyWebView.CanGoForward());
             }));
             pd.Show();
         }
@@ -341,14 +341,14 @@ namespace dradavex.android
         {
             try
             {
-                using (var a = new Java.Net.URL(url))
+                using (var parsedUrl = new Java.Net.URL(url))
                 {
-                    String host = a.Host;
+                    String host = parsedUrl.Host;
                     // '+' becomes a space before unescaping, as in form-encoded values.
-                    String path = a.Path != null ? System.Uri.UnescapeDataString(a.Path.Replace('+', ' ')) : null;
-                    String query = a.Query != null ? System.Uri.UnescapeDataString(a.Query.Replace('+', ' ')) : null;
+                    String path = parsedUrl.Path != null ? System.Uri.UnescapeDataString(parsedUrl.Path.Replace('+', ' ')) : null;
+                    String query = parsedUrl.Query != null ? System.Uri.UnescapeDataString(parsedUrl.Query.Replace('+', ' ')) : null;
                     // A malformed URL throws and falls through to a normal load.
-                    if (Route.processCustomRouteLinks(myWebView.WebViewModel, host, path, query, url))
+                    if (Route.processCustomRouteLinks(webView.WebViewModel, host, path, query, url))
                     {
                         return true;
                     }
@@ -362,11 +362,11 @@ namespace dradavex.android
             Dictionary<string, string> extraHeaders = getExtraHeaders(url);
             if (extraHeaders != null)
             {
-                myWebView.MyWebView.LoadUrl(url, extraHeaders);
+                webView.MyWebView.LoadUrl(url, extraHeaders);
             }
             else
             {
-                myWebView.MyWebView.LoadUrl(url);
+                webView.MyWebView.LoadUrl(url);
             }
             
             return true;
@@ -374,11 +374,11 @@ namespace dradavex.android
 
         public static Dictionary<string,string> getExtraHeaders(string url)
         {
-            string test = url;
-            test = test.Replace("http://", string.Empty).Replace("https://", string.Empty);
-            while (test.EndsWith("/"))
+            string address = url;
+            address = address.Replace("http://", string.Empty).Replace("https://", string.Empty);
+            while (address.EndsWith("/"))
             {
-                test = test.Substring(0, test.Length - 1);
+                address = address.Substring(0, address.Length - 1);
             }
             foreach (string s in AppModel.CurrentApp.getWebContexts())
             {
@@ -387,7 +387,7 @@ namespace dradavex.android
                 {
                     context = context.Substring(0, context.Length - 1);
                 }
-                if (test.StartsWith(context))
+                if (address.StartsWith(context))
                 {
                     return new Dictionary<string, string> { ["AppRequest"] = "1" };
                 }
@@ -522,26 +522,26 @@ namespace dradavex.android
 
     public class TeltatiaNewsRequest : shared_base.News
     {
-        private TeltatiaNews table;
+        private TeltatiaNews newsView;
         private bool refreshControlled;
 
-        public TeltatiaNewsRequest(ViewModel pageModel, TeltatiaNews table, bool refreshControlled = false)
+        public TeltatiaNewsRequest(ViewModel pageModel, TeltatiaNews newsView, bool refreshControlled = false)
             : base(pageModel)
         {
-            this.table = table;
+            this.newsView = newsView;
             this.refreshControlled = refreshControlled;
         }
 
         protected override void succeeded(ViewModel viewModel)
         {
-            table.setModel(viewModel);
+            newsView.setModel(viewModel);
         }
 
         public override void downloadComplete(string errorMessage, int httpStatusCode)
         {
             base.downloadComplete(errorMessage, httpStatusCode);
             // Success means an HTTP status in 200–299.
-            table.requestComplete(httpStatusCode >= 200 && httpStatusCode < 300);
+            newsView.requestComplete(httpStatusCode >= 200 && httpStatusCode < 300);
         }
     }    
 }
