@@ -344,10 +344,10 @@ namespace dradavex.android
                 // the last; intermediate points are not passed on. Invariant culture keeps the
                 // decimal point a dot, for example "48.2,16.37", in any locale.
                 if (m.Route != null && m.Route.Length >= 2) {
-                    var nativeMapInvokationIntent = new Intent (Intent.ActionView, Android.Net.Uri.Parse("http://maps.google.com/maps?" +
+                    var nativeMapInvocationIntent = new Intent (Intent.ActionView, Android.Net.Uri.Parse("http://maps.google.com/maps?" +
                         "saddr=" + m.Route [0].Latitude.ToString (System.Globalization.CultureInfo.InvariantCulture.NumberFormat) + "," + m.Route [0].Longitude.ToString (System.Globalization.CultureInfo.InvariantCulture.NumberFormat) +
                         "&daddr=" + m.Route [m.Route.Length - 1].Latitude.ToString (System.Globalization.CultureInfo.InvariantCulture.NumberFormat) + "," + m.Route [m.Route.Length - 1].Longitude.ToString (System.Globalization.CultureInfo.InvariantCulture.NumberFormat)));
-                    MainActivity.CURRENT.StartActivity (nativeMapInvokationIntent);
+                    MainActivity.CURRENT.StartActivity (nativeMapInvocationIntent);
                 } else {
                     if (MainActivity.CURRENT.PlayServicesAvailable) {
                         var mapActivityIntent = new Intent ();
